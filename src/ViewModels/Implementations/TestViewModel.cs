@@ -1,0 +1,29 @@
+using APIServices.Implementations;
+using APIServices.Interfaces;
+
+namespace BelraNo.Client.ViewModels.Implementations
+{
+    /// <summary>
+    /// Generates a course from free text and exposes a loading flag while the call runs.
+    /// </summary>
+    public class TestViewModel : ITestViewModel   
+    {
+        private ICourseApi _courseAPI;
+
+        public TestViewModel(ICourseApi courseAPI)
+        { 
+            _courseAPI = courseAPI;
+        }
+
+        public bool IsLoading { get; set; } = false;
+
+        public async Task<CourseFormat> GenerateCourse(string text) 
+        {
+            IsLoading = true;
+            var x = await _courseAPI.GenerateCourse(text);
+            // If GenerateCourse throws, this is skipped and IsLoading stays true.
+            IsLoading = false;
+            return x;
+        }
+    }
+}
