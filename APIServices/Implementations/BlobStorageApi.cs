@@ -19,6 +19,9 @@ public class BlobStorageApi(HttpClient http) : IBlobStorageApi
     public Task<bool> UploadUserImage(int userId, ImageInputModel image) =>
         http.PostAsJsonAsync($"users/{userId}/images", image).Accepted();
 
+    public Task<bool> UploadOrganizationImage(int organizationId, ImageInputModel image) =>
+        http.PostAsJsonAsync($"organizations/{organizationId}/images", image).Accepted();
+
     public Task<bool> DeleteCourseImage(int courseId, string blobPath, string isCourseTile) =>
         http.DeleteAsync($"courses/{courseId}/images?blobPath={Uri.EscapeDataString(blobPath)}&isCourseTile={isCourseTile}").Accepted();
 

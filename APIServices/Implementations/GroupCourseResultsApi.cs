@@ -15,4 +15,7 @@ public class GroupCourseResultsApi(HttpClient http) : IGroupCourseResultsApi
 
     public Task<List<QuestionAnswerStringsDto>> GetQuestionAnswerStrings(int? groupId, int courseId) =>
         http.GetAsync($"courses/{courseId}/question-answers?groupId={groupId}").Json<List<QuestionAnswerStringsDto>>();
+
+    public Task<List<QuizResultsDto>> GetQuizResults(int groupId, int courseId) =>
+        http.GetAsync($"groups/{groupId}/courses/{courseId}/quiz-results").Json<List<QuizResultsDto>>();
 }

@@ -24,4 +24,13 @@ public class OrganizationApi(HttpClient http) : IOrganizationApi
 
     public Task AddOrganizationUser(int organizationId, int userId, OrganizationUserInputModel model) =>
         http.PostAsJsonAsync($"organizations/{organizationId}/users/{userId}", model).Check();
+
+    public Task<OrganizationDto> AddOrganization(OrganizationInputModel model) =>
+        http.PostAsJsonAsync("organizations", model).JsonOrDefault<OrganizationDto>();
+
+    public Task<OrganizationDto> EditOrganization(int organizationId, OrganizationInputModel model) =>
+        http.PutAsJsonAsync($"organizations/{organizationId}", model).JsonOrDefault<OrganizationDto>();
+
+    public Task<bool> DeleteOrganization(int organizationId) =>
+        http.DeleteAsync($"organizations/{organizationId}").Accepted();
 }

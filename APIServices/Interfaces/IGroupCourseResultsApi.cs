@@ -8,4 +8,5 @@ public interface IGroupCourseResultsApi
     Task<List<GraderDto>> GetGraderDtos();
     Task<bool> UpdateFeedbackAndGrade(FeedbackInputModel model);
     Task<List<QuestionAnswerStringsDto>> GetQuestionAnswerStrings(int? groupId, int courseId);
+    Task<List<QuizResultsDto>> GetQuizResults(int groupId, int courseId);
 }

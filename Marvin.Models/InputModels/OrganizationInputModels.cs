@@ -2,6 +2,10 @@ namespace Marvin.Models.InputModels;
 
 public class OrganizationInputModel
 {
+    public string Name { get; set; }
+    public string LongName { get; set; }
+    public string LogoURL { get; set; }
+    public int? OrganizationParentId { get; set; }
 }
 
 public class OrganizationCourseInputModel
