@@ -1,7 +1,5 @@
 #region Using Directives
 
-using Marvin.Models;
-using Marvin.Models.PagingModels;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -9,9 +7,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Localization;
-using BelraNo.Client.RoleCenter;
-using BelraNo.Client.Services.Site;
-using BelraNo.Client.Shared.Dialogs;
 using BelraNo.Client.Shared.Site;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
 using BelraNo.Client.Shared.Site;
-using BelraNo.Client.Services.Site;
 
 namespace BelraNo.Client.Pages
 {

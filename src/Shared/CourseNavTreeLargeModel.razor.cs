@@ -7,8 +7,6 @@ using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.JSInterop;
 using System.Net.Http.Json;
 using BelraNo.Client.ViewModels.Interfaces;
-using Marvin.Models;
-using Marvin.Models.ViewModels;
 
 namespace BelraNo.Client.Shared
 {

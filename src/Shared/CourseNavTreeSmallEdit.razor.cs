@@ -7,8 +7,6 @@ using Microsoft.JSInterop;
 using Blazored.LocalStorage;
 using BelraNo.Client.ViewModels.Interfaces;
 using BelraNo.Client.Shared.Classes;
-using Cropper.Blazor.Types.Enums;
-using Cropper.Blazor.Types.Events.EventArgs;
 using Marvin.Models.Dtos;
 using Microsoft.AspNetCore.Components.Web;
 using Telerik.Blazor;

@@ -1,5 +1,8 @@
 #nullable disable
 using Marvin.Models.Dtos;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Localization;
+using BelraNo.Client.ViewModels.Interfaces;
 
 namespace BelraNo.Client.Shared;
 

@@ -1,5 +1,11 @@
 #nullable disable
 using Marvin.Models.Dtos;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Localization;
+using BelraNo.Client.ViewModels.Interfaces;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
+using APIServices.Interfaces;
+using Telerik.Blazor.Components;
 
 namespace BelraNo.Client.Shared;
 

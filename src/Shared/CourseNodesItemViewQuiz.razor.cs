@@ -61,7 +61,7 @@ namespace BelraNo.Client.Shared
             builder.OpenElement(7, "div");
             builder.AddAttribute(8, "class", "the-options mb-4");
             builder.OpenComponent<Grid.Quiz>(9);
-            builder.AddComponentParameter(10, "Type", QuizAVM.HasQuizMultipleChoice ? QuizType.MultipleChoice : QuizType.SingleChoice);
+            builder.AddComponentParameter(10, "Type", QuizAVM.HasQuizMultipleChoice ? QuizType.Checkbox : QuizType.Radio);
             builder.AddComponentParameter(11, "IsCompleted", QuizAVM.HasUserAnsweredQuiz);
             builder.AddComponentParameter(12, "Data", QuizAVM.QuizOptions);
             builder.AddComponentParameter(13, "DataChanged", EventCallback.Factory.Create<List<QuizOptionDto>>(this,

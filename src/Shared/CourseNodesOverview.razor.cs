@@ -11,7 +11,6 @@ using System.Linq;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
 using Telerik.DataSource;
-using Extensions = Telerik.DataSource.Extensions;
 
 namespace BelraNo.Client.Shared
 {

@@ -1,4 +1,3 @@
-using APIServices;
 using AutoMapper;
 using Blazored.LocalStorage;
 using Marvin.Models.Constants;
@@ -12,19 +11,14 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using Newtonsoft.Json;
-using BelraNo.Client.Pages.CourseMiew;
-using BelraNo.Client.Pages.InnerPage.EditCourseNavigation;
-using BelraNo.Client.Services.ServiceInterfaces;
 using BelraNo.Client.Shared.Layouts;
 using BelraNo.Client.Shared.Site;
 using BelraNo.Client.ViewModels.Interfaces;
-using BelraNo.Common.Models.Dtos;
 using System.Linq.Expressions;
 using System.Security.Claims;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
 using Telerik.SvgIcons;
-using static BelraNo.Client.ViewModels.CourseCreateVM;
 
 namespace BelraNo.Client.Pages.InnerPage;
 

@@ -1,5 +1,4 @@
 using System.Linq.Expressions;
-using APIServices;
 using Marvin.Models.Dtos;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

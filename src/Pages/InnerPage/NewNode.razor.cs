@@ -3,10 +3,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using BelraNo.Client.Shared.Layouts;
-using BelraNo.Client.Shared.Validators;
 using Telerik.Blazor.Components;
-using BelraNo.Client.Components.DynamicValidator;
-using BelraNo.Client.Components;
 
 namespace BelraNo.Client.Pages.InnerPage;
 

@@ -1,6 +1,5 @@
 using APIServices.Interfaces;
 using Blazored.LocalStorage;
-using Marvin.Models;
 using Marvin.Models.Dtos;
 using Marvin.Models.InputModels;
 using Microsoft.AspNetCore.Authorization;

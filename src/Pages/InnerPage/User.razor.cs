@@ -14,7 +14,6 @@ using BelraNo.Client.ViewModels.Interfaces;
 using System.Linq;
 using System.Security.Claims;
 using Telerik.Blazor.Components;
-using Telerik.DataSource.Extensions;
 
 namespace BelraNo.Client.Pages.InnerPage
 {

@@ -1,9 +1,7 @@
-using LexoAlgorithm;
 using Marvin.Models.Dtos;
-using Marvin.Models.ViewModels;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using static Marvin.Models.Enums.QuizType;
+using static BelraNo.Client.Shared.Grid.QuizType;
 
 namespace BelraNo.Client.Shared.Grid
 {

@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
 using Marvin.Models.Dtos;
-using Marvin.Models.ViewModels;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

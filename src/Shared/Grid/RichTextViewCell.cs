@@ -1,5 +1,4 @@
 using Marvin.Models.Dtos;
-using Marvin.Models.ViewModels;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

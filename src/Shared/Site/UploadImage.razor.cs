@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.WebUtilities;
-using BelraNo.Client.ExtentionsMethodes;
 using BelraNo.Client.Shared.Layouts;
 using BelraNo.Client.ViewModels.Interfaces;
 using System;

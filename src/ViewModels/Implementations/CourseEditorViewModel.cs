@@ -1,7 +1,6 @@
 using APIServices.Implementations;
 using APIServices.Interfaces;
 using Marvin.Models.Constants;
-using Marvin.Models;
 using Marvin.Models.Dtos;
 using Marvin.Models.InputModels;
 using Microsoft.AspNetCore.Components;
@@ -15,7 +14,6 @@ using BelraNo.Client.ViewModels.Interfaces;
 using System.Net.Http;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
-using Telerik.DataSource.Extensions;
 using System.Text.Json.Serialization;
 using System.Text.Json;
 using Microsoft.Extensions.Primitives;
@@ -263,17 +261,7 @@ namespace BelraNo.Client.ViewModels.Implementations
         private static async Task SaveAs(IJSRuntime js, string filename, byte[] data)
         {
             const string mimeType = "application/octet-stream";
-            // On WebAssembly the bytes go to JavaScript through the unmarshalled call, which skips
-            // JSON encoding of the array. Other hosts use the normal async interop. Both names
-            // have to be JavaScript functions loaded on the page.
-            if (js is IJSUnmarshalledRuntime webAssemblyJs)
-            {
-                webAssemblyJs.InvokeUnmarshalled<string, string, byte[], bool>("BlazorDownloadFileFast", filename, mimeType, data);
-            }
-            else
-            {
-                await js.InvokeVoidAsync("BlazorDownloadFile", filename, mimeType, data);
-            }
+            await js.InvokeVoidAsync("BlazorDownloadFile", filename, mimeType, data);
         }
         /// <summary>
         /// async void: the caller can't await this, and an exception thrown here is not handed back

@@ -8,7 +8,6 @@ using BelraNo.Client.Extensions;
 using BelraNo.Client.Shared.Classes;
 using APIServices.Interfaces;
 using Blazored.LocalStorage;
-using Marvin.Models;
 using Marvin.Models.Constants;
 using Marvin.Models.Dtos;
 using Marvin.Models.InputModels;
@@ -382,7 +381,7 @@ namespace BelraNo.Client.ViewModels.Implementations
             // Indexing throws if the next id is missing from CourseContents.
             CourseNodeDto? nextNode = nextNodeId.HasValue ? CourseContents[nextNodeId.Value] : null;
             // Builds a linked-list tree of the course nodes. Only its root node is read here.
-            var tree = new CourseContentService(CourseContents, isLinkedList: true, true).rootNode;
+            var tree = new CourseContentService(CourseContents, true, true).rootNode;
 
             // A next node with no parent starts a new module. Instead of moving on, the learner
             // state model is asked for a level proposal. The end-of-module popup then handles the
@@ -801,7 +800,7 @@ namespace BelraNo.Client.ViewModels.Implementations
             
             // Replaces any previous service, so the visited list always reflects the latest server
             // data.
-            CourseService = new CourseContentService(CourseContents, isLinkedList: true, isReader: false);
+            CourseService = new CourseContentService(CourseContents, true, false);
             CourseService.Visited = visitedList.Distinct().ToList();
             return CourseService.Visited.Count;
         }

@@ -8,7 +8,6 @@ using BelraNo.Client.Pages.InnerPage;
 using Telerik.Blazor.Components;
 using APIServices.Implementations;
 using Microsoft.AspNetCore.Components;
-using Telerik.Blazor.Components.Common.Grid;
 using APIServices.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;
 

@@ -12,7 +12,6 @@ using BelraNo.Client.Pages.InnerPage;
 using BelraNo.Client.ViewModels.Interfaces;
 using Telerik.Blazor.Components;
 using Serilog;
-using Telerik.Blazor.Components.Common;
 
 namespace BelraNo.Client.ViewModels.Implementations;
 

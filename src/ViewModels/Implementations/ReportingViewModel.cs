@@ -1,10 +1,8 @@
 using Marvin.Models.Dtos;
-using APIServices;
 using System.Dynamic;
 using APIServices.Interfaces;
 using System.Security.Claims;
 using APIServices.Implementations;
-using Marvin.Models;
 using BelraNo.Client.ViewModels.Interfaces;
 using System.Text.Json;
 using System.Text.Json.Nodes;

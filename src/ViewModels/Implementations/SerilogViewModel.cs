@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using APIServices.Interfaces;
-using Marvin.Models;
 using Marvin.Models.Dtos;
 using BelraNo.Client.ViewModels.Interfaces;
 using System.Collections.ObjectModel;

@@ -1,6 +1,5 @@
 using APIServices.Interfaces;
 using Serilog;
-using Marvin.Models;
 using Marvin.Models.Dtos;
 using APIServices.Models;
 using Microsoft.AspNetCore.Components;

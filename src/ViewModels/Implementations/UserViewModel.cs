@@ -1,6 +1,5 @@
 using Marvin.Models.Constants;
 using Marvin.Models.Dtos;
-using Marvin.Models;
 using Microsoft.AspNetCore.Components.Authorization;
 using BelraNo.Client.ViewModels.Interfaces;
 using Telerik.Blazor.Components;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Claims;
 using System.Threading.Tasks;
-using APIServices;
 using APIServices.Implementations;
 using APIServices.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;

@@ -22,7 +22,7 @@ internal interface ICourseNodesEditViewModel
     /// <summary>
     /// The tuple carries the toast text and its theme colour.
     /// </summary>
-    EventCallback<(string, string)> _showNotificationToast { get; set; }
+    EventCallback<(string text, string themeColor)> _showNotificationToast { get; set; }
     EventCallback<int> _switchVariant { get; set; }
     EventCallback<int> _switchContent { get; set; }
     EventCallback<ContentDto> _addContent { get; set; }
@@ -61,7 +61,7 @@ internal interface ICourseNodesEditViewModel
             List<ContentDto> currentVariantContentList,
             ContentDto currentContent,
             EventCallback<CourseNodeDto> changeNode,
-            EventCallback<(string, string)> showNotificationToast,
+            EventCallback<(string text, string themeColor)> showNotificationToast,
             EventCallback<int> switchVariant,
             EventCallback<int> switchContent,
             EventCallback<ContentDto> addContent,
@@ -78,7 +78,7 @@ internal interface ICourseNodesEditViewModel
             List<ContentDto> currentVariantContentList,
             ContentDto currentContent,
             EventCallback<CourseNodeDto> changeNode,
-            EventCallback<(string, string)> showNotificationToast,
+            EventCallback<(string text, string themeColor)> showNotificationToast,
             EventCallback<int> switchVariant,
             EventCallback<int> switchContent,
             EventCallback<ContentDto> addContent,

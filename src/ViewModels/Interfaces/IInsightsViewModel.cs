@@ -1,4 +1,3 @@
-using APIServices;
 using Marvin.Models.Dtos;
 using BelraNo.Client.ViewModels.Implementations;
 using System;

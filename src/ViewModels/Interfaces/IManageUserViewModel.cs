@@ -1,11 +1,9 @@
 using APIServices.Interfaces;
 using APIServices.Models;
-using Marvin.Cache.Interfaces;
 using Marvin.Models.Constants;
 using Marvin.Models.Dtos;
 using Marvin.Models.InputModels;
 using Telerik.Blazor.Components;
-using Marvin.IdentityServer.Extended.Managers.Interfaces;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.Localization;

@@ -1,17 +1,13 @@
 using APIServices.Models;
-using APIServices.Models.CourseNodes;
 using Marvin.Models.Dtos;
 using Marvin.Models.InputModels;
 using Telerik.Blazor.Components;
-using Marvin.AI.Textual.Clients.Images.Interfaces;
-using Marvin.Cache.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
-using BelraNo.Client.ViewModels.Interfaces.Base;
 using BelraNo.Client.Shared.Classes;
 using System;
 using System.Collections.Generic;
@@ -96,7 +92,7 @@ namespace BelraNo.Client.ViewModels.Interfaces
             string courseId,
             Action<int> navigateToNode,
             EventCallback onToggleNavNodesMenuButton,
-            EventCallback<(string Text, string Theme)> showNotificationToast,
+            EventCallback<(string message, string type)> showNotificationToast,
             EventCallback<Dictionary<int, CourseNodeDto>> courseContentsChanged
         );
         /// <summary>
@@ -109,7 +105,7 @@ namespace BelraNo.Client.ViewModels.Interfaces
             string courseId,
             Action<int> navigateToNode,
             EventCallback onToggleNavNodesMenuButton,
-            EventCallback<(string Text, string Theme)> showNotificationToast,
+            EventCallback<(string message, string type)> showNotificationToast,
             EventCallback<Dictionary<int, CourseNodeDto>> courseContentsChanged
         );
     }

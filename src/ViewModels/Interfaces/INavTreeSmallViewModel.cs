@@ -1,10 +1,7 @@
 using APIServices.Models;
-using APIServices.Models.CourseNodes;
-using Marvin.Cache.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
-using BelraNo.Client.ViewModels.Interfaces.Base;
 using System;
 using System.Collections.Generic;
 using Marvin.Models.Dtos;

@@ -1,12 +1,8 @@
 using Marvin.Models.Dtos;
 using Serilog;
-using Marvin.AI.Textual.Clients.Images.Interfaces;
 using APIServices.Interfaces;
-using Marvin.Cache.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Marvin.IdentityServer.Extended.Managers.Interfaces;
 using Microsoft.AspNetCore.Components.Web;
-using APIServices;
 using System.Collections.Generic;
 using System.Net.Http.Json;
 using System.Threading.Tasks;

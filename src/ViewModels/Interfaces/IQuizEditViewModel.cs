@@ -1,11 +1,7 @@
 using Marvin.Models.Dtos;
-using Marvin.AI.Textual.Clients.Images.Interfaces;
 using APIServices.Interfaces;
-using Marvin.Cache.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Marvin.IdentityServer.Extended.Managers.Interfaces;
 using Microsoft.AspNetCore.Components;
-using APIServices;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
 using Telerik.Blazor.Components;

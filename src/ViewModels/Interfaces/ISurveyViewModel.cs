@@ -1,5 +1,4 @@
 using APIServices.Models;
-using APIServices.Settings;
 using Marvin.Models.Dtos;
 using Marvin.Models.InputModels;
 using System.Collections.Generic;

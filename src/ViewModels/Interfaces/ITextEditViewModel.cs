@@ -1,14 +1,10 @@
 using APIServices.Models;
 using Marvin.Models.Dtos;
-using Marvin.AI.Textual.Clients.Images.Interfaces;
 using APIServices.Interfaces;
-using Marvin.Cache.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Marvin.IdentityServer.Extended.Managers.Interfaces;
 using Marvin.Models.Constants;
 using Marvin.Models.InputModels;
 using Microsoft.AspNetCore.Components;
-using APIServices;
 using System.Collections.Generic;
 using System.Net.Http.Json;
 using System.Threading.Tasks;

@@ -858,7 +858,7 @@ public class CourseNodes : ComponentBase
         CourseNodesVM.CurrentDifficultyLevel = CourseNodesVM.ProposedDifficultyLevel;
         if (CourseNodesVM.SelectedItemNode.Next is not null)
         {
-            CourseNodesVM.NavigateToNode((int) CourseNodesVM.SelectedItemNode.Next);
+            CourseNodesVM.NavigateToNode(CourseNodesVM.SelectedItemNode.Next.Value);
         }
     }
 
@@ -905,7 +905,7 @@ public class CourseNodes : ComponentBase
         // is one. On the last node the popup only hides and navigation stays put.
         if (CourseNodesVM.SelectedItemNode.Next is not null)
         {
-            CourseNodesVM.NavigateToNode((int) CourseNodesVM.SelectedItemNode.Next);
+            CourseNodesVM.NavigateToNode(CourseNodesVM.SelectedItemNode.Next.Value);
         }
     }
 

@@ -115,7 +115,6 @@ using System.Security.Claims;
 #nullable disable
 #nullable restore
 #line 16 "/app/Client/_Imports.razor"
-using BelraNo.Client.Infrastructure.Auth;
 
 #line default
 #line hidden
@@ -136,21 +135,18 @@ using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 #nullable disable
 #nullable restore
 #line 22 "/app/Client/_Imports.razor"
-using BelraNo.Client.Infrastructure.Auth.AuthenticationServices;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 23 "/app/Client/_Imports.razor"
-using BelraNo.Client.Infrastructure.Auth.Profile;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 24 "/app/Client/_Imports.razor"
-using BelraNo.Client.Infrastructure.Auth.TokenHandler;
 
 #line default
 #line hidden
@@ -182,7 +178,6 @@ using System.ComponentModel.DataAnnotations;
 #nullable disable
 #nullable restore
 #line 29 "/app/Client/_Imports.razor"
-using BelraNo.Client.Infrastructure.Theme;
 
 #line default
 #line hidden
@@ -216,14 +211,12 @@ using System.IO.Compression;
 #nullable disable
 #nullable restore
 #line 34 "/app/Client/_Imports.razor"
-using BelraNo.Client.Interops;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 35 "/app/Client/_Imports.razor"
-using Serilog;
 
 #line default
 #line hidden
@@ -251,21 +244,18 @@ using Cropper.Blazor.Models;
 #nullable disable
 #nullable restore
 #line 39 "/app/Client/_Imports.razor"
-using BelraNo.Client.Services.Permissions;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 40 "/app/Client/_Imports.razor"
-using BelraNo.Client.Data;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 41 "/app/Client/_Imports.razor"
-using BelraNo.Client.Infrastructure.Models;
 
 #line default
 #line hidden
@@ -279,28 +269,24 @@ using Microsoft.Extensions.Localization;
 #nullable disable
 #nullable restore
 #line 43 "/app/Client/_Imports.razor"
-using BelraNo.Client.Infrastructure.Cache;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 45 "/app/Client/_Imports.razor"
-using BelraNo.Client.Infrastructure.Globalization;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 46 "/app/Client/_Imports.razor"
-using BelraNo.Client.Infrastructure.LocalStorage;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 47 "/app/Client/_Imports.razor"
-using Marvin.Models;
 
 #line default
 #line hidden

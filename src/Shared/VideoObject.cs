@@ -1,0 +1,6 @@
+namespace BelraNo.Client.Shared;
+
+public class VideoObject
+{
+    public string video { get; set; }
+}
