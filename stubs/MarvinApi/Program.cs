@@ -1,10 +1,12 @@
 // Stand-in for the product's backend API and the Azure AD B2C sign-in (see README).
 using MarvinApi.Auth;
 using MarvinApi.Data;
+using MarvinApi.Endpoints;
 using Microsoft.AspNetCore.Authentication;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Services.AddSingleton<Store>();
+builder.Services.AddSingleton<ILoggerProvider, StoreLoggerProvider>();
 builder.Services.AddCors(o => o.AddDefaultPolicy(p => p.WithOrigins("http://localhost:5080").AllowAnyHeader().AllowAnyMethod()));
 builder.Services.AddAuthentication(BearerHandler.SchemeName)
     .AddScheme<AuthenticationSchemeOptions, BearerHandler>(BearerHandler.SchemeName, null);
@@ -16,10 +18,8 @@ app.UseAuthentication();
 app.UseAuthorization();
 
 app.MapSignIn();
-// The signed-in user's own record; the user id comes from the bearer token's extension_MarvinUserId claim.
-app.MapGet("/api/users/me", (System.Security.Claims.ClaimsPrincipal user, Store store) =>
-    store.Users.FirstOrDefault(u => u.Id.ToString() == user.FindFirst("extension_MarvinUserId")?.Value))
-    .RequireAuthorization();
+app.MapPeople();
+app.MapCourses();
 
 app.Run();
 
