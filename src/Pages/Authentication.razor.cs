@@ -90,8 +90,9 @@ namespace BelraNo.Client.Pages
         /// Wired to OnLogInSucceeded above. Any return URL kept by the authentication flow is
         /// overridden, and the user always lands on /user.
         /// </summary>
-        public void OnLogInSucceeded()
+        public void OnLogInSucceeded(RemoteAuthenticationState state)
         {
+            state.ReturnUrl = "/user";
             Navigation.NavigateTo("/user");
         }
     }
