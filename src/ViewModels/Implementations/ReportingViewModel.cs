@@ -34,7 +34,7 @@ namespace BelraNo.Client.ViewModels.Implementations
         public int PageCount { get; set; }
 
         public List<object> ViewData { get; set; }
-        public List<object> Data { get; set; }
+        public List<object> Data { get; set; } = new();
 
         public List<GroupDropDownDto> Groups { get; set; }
         public List<CourseDropDownDto> Courses { get; set; }
@@ -54,7 +54,7 @@ namespace BelraNo.Client.ViewModels.Implementations
             Groups = await _groupApi.GetGroupForTeacher((await _userInfoCache.GetUserInfo()).UserID);
         }
 
-        public List<UserQuizEngagementResult> UserQuizEngagementResults { get; set; }
+        public List<UserQuizEngagementResult> UserQuizEngagementResults { get; set; } = new();
         /// <summary>
         /// Flattens each result into a row whose columns grow with the block count: two blocks give
         /// Number, StudentName, Quiz1, Engagement1, Quiz2 and Engagement2, numbered from 1.
