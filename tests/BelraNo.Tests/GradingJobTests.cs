@@ -1,4 +1,5 @@
 using BelraNo.Client.Pages.InnerPage;
+using BelraNo.Client.ViewModels.Interfaces;
 using Bunit;
 using Bunit.TestDoubles;
 using System.Net.Http.Json;
@@ -38,7 +39,7 @@ public class GradingJobTests(Backend backend) : IClassFixture<Backend>
         Assert.Contains($"Class {d.Tag}", review.Markup);
         Grade(review, "Good", "80");
         review.WaitForAssertion(() => Assert.EndsWith("/grader/true", ctx.Services.GetRequiredService<BunitNavigationManager>().Uri));
-        Assert.Contains("Grade and feedback successfully updated.", review.Markup);
+        review.WaitForAssertion(() => Assert.Contains("Grade and feedback successfully updated.", review.Markup));
         var stored = backend.Store.QuestionAnswers.Single(a => a.Id == d.Answers[0]);
         Assert.Equal((80, "Good"), (stored.Grade, stored.Feedback));
 
@@ -58,16 +59,21 @@ public class GradingJobTests(Backend backend) : IClassFixture<Backend>
         list.WaitForAssertion(() => Assert.Contains("to review.", list.Markup), TimeSpan.FromSeconds(10));
         string Buttons() => string.Join(",", list.FindAll("button.btn-lg").Select(b => b.TextContent));
         Assert.Equal("Next,Go one by one", Buttons());
-        for (int i = 0; i < 3; i++) list.FindAll("button").First(b => b.TextContent == "Next").Click();
-        Assert.Equal("Previous,Go one by one", Buttons());
-        list.FindAll("button").Last().Click();
-        Assert.EndsWith($"/graderreview/{d.Answers[0]}/{d.Course}/{d.Group}/false", nav.Uri);
+        var vm = ctx.Services.GetRequiredService<IGraderViewModel>();
+        for (int i = 1; i <= 3; i++)
+        {
+            list.FindAll("button").First(b => b.TextContent == "Next").Click();
+            list.WaitForAssertion(() => Assert.Equal(i, vm.Index));
+        }
+        list.WaitForAssertion(() => Assert.Equal("Previous,Go one by one", Buttons()));
+        list.FindAll("button").First(b => b.TextContent == "Go one by one").Click();
+        list.WaitForAssertion(() => Assert.EndsWith($"/graderreview/{d.Answers[0]}/{d.Course}/{d.Group}/false", nav.Uri));
 
         // A grade over 100 is refused by the server; step mode still moves on, reloading the page for the next answer.
         var review = Review(ctx, d, d.Answers[0], "false");
         Grade(review, "Too high", "150");
         review.WaitForAssertion(() => Assert.EndsWith($"/graderreview/{d.Answers[1]}/{d.Course}/{d.Group}/false", nav.Uri));
-        Assert.Contains("Model is invalid.", review.Markup);
+        review.WaitForAssertion(() => Assert.Contains("Model is invalid.", review.Markup));
         Assert.Null(backend.Store.QuestionAnswers.Single(a => a.Id == d.Answers[0]).Grade);
         Assert.True(nav.History.First().Options.ForceLoad);
 
@@ -111,7 +117,7 @@ public class GradingJobTests(Backend backend) : IClassFixture<Backend>
         string Rows() => string.Join(";", page.FindAll("tbody tr").Select(r => string.Join("|", r.QuerySelectorAll("td").Select(c => c.TextContent.Trim()))));
         Assert.Equal($"1|Stu {d.Tag}|1|5;2|Sue {d.Tag}|0|2", Rows());
         page.Find("svg").Click(); // Hide engagement assesment
-        Assert.Equal($"1|Stu {d.Tag}|1;2|Sue {d.Tag}|0", Rows());
+        page.WaitForAssertion(() => Assert.Equal($"1|Stu {d.Tag}|1;2|Sue {d.Tag}|0", Rows()));
         Assert.Contains("Your grades", ctx.Render<GraderPopup>().Markup);
     }
 }
