@@ -45,6 +45,18 @@ public static class CourseEnrollmentEndpoints
             lock (store) return store.Enrollments.RemoveAll(e => e.UserId == userId && e.CourseId == courseId && e.GroupId == groupId) > 0 ? Results.Ok() : Results.NotFound();
         });
 
+        // The enrolment's window (end empty = perpetual). The product's backend sets it outside this client, which only reads it.
+        api.MapPut("users/{userId:int}/courses/{courseId:int}/window", (int userId, int courseId, DateTime start, DateTime? end, Store store) =>
+        {
+            lock (store)
+            {
+                if (Find(store, userId, courseId, null) is not { } e) return Results.NotFound();
+                e.EnrollStart = start.ToUniversalTime();
+                e.EnrollEnd = end?.ToUniversalTime();
+                return Results.Ok(ToDto(store, e));
+            }
+        });
+
         // Open for whoever may edit the course, and for an enrolled learner between the enrolment's start and end.
         api.MapGet("users/{userId:int}/courses/{courseId:int}/access", (int userId, int courseId, [FromQuery(Name = "groupId")] string group, Store store) =>
         {
