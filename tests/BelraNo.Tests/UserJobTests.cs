@@ -28,12 +28,11 @@ public class UserJobTests(Backend backend) : IClassFixture<Backend>
 
     private static async Task Add(IRenderedComponent<ManageUsers> page, string email, string role)
     {
-        await page.FindAll("#addUser input")[0].ChangeAsync(new() { Value = email });
-        await page.FindAll("#addUser select").Last().ChangeAsync(new() { Value = role });
-        await page.Find("#addUser").Closest("form").SubmitAsync();
+        page.Change("#addUser input", email);
+        page.Change("#addUser select:not(.shadow-none)", role); // the Access select; a Supervisor also gets an organization select
+        await page.InvokeAsync(() => page.Find("#addUser").Closest("form").SubmitAsync());
     }
 
-    private static void Confirm(IRenderedComponent<ManageUsers> page) => page.WaitForElement(".k-window .btn-danger").Click();
 
     [Fact]
     public async Task Sysadmin_adds_a_user_who_shows_in_the_grid()
@@ -81,7 +80,7 @@ public class UserJobTests(Backend backend) : IClassFixture<Backend>
         page.Command("sup-edit@test", "Save");
         page.Toast("Error: Cannot modify yourself");
         page.Command("stu-edit@test", "Edit");
-        await page.WaitForElements("tr.table-active select")[1].ChangeAsync(new() { Value = "Teacher" }); // after the organization picker
+        page.Change("tr.table-active select", "Teacher", 1); // after the organization picker
         page.Command("stu-edit@test", "Save");
         page.Toast("User successfully updated");
 
@@ -100,11 +99,11 @@ public class UserJobTests(Backend backend) : IClassFixture<Backend>
 
         page.Command("gone@test", "Delete");
         page.WaitForAssertion(() => Assert.Contains("Are you sure you want to delete user: gone?", page.Find(".k-window").TextContent));
-        Confirm(page);
+        page.Click(".k-window button", "Confirm");
         page.Toast("The user has been deleted.");
         page.WaitForAssertion(() => Assert.Empty(page.FindAll(".k-window")));
         page.Command("kept@test", "Delete");
-        Confirm(page);
+        page.Click(".k-window button", "Confirm");
         page.Toast("Cannot delete user because of dependent data.");
 
         Assert.DoesNotContain(backend.Store.Users, u => u.Id == gone.UserID);
@@ -119,7 +118,7 @@ public class UserJobTests(Backend backend) : IClassFixture<Backend>
         page.Click("button", "Import");
         page.WaitForAssertion(() => Assert.True(page.FindAll(".k-window button").First(b => b.TextContent.Contains("Import")).HasAttribute("disabled")));
 
-        await page.FindAll(".k-window select").Last().ChangeAsync(new() { Value = "Author" });
+        page.Change(".k-window select:not(.shadow-none)", "Author");
         page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("imp1@test\n\nimp2@test\n", "users.txt"));
         page.WaitForAssertion(() => Assert.Contains("imp2@test", page.Find(".k-window tbody").TextContent));
         page.Click(".k-window button", "Import");
@@ -146,7 +145,7 @@ public class UserJobTests(Backend backend) : IClassFixture<Backend>
 
         page.WaitForAssertion(() => Assert.True(page.FindAll("button").Single(b => b.TextContent.Contains("User In Group")).HasAttribute("disabled")));
         page.Click("button", "Add New User");
-        await page.WaitForElement("tr.table-active select").ChangeAsync(new() { Value = "0" }); // member@test, the only enrolled user
+        page.Change("tr.table-active select", "0"); // member@test, the only enrolled user
         page.Click("tr.table-active button", "Save");
         page.WaitForAssertion(() => Assert.DoesNotContain("Add New User", page.Markup)); // reloaded, rows collapsed
         Assert.Contains(backend.Store.Enrollments, e => e.UserId == member.UserID && e.GroupId == null);

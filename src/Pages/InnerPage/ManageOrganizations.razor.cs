@@ -233,10 +233,9 @@ public class ManageOrganizations : ComponentBase
             }
             parentBuilder.OpenElement(69, "p");
             parentBuilder.AddAttribute(70, "class", "mb-0");
-            // The parent name is looked up in the currently loaded list. If the parent id is not
-            // in that list, FirstOrDefault gives null and reading .Name throws while the row
-            // renders.
-            parentBuilder.AddContent(71, ManageOrgVM.Organizations.FirstOrDefault(o => o.OrganizationId == org.OrganizationParentId).Name);
+            // The parent name is looked up in the currently loaded list; a parent outside it (a
+            // Supervisor's own organization's parent) shows no name.
+            parentBuilder.AddContent(71, ManageOrgVM.Organizations.FirstOrDefault(o => o.OrganizationId == org.OrganizationParentId)?.Name);
             parentBuilder.CloseElement();
         }));
         builder.AddAttribute(72, "EditorTemplate", (RenderFragment<object>)(context => editorBuilder =>
