@@ -62,9 +62,10 @@ public class UserEngagementSurveyDto
     public int Max { get; set; }
 }
 
+// A new one starts a visit now (the reader measures the stay from it).
 public class UserNodeVisitDto
 {
-    public DateTime VisitTime { get; set; }
+    public DateTime VisitTime { get; set; } = DateTime.UtcNow;
     public DateTime LeaveTime { get; set; }
 }
 

@@ -191,8 +191,7 @@ public class CourseNodes : ComponentBase
         builder.AddComponentParameter(19, "navigateToNode", new Action<int>(CourseNodesVM.NavigateToNode));
         builder.AddComponentParameter(20, "CourseContents", CourseNodesVM.CourseContents);
         builder.AddComponentParameter(21, "CurrentNodeId", CourseNodesVM.CurrentNodeId);
-        // This passes the literal text "CourseNodesVM.Error", not the error value.
-        builder.AddComponentParameter(22, "Error", "CourseNodesVM.Error");
+        builder.AddComponentParameter(22, "Error", CourseNodesVM.Error);
         builder.AddComponentParameter(23, "Visited", CourseNodesVM.CourseService.Visited);
         builder.AddComponentParameter(24, "OnToggleNavNodesMenuButton", EventCallback.Factory.Create(this, ToggleNavLeftMenuButton));
         builder.CloseComponent();
