@@ -14,8 +14,9 @@ public class CourseNodeApi(HttpClient http) : ICourseNodeApi
     public Task<Dictionary<int, CourseNodeDto>> GetAllCourseNodes(int courseId) =>
         http.GetAsync($"courses/{courseId}/nodes").Json<Dictionary<int, CourseNodeDto>>();
 
-    public Task<CourseNodeDto> GetCourseNode(int courseId, int nodeId) =>
-        http.GetAsync($"courses/{courseId}/nodes/{nodeId}").Json<CourseNodeDto>();
+    /// <summary>An unknown node gives an empty node: the callers read its Title whatever the id.</summary>
+    public async Task<CourseNodeDto> GetCourseNode(int courseId, int nodeId) =>
+        await http.GetAsync($"courses/{courseId}/nodes/{nodeId}").JsonOrDefault<CourseNodeDto>() ?? new CourseNodeDto();
 
     public Task<CourseNodeDto> AddCourseNode(int courseId, CourseNodeInputModel model) =>
         http.PostAsJsonAsync($"courses/{courseId}/nodes", model).Json<CourseNodeDto>();

@@ -980,9 +980,9 @@ namespace BelraNo.Client.ViewModels.Implementations
                 return;
             }
             _isLoading = true;
-            // After a load error, the node is neither parsed nor selected, and the engagement
-            // countdown does not change.
-            if (_error == null)
+            // After a load error, when the load went on to the survey, or for a node the course
+            // does not hold, the node is neither selected nor counted by the engagement countdown.
+            if (_error == null && CourseService != null && CourseContents.ContainsKey(int.Parse(nodeId)))
             {
                 _currentNodeId = int.Parse(nodeId);
                 _selectedItemNode = CourseService.CourseNodeStack.Find(_currentNodeId);

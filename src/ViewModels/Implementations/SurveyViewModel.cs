@@ -137,9 +137,9 @@ namespace BelraNo.Client.ViewModels.Implementations
                 .Where(x => x.Value.Parent == _rootNodeId)
                 .Select(y => y.Value)
                 .ToList();
-                // Every child of the root has the root as its parent, so this yields the root id;
-                // First throws if the root has no published children.
-                _nodeId = _rootNodes.First().Parent;
+                // The first chapter (the reader does not show the root); First throws if the root has
+                // no published children.
+                _nodeId = _rootNodes.First().CourseNodeId;
             }
 
             // A missing group id stays null and is written into the course link as an empty

@@ -69,7 +69,10 @@ public static class CourseEnrollmentEndpoints
 
         api.MapGet("users/{userId:int}/courses/{courseId:int}/last-visited-node", (int userId, int courseId, Store store) =>
         {
-            lock (store) return store.NodeVisits.LastOrDefault(v => v.UserId == userId && v.CourseId == courseId && v.NodeId > 0) is { } v ? Results.Ok(v.NodeId) : Results.NoContent();
+            // Not the course root: its visit only marks the start of a sitting, and the reader shows the root's descendants.
+            lock (store)
+                return store.NodeVisits.LastOrDefault(v => v.UserId == userId && v.CourseId == courseId && store.Nodes.Exists(n => n.CourseNodeId == v.NodeId && n.Parent != null)) is { } v
+                    ? Results.Ok(v.NodeId) : Results.NoContent();
         });
 
         api.MapPost("node-visits", (UserNodeVisitInputModel model, Store store) =>
