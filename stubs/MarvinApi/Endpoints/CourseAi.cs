@@ -100,7 +100,8 @@ public static class CourseAiEndpoints
             {
                 var current = input.PreviousLearningVector?.DifficultyLevel ?? DifficultyLevel.Intermediate;
                 var node = store.Nodes.Find(n => n.CourseNodeId == input.Module?.CurrentNodeId);
-                while (node?.Parent != null) node = store.Nodes.Find(n => n.CourseNodeId == node.Parent);
+                // The module: the child of the root that holds the node.
+                while (node?.Parent != null && store.Nodes.Find(n => n.CourseNodeId == node.Parent)?.Parent != null) node = store.Nodes.Find(n => n.CourseNodeId == node.Parent);
                 var module = node == null ? new HashSet<int>() : CourseStatisticEndpoints.Subtree(store, node.CourseNodeId);
                 var answers = store.QuizAnswers.Where(a => a.UserId == input.Common?.UserId && store.Contents.Exists(c => c.ContentId == a.ContentId && module.Contains(c.NodeId)))
                     .GroupBy(a => a.QuizId).Select(g => g.Last().CorrectAnswer).ToList();
