@@ -264,7 +264,6 @@ namespace BelraNo.Client.Pages.InnerPage
             builder.CloseElement();
             builder.CloseElement();
             builder.CloseElement();
-            builder.CloseElement();
         }
 
         private void RenderNotifications(RenderTreeBuilder builder)

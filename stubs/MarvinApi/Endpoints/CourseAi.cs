@@ -147,5 +147,5 @@ public static class CourseAiEndpoints
     }
 
     private static string PlainText(string html) =>
-        string.IsNullOrEmpty(html) ? "" : WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(html, @"<(br|/p|/div|/li|/h\d)[^>]*>", ". "), "<[^>]+>", " "));
+        string.IsNullOrEmpty(html) ? "" : WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(html, @"<(br|/p|/div|/li|/h\d)[^>]*>", "\n"), "<[^>]+>", " "));
 }
