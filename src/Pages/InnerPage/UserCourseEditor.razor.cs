@@ -255,13 +255,12 @@ namespace BelraNo.Client.Pages.InnerPage
             builder.AddAttribute(103, "class", "btn btn-sm btn-danger");
             // This only records the course and opens the confirmation window. Nothing is removed
             // until ConfirmDelete runs.
-            builder.AddAttribute(104, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, (MouseEventArgs _) => { CourseEditorVM.DeleteCourseModal(course); }));
+            builder.AddAttribute(104, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, (MouseEventArgs _) => CourseEditorVM.DeleteCourseModal(course)));
             builder.AddMarkupContent(105, "<i class=\"fas fa-trash-alt\"></i>");
             builder.AddContent(106, Localizer["Delete"].Value);
             builder.CloseElement();
             builder.CloseElement();
 
-            builder.CloseElement();
             builder.CloseElement();
             builder.CloseElement();
             builder.CloseElement();

@@ -139,7 +139,7 @@ namespace BelraNo.Client.ViewModels.Implementations
         private CourseInputModel GetCourseInputModel()
         {
             TimeSpan parsedTimeSpan;
-            TimeSpan.TryParseExact(data.ExpectedDuration.ToString(), "hh\\:mm", CultureInfo.InvariantCulture, out parsedTimeSpan);
+            TimeSpan.TryParseExact(data.ExpectedDuration.ToString("HH:mm"), "hh\\:mm", CultureInfo.InvariantCulture, out parsedTimeSpan);
             CourseInputModel courseInput = new CourseInputModel()
             {
                 Name = data.Name,
@@ -253,7 +253,7 @@ namespace BelraNo.Client.ViewModels.Implementations
                         var nodeContents = JsonConvert.DeserializeObject<List<CourseNodeDto>>(newCourseJson);
                         foreach (var item in nodeContents) {
                     
-                                var links = Regex.Matches(item.ContentDtos[0].ContentString, @"<img src=""(.*?)"".*?>")
+                                var links = Regex.Matches(item.ContentDtos.FirstOrDefault()?.ContentString ?? "", @"<img src=""(.*?)"".*?>")
                                 .Cast<Match>().Select(match => match.Groups[1].Value).ToList();
                             foreach (string imageLink in links) {
                                 var aid = new HttpClient();

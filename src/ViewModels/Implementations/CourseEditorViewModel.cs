@@ -263,11 +263,7 @@ namespace BelraNo.Client.ViewModels.Implementations
             const string mimeType = "application/octet-stream";
             await js.InvokeVoidAsync("BlazorDownloadFile", filename, mimeType, data);
         }
-        /// <summary>
-        /// async void: the caller can't await this, and an exception thrown here is not handed back
-        /// to the caller.
-        /// </summary>
-        public async void DeleteCourseModal(CourseDto course)
+        public async Task DeleteCourseModal(CourseDto course)
         {
 
             UserInfoDto userInfo = await _userInfoCache.GetUserInfo();

@@ -25,7 +25,7 @@ interface ICourseEditorViewModel
     Task goToCourse(int courseId);
     Task LoadFile(InputFileChangeEventArgs eventArgs);
     Task editCourse(CourseDto course);
-    void DeleteCourseModal(CourseDto course);
+    Task DeleteCourseModal(CourseDto course);
     /// <summary>
     /// The callback is passed in so the export can redraw the page while it runs.
     /// </summary>
