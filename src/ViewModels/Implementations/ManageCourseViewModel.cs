@@ -270,6 +270,7 @@ public class ManageCourseViewModel : ObservableObject, IManageCourseViewModel
             PublishStatus = PublishStatusValues.Draft,
             ContentVariant = _currentVariant,
             LastUpdateAuthorId = userId,
+            ContentString = "",
         };
 
         //switch contenttype

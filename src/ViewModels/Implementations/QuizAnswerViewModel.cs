@@ -27,7 +27,7 @@ public class QuizAnswerViewModel : ObservableObject, IQuizAnswerViewModel
     public int CourseId { get; set; }
     public int ContentId { get; set; }
     public QuizDto ContentQuiz { get; set; }
-    public List<QuizOptionDto> QuizOptions { get; set; }
+    public List<QuizOptionDto> QuizOptions { get; set; } = new();
 
     public async Task AnswerQuiz()
     {

@@ -10,6 +10,8 @@ public partial class Store
 {
     public List<StoredCourse> Courses { get; set; } = new();
     public List<StoredNode> Nodes { get; set; } = new();
+    /// <summary>The last node id handed out; like a database identity, ids of deleted nodes are not used again.</summary>
+    public int LastNodeId { get; set; }
     /// <summary>Contents of nodes; ContentDto.Quiz / TextQuestion hold the quiz (with options) and the open question.</summary>
     public List<StoredContent> Contents { get; set; } = new();
     public List<StoredComment> Comments { get; set; } = new();

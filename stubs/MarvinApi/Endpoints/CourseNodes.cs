@@ -39,7 +39,7 @@ public static class CourseNodeEndpoints
                 var now = DateTime.UtcNow;
                 var node = new StoredNode
                 {
-                    CourseNodeId = CourseData.NextId(store.Nodes, n => n.CourseNodeId), CourseId = courseId, Title = model.Title, Parent = model.Parent,
+                    CourseNodeId = ++store.LastNodeId, CourseId = courseId, Title = model.Title, Parent = model.Parent,
                     Finished = model.Finished, GrowingVariantOrder = model.GrowingVariantOrder, Children = new(), CreateTime = now, LastUpdateTime = now
                 };
                 store.Nodes.Add(node);
@@ -166,7 +166,7 @@ public static class CourseNodeEndpoints
                     if (made.ContainsKey(source.CourseNodeId)) return null;
                     var node = made[source.CourseNodeId] = new StoredNode
                     {
-                        CourseNodeId = CourseData.NextId(store.Nodes, n => n.CourseNodeId), CourseId = courseId, Title = source.Title,
+                        CourseNodeId = ++store.LastNodeId, CourseId = courseId, Title = source.Title,
                         Parent = parent?.CourseNodeId, Finished = source.Finished, GrowingVariantOrder = source.GrowingVariantOrder,
                         Children = new(), CreateTime = now, LastUpdateTime = now
                     };
