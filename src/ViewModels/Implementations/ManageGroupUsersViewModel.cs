@@ -361,10 +361,9 @@ namespace BelraNo.Client.ViewModels.Implementations
         {
             UserGroupDto userGroupToEdit = (UserGroupDto)args.Item;
 
-            // Looks up the role in groupRoles, which holds whatever list was fetched last in the
-            // role loop, not necessarily the roles of this group's type. Find returns null if no
+            // Looks up the role among the roles of this group's type. Find returns null if no
             // role matches, and the next statement then throws.
-            userGroupToEdit.GroupRole = groupRoles.Find(x => x.GroupRoleId == CurrentGroupRoleId)!;
+            userGroupToEdit.GroupRole = GroupRolesPerGroup[userGroupToEdit.Group.GroupId].Find(x => x.GroupRoleId == CurrentGroupRoleId)!;
 
             UserGroupInputModel userGroupModel = new UserGroupInputModel()
             {

@@ -1,0 +1,114 @@
+using System.Net.Http.Json;
+using APIServices.Models;
+using BelraNo.Client.Pages.InnerPage;
+using Bunit;
+using Marvin.Models.Constants;
+using Marvin.Models.Dtos;
+using Marvin.Models.InputModels;
+using Microsoft.AspNetCore.Components;
+
+namespace BelraNo.Tests;
+
+/// <summary>Issue 11: groups made, edited and deleted; their courses and members, and the enrollments that follow.</summary>
+public class GroupJobTests(Backend backend) : IClassFixture<Backend>
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+    private HttpClient Admin => backend.ClientFor(1);
+
+    private async Task<int> NewUser(string name, UserRole role)
+    {
+        var u = await (await Admin.PostAsJsonAsync("users", new RegisterParameters { Email = name + "@localhost", DisplayName = name, UserRole = role, AccessOpen = true })).Content.ReadFromJsonAsync<UserInfoDto>();
+        await Admin.PostAsJsonAsync($"organizations/1/users/{u.UserID}", new OrganizationUserInputModel { UserId = u.UserID, OrganizationId = 1 });
+        return u.UserID;
+    }
+
+    private static void Click(IRenderedComponent<ManageGroupUsers> cut, string text, string scope = "") =>
+        cut.FindAll(scope + " button").First(b => b.TextContent.Trim() == text).Click();
+
+    [Fact]
+    public async Task Supervisor_creates_edits_and_deletes_groups_on_groups_manage()
+    {
+        var sid = await NewUser("sid", UserRole.Supervisor);
+        await using var ctx = new ClientContext(backend, sid);
+        var page = ctx.Render<ManageGroupUsers>();
+        page.WaitForAssertion(() => Assert.Contains("Add a new group", page.Markup), Wait);
+        void Add(string name, string type)
+        {
+            page.WaitForAssertion(() => Click(page, "Add a new group"), Wait);
+            page.Find("tr.table-active td:nth-child(2) input").Change(name);
+            if (type != null) page.Find("tr.table-active td:nth-child(4) select").Change(type);
+            Click(page, "Save", "tr.table-active");
+        }
+        Add("Club", null);
+        page.WaitForAssertion(() => Assert.Contains("Group needs a group type", page.Markup));
+        Add("Club", "0");
+        page.WaitForAssertion(() => Assert.Contains("Group successfully created", page.Markup));
+        var club = backend.Store.Groups.Single(g => g.Name == "Club" && !g.IsDeleted);
+        Assert.Equal(1, club.GroupTypeId);
+        await Admin.PostAsJsonAsync("groups", new GroupInputModel { Name = "Team", OrganizationId = 1, GroupTypeId = 2, GroupParentId = club.Id, CreatorId = sid });
+        page = ctx.Render<ManageGroupUsers>();
+        page.WaitForAssertion(() => Assert.Contains("Team", page.Find("tbody").TextContent), Wait);
+        // A group with a live subgroup stays; the subgroup itself goes.
+        foreach (var (name, message) in new[] { ("Club", "Cannot delete a group which has subgroups"), ("Team", "Group successfully deleted") })
+        {
+            page.FindAll("tbody tr").First(r => r.TextContent.Contains(name)).QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Delete").Click();
+            Click(page, "Confirm");
+            page.WaitForAssertion(() => Assert.Contains(message, page.Markup));
+        }
+        Assert.False(club.IsDeleted);
+        Assert.True(backend.Store.Groups.Single(g => g.Name == "Team").IsDeleted);
+    }
+
+    [Fact]
+    public async Task Teacher_gives_a_group_its_courses_and_members_who_are_enrolled_and_withdrawn()
+    {
+        var (tina, stu) = (await NewUser("tina", UserRole.Teacher), await NewUser("stu", UserRole.Student));
+        var course = (await (await Admin.PostAsJsonAsync("courses", new CourseInputModel { CourseName = "Rocks", Name = "Rocks", PublishStatus = 1 })).Content.ReadFromJsonAsync<CourseDto>()).CourseId;
+        var group = (await (await Admin.PostAsJsonAsync("groups", new GroupInputModel { Name = "Geo", OrganizationId = 1, GroupTypeId = 1, CreatorId = 1 })).Content.ReadFromJsonAsync<GroupDto>()).GroupId;
+        await Admin.PostAsJsonAsync("groups", new GroupInputModel { Name = "Lab", OrganizationId = 1, GroupTypeId = 2, CreatorId = 1 }); // roles loaded last
+        await using var ctx = new ClientContext(backend, tina);
+        var page = ctx.Render<ManageGroupUsers>(p => p.Add(x => x.OrganizationId, "1"));
+        page.WaitForAssertion(() => page.FindAll("tbody tr").First(r => r.TextContent.Contains("Geo")).QuerySelector("button.btn-link").Click(), Wait);
+        Click(page, "Add an course to the group");
+        Click(page, "Save", "tr.table-active");
+        page.WaitForAssertion(() => Assert.Contains("No course selected", page.Markup));
+        foreach (var role in new[] { null, "1" }) // none, then Student
+        {
+            if (page.FindAll("tr.table-active").Count == 0) Click(page, "Add an user to the group");
+            page.Find("tr.table-active select").Change(page.FindAll("tr.table-active option").First(o => o.TextContent == "stu@localhost").GetAttribute("value"));
+            if (role != null) page.FindAll("tr.table-active select")[1].Change(role);
+            Click(page, "Save", "tr.table-active");
+            if (role == null) page.WaitForAssertion(() => Assert.Contains("No group role is selected", page.Markup));
+        }
+        page.WaitForAssertion(() => Assert.Contains("User successfully added to the group", page.Markup));
+        page.WaitForAssertion(() => { if (page.FindAll("tr.table-active").Count == 0) Click(page, "Add an course to the group"); page.Find("tr.table-active select"); });
+        page.Find("tr.table-active select").Change(page.FindAll("tr.table-active option").First(o => o.TextContent == "Rocks").GetAttribute("value"));
+        Click(page, "Save", "tr.table-active");
+        page.WaitForAssertion(() => Assert.Contains("Course successfully added to the group", page.Markup));
+        Assert.Contains(backend.Store.Enrollments, e => e.UserId == stu && e.CourseId == course && e.GroupId == group);
+        // The role is changed among the roles of the group's own type, and removing the member withdraws them.
+        page.WaitForAssertion(() => page.FindAll("tr").Last(r => r.TextContent.Contains("stu@localhost")).QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Edit").Click());
+        page.FindAll("tr.table-active select").Last().Change("0"); // Teacher
+        Click(page, "Save", "tr.table-active");
+        page.WaitForAssertion(() => Assert.Contains("Group user successfully edited", page.Markup));
+        Assert.Equal(1, backend.Store.UserGroups.Single(m => m.UserId == stu).GroupRoleId);
+        page.FindAll("tr").Last(r => r.TextContent.Contains("stu@localhost")).QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Delete").Click();
+        page.WaitForAssertion(() => Assert.Contains("User removed from the group", page.Markup));
+        Assert.DoesNotContain(backend.Store.Enrollments, e => e.UserId == stu && e.GroupId == group);
+    }
+
+    [Fact]
+    public async Task Supervisor_changes_a_groups_type_on_myorggroups()
+    {
+        var sue = await NewUser("sue", UserRole.Supervisor);
+        await Admin.PostAsJsonAsync("groups", new GroupInputModel { Name = "Chess", OrganizationId = 1, GroupTypeId = 2, CreatorId = 1 });
+        await using var ctx = new ClientContext(backend, sue);
+        var page = ctx.Render<MyOrgGroups>();
+        page.WaitForAssertion(() => page.FindAll("tbody tr").Last(r => r.TextContent.Contains("Chess")).QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Edit").Click(), Wait);
+        page.WaitForAssertion(() => Assert.Equal("1", page.FindAll("tr.table-active select")[0].GetAttribute("value"))); // Study group
+        page.FindAll("tr.table-active select")[0].Change("0"); // Class
+        page.FindAll("tr.table-active button").First(b => b.TextContent.Trim() == "Save").Click();
+        page.WaitForAssertion(() => Assert.Contains("Group successfully edited", page.Markup));
+        Assert.Equal(1, backend.Store.Groups.Single(g => g.Name == "Chess").GroupTypeId);
+    }
+}
