@@ -236,6 +236,10 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
         page.WaitForAssertion(() => Assert.Equal(new[] { "Ocean animals", "Fish live in water, breathe with", "Fish live in water", "Breathe with gills" },
             backend.Store.Nodes.Where(n => n.CourseId == course).Select(n => n.Title)), Wait);
         Assert.DoesNotContain(backend.Store.Nodes, n => n.CourseNodeId == root);
+        var newRoot = backend.Store.Nodes.Single(n => n.CourseId == course && n.Parent == null).CourseNodeId;
+        Assert.EndsWith($"/manage/node/{newRoot}", ctx.Services.GetRequiredService<NavigationManager>().Uri);
+        page.Render(p => p.Add(x => x.nodeId, newRoot.ToString())); // as the router does on that navigation
+        page.WaitForAssertion(() => Assert.Equal("Ocean animals", page.Find("input[name=node]").GetAttribute("value")), Wait);
 
         var demo = ctx.Render<Test>();
         On(demo, p => p.Find("textarea").Input(prompt));

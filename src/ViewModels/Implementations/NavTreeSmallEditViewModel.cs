@@ -833,10 +833,11 @@ public class NavTreeSmallEditViewModel(
             _contentItems.Find(
                 x => x.Id == _currentNodeId);
 
-        // The selected node is shown expanded only if it has children. This assumes the current
-        // node id is in the tree; if it is not, IndexOf returns -1 and the indexer throws.
-        _contentItems[_contentItems.IndexOf(_selectedItem)].Expanded =
-            _contentItems[_contentItems.IndexOf(_selectedItem)].HasChildren;
+        // The selected node is shown expanded only if it has children. The current node id is not
+        // in the tree while Generate With AI moves from the deleted outline to the new one.
+        if (_selectedItem != null)
+            _contentItems[_contentItems.IndexOf(_selectedItem)].Expanded =
+                _contentItems[_contentItems.IndexOf(_selectedItem)].HasChildren;
 
         RefreshTree();
     }
