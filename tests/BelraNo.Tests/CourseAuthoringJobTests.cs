@@ -83,14 +83,14 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
         var page = ctx.Render<CourseCreator>();
         page.WaitForAssertion(() => Assert.True(page.RenderCount >= 3), Wait); // after OnInitializedAsync and OnParametersSetAsync both loaded it
         On(page, p => p.Find("form").Submit());
-        page.WaitForAssertion(() => Assert.Contains("CouseName field is required", page.Markup));
+        page.WaitForAssertion(() => Assert.Contains("CouseName field is required", page.Markup), Wait);
         foreach (var message in new[] { "Short description is required", "Name field is required", "Long description is required", "Authors are required" })
             Assert.Contains(message, page.Markup);
         On(page, p => p.FindAll("#nameTextbox")[0].Change("Oc"));
         On(page, p => p.Find("#longDescription").Change("Too short"));
         On(page, p => p.FindAll("#nameTextbox")[1].Change(new string('x', 51)));
         On(page, p => p.Find("form").Submit());
-        page.WaitForAssertion(() => Assert.Contains("Name cannot be longer than 50 characters", page.Markup));
+        page.WaitForAssertion(() => Assert.Contains("Name cannot be longer than 50 characters", page.Markup), Wait);
         foreach (var message in new[] { "CouseName cannot be shorter than 3 characters", "Long description cannot be shorter than 10 characters", "Name cannot be longer than 50 characters" })
             Assert.Contains(message, page.Markup);
 
@@ -129,7 +129,7 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
         Click(list, "Edit", $"#course-{course} button");
         list.WaitForAssertion(() => Assert.Contains("You do not have access to edit the course, please request access from Supervisor", list.Markup), Wait);
         Click(list, "Delete", $"#course-{course} button");
-        list.WaitForAssertion(() => Assert.Equal(2, list.FindAll(".k-notification").Count));
+        list.WaitForAssertion(() => Assert.Equal(2, list.FindAll(".k-notification").Count), Wait);
 
         using var admin = Context(1);
         var none = admin.Render<UserCourseEditor>();
@@ -147,7 +147,7 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
         mine.WaitForAssertion(() => Assert.Contains("Are you sure you want to delete this course", mine.Markup), Wait);
         Click(mine, "Confirm");
         mine.WaitForAssertion(() => Assert.DoesNotContain(backend.Store.Courses, c => c.CourseId == course), Wait);
-        mine.WaitForAssertion(() => Assert.DoesNotContain("Reefs", mine.Markup));
+        mine.WaitForAssertion(() => Assert.DoesNotContain("Reefs", mine.Markup), Wait);
     }
 
     [Fact]
@@ -200,9 +200,9 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
         var (a, b) = (Children(root)[0], Children(root)[1]);
         Assert.Equal("Title!", backend.Store.Nodes.Single(n => n.CourseNodeId == b).Title);
         Menu(page, "Beginning of course", "New Node", "Before");
-        page.WaitForAssertion(() => Assert.Contains("Cannot create node on root", page.Markup));
+        page.WaitForAssertion(() => Assert.Contains("Cannot create node on root", page.Markup), Wait);
         Menu(page, "Beginning of course", "Delete");
-        page.WaitForAssertion(() => Assert.Contains("Cannot delete node with children", page.Markup));
+        page.WaitForAssertion(() => Assert.Contains("Cannot delete node with children", page.Markup), Wait);
 
         TreeItem Item(int id) => page.FindComponent<TelerikTreeView>().Instance.Data.Cast<TreeItem>().Single(i => i.Id == id);
         Task Drop(int item, int onto) => page.InvokeAsync(() => page.FindComponent<TelerikTreeView>().Instance.OnDrop.InvokeAsync(
@@ -213,11 +213,11 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
         page.WaitForAssertion(() => Assert.Equal(new[] { b }, Children(a)), Wait);
         Assert.Equal(new[] { a }, Children(root));
         await Drop(a, b);
-        page.WaitForAssertion(() => Assert.Contains("Cannot move node to within itself", page.Markup));
+        page.WaitForAssertion(() => Assert.Contains("Cannot move node to within itself", page.Markup), Wait);
 
         Click(page, "Open All");
         Menu(page, "Title!", "Delete"); // the last one, b
-        page.WaitForAssertion(() => Assert.Contains("You are about to delete Title!, are you sure?", page.Markup));
+        page.WaitForAssertion(() => Assert.Contains("You are about to delete Title!, are you sure?", page.Markup), Wait);
         Click(page, "Confirm");
         page.WaitForAssertion(() => Assert.Contains("Node successfully deleted", page.Markup), Wait);
         Assert.Empty(Children(a));
@@ -272,10 +272,10 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
         Click(quiz, "Quiz");
         quiz.WaitForAssertion(() => Assert.Contains("Add Answer", quiz.Markup), Wait);
         Click(quiz, "Save Draft");
-        quiz.WaitForAssertion(() => Assert.Contains("Quiz should have at least 1 option", quiz.Markup));
+        quiz.WaitForAssertion(() => Assert.Contains("Quiz should have at least 1 option", quiz.Markup), Wait);
         Click(quiz, "Add Answer");
         Click(quiz, "Save Draft");
-        quiz.WaitForAssertion(() => Assert.Contains("Specify option Text", quiz.Markup));
+        quiz.WaitForAssertion(() => Assert.Contains("Specify option Text", quiz.Markup), Wait);
         Assert.Contains("Quiz should have at least 1 correct answer", quiz.Markup);
         On(quiz, p => p.Find("#option-1").Change("Clownfish"));
         On(quiz, p => p.Find("input[name=correct]").Change(true));
