@@ -3,6 +3,8 @@ using MarvinApi.Data;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BelraNo.Tests;
 
 /// <summary>The backend stand-in hosted in memory, with clients that carry a user's bearer token.</summary>
