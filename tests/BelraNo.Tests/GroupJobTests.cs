@@ -51,7 +51,7 @@ public class GroupJobTests(Backend backend) : IClassFixture<Backend>
         // A group with a live subgroup stays; the subgroup itself goes.
         foreach (var (name, message) in new[] { ("Club", "Cannot delete a group which has subgroups"), ("Team", "Group successfully deleted") })
         {
-            page.FindAll("tbody tr").First(r => r.TextContent.Contains(name)).QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Delete").Click();
+            page.WaitForAssertion(() => page.FindAll("tbody tr").First(r => r.TextContent.Contains(name)).QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Delete").Click(), TimeSpan.FromSeconds(10));
             Click(page, "Confirm");
             page.WaitForAssertion(() => Assert.Contains(message, page.Markup));
         }

@@ -30,7 +30,7 @@ public class QuizSurveyJobTests(Backend backend) : IClassFixture<Backend>
         var page = d.Reader(ctx, d.Q1);
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("input[type=radio]").Count), TimeSpan.FromSeconds(10));
         Assert.True(page.FindAll("button").Single(b => b.TextContent == "Answer").HasAttribute("disabled"));
-        page.FindAll("input[type=radio]")[0].Input(); // Mars
+        page.WaitForAssertion(() => page.FindAll("input[type=radio]")[0].Input(), TimeSpan.FromSeconds(10)); // Mars
         page.WaitForAssertion(() => Assert.False(page.FindAll("button").Single(b => b.TextContent == "Answer").HasAttribute("disabled")));
         Taking.Click(page, "Answer");
         page.WaitForAssertion(() => Assert.Contains(page.FindAll(".alert-danger h4"), h => h.TextContent == "Incorrect"));
