@@ -144,8 +144,8 @@ public class AccountJobTests(Backend backend) : IClassFixture<Backend>
         using var ctx = new ClientContext(backend, id);
         var page = ctx.Render<EditUser>();
         page.WaitForAssertion(() => Assert.Equal("profile@localhost", page.Find("#fieldEmail").TextContent), Wait);
-        await page.Find("#inputFirstName").ChangeAsync(new() { Value = "Pro File" });
         page.WaitForElement("img[src$='avatar_man_hat.png']", Wait);
+        await page.Find("#inputFirstName").ChangeAsync(new() { Value = "Pro File" });
         await page.Find("img[src$='avatar_man_hat.png']").ClickAsync(new());
         await Button(page, "Save").ClickAsync(new());
         var stored = backend.Store.Users.Single(u => u.Id == id);
