@@ -137,7 +137,7 @@ public class AccountJobTests(Backend backend) : IClassFixture<Backend>
         page.WaitForAssertion(() => Assert.True(backend.Store.Users.Single(u => u.Id == id).LastLogin > now.AddMinutes(-1)), Wait);
     }
 
-    [Fact(Skip = "Flaky under load on a clean build: races a render; to be made to wait next session")]
+    [Fact]
     public async Task Profile_edit_saves_name_avatar_and_uploaded_picture_for_the_bars()
     {
         var id = await NewStudent("profile");
@@ -145,6 +145,7 @@ public class AccountJobTests(Backend backend) : IClassFixture<Backend>
         var page = ctx.Render<EditUser>();
         page.WaitForAssertion(() => Assert.Equal("profile@localhost", page.Find("#fieldEmail").TextContent), Wait);
         page.WaitForElement("img[src$='avatar_man_hat.png']", Wait);
+        await page.Settle();
         await page.Find("#inputFirstName").ChangeAsync(new() { Value = "Pro File" });
         await page.Find("img[src$='avatar_man_hat.png']").ClickAsync(new());
         await Button(page, "Save").ClickAsync(new());
@@ -157,6 +158,7 @@ public class AccountJobTests(Backend backend) : IClassFixture<Backend>
         Assert.Equal("images/Avatars/avatar_man_hat.png", side.Find("img").GetAttribute("src"));
 
         var png = "data:image/png;base64," + Convert.ToBase64String(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+        await page.Settle();
         await Button(page, "Change image").ClickAsync(new());
         await page.InvokeAsync(() => page.FindComponent<UploadImage>().Instance.Upload.InvokeAsync(png));
         page.WaitForAssertion(() => Assert.Contains("Uploaded image successfully", page.Markup), Wait);

@@ -51,3 +51,16 @@ public class ClientContext : BunitContext
             new Claim("name", user.DisplayName));
     }
 }
+
+public static class Renders
+{
+    /// <summary>Waits until the page has stopped rendering for a moment (its loads are done), so that an act is not lost to a later render.</summary>
+    public static async Task Settle<T>(this IRenderedComponent<T> page) where T : Microsoft.AspNetCore.Components.IComponent
+    {
+        for (int i = 0, last = -1; i < 20 && page.RenderCount != last; i++)
+        {
+            last = page.RenderCount;
+            await Task.Delay(250);
+        }
+    }
+}

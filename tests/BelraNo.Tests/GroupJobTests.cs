@@ -25,41 +25,45 @@ public class GroupJobTests(Backend backend) : IClassFixture<Backend>
     private static void Click(IRenderedComponent<ManageGroupUsers> cut, string text, string scope = "") =>
         cut.FindAll(scope + " button").First(b => b.TextContent.Trim() == text).Click();
 
-    [Fact(Skip = "Flaky under load on a clean build: races a render; to be made to wait next session")]
+    [Fact]
     public async Task Supervisor_creates_edits_and_deletes_groups_on_groups_manage()
     {
         var sid = await NewUser("sid", UserRole.Supervisor);
         await using var ctx = new ClientContext(backend, sid);
         var page = ctx.Render<ManageGroupUsers>();
         page.WaitForAssertion(() => Assert.Contains("Add a new group", page.Markup), Wait);
-        void Add(string name, string type)
+        await page.Settle();
+        async Task Add(string name, string type)
         {
+            await page.Settle();
             page.WaitForAssertion(() => Click(page, "Add a new group"), Wait);
             page.Find("tr.table-active td:nth-child(2) input").Change(name);
             if (type != null) page.Find("tr.table-active td:nth-child(4) select").Change(type);
             Click(page, "Save", "tr.table-active");
         }
-        Add("Club", null);
+        await Add("Club", null);
         page.WaitForAssertion(() => Assert.Contains("Group needs a group type", page.Markup));
-        Add("Club", "0");
+        await Add("Club", "0");
         page.WaitForAssertion(() => Assert.Contains("Group successfully created", page.Markup));
         var club = backend.Store.Groups.Single(g => g.Name == "Club" && !g.IsDeleted);
         Assert.Equal(1, club.GroupTypeId);
         await Admin.PostAsJsonAsync("groups", new GroupInputModel { Name = "Team", OrganizationId = 1, GroupTypeId = 2, GroupParentId = club.Id, CreatorId = sid });
         page = ctx.Render<ManageGroupUsers>();
         page.WaitForAssertion(() => Assert.Contains("Team", page.Find("tbody").TextContent), Wait);
+        await page.Settle();
         // A group with a live subgroup stays; the subgroup itself goes.
         foreach (var (name, message) in new[] { ("Club", "Cannot delete a group which has subgroups"), ("Team", "Group successfully deleted") })
         {
             page.WaitForAssertion(() => page.FindAll("tbody tr").First(r => r.TextContent.Contains(name)).QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Delete").Click(), TimeSpan.FromSeconds(10));
             Click(page, "Confirm");
             page.WaitForAssertion(() => Assert.Contains(message, page.Markup));
+            await page.Settle();
         }
         Assert.False(club.IsDeleted);
         Assert.True(backend.Store.Groups.Single(g => g.Name == "Team").IsDeleted);
     }
 
-    [Fact(Skip = "Flaky under load on a clean build: races a render; to be made to wait next session")]
+    [Fact]
     public async Task Teacher_gives_a_group_its_courses_and_members_who_are_enrolled_and_withdrawn()
     {
         var (tina, stu) = (await NewUser("tina", UserRole.Teacher), await NewUser("stu", UserRole.Student));
@@ -68,7 +72,10 @@ public class GroupJobTests(Backend backend) : IClassFixture<Backend>
         await Admin.PostAsJsonAsync("groups", new GroupInputModel { Name = "Lab", OrganizationId = 1, GroupTypeId = 2, CreatorId = 1 }); // roles loaded last
         await using var ctx = new ClientContext(backend, tina);
         var page = ctx.Render<ManageGroupUsers>(p => p.Add(x => x.OrganizationId, "1"));
-        page.WaitForAssertion(() => page.FindAll("tbody tr").First(r => r.TextContent.Contains("Geo")).QuerySelector("button.btn-link").Click(), Wait);
+        page.WaitForAssertion(() => Assert.Contains("Geo", page.Find("tbody").TextContent), Wait);
+        await page.Settle();
+        page.FindAll("tbody tr").First(r => r.TextContent.Contains("Geo")).QuerySelector("button.btn-link").Click();
+        await page.Settle();
         Click(page, "Add an course to the group");
         Click(page, "Save", "tr.table-active");
         page.WaitForAssertion(() => Assert.Contains("No course selected", page.Markup));
@@ -79,18 +86,22 @@ public class GroupJobTests(Backend backend) : IClassFixture<Backend>
             if (role != null) page.FindAll("tr.table-active select")[1].Change(role);
             Click(page, "Save", "tr.table-active");
             if (role == null) page.WaitForAssertion(() => Assert.Contains("No group role is selected", page.Markup));
+            await page.Settle();
         }
         page.WaitForAssertion(() => Assert.Contains("User successfully added to the group", page.Markup));
+        await page.Settle();
         page.WaitForAssertion(() => { if (page.FindAll("tr.table-active").Count == 0) Click(page, "Add an course to the group"); page.Find("tr.table-active select"); });
         page.Find("tr.table-active select").Change(page.FindAll("tr.table-active option").First(o => o.TextContent == "Rocks").GetAttribute("value"));
         Click(page, "Save", "tr.table-active");
         page.WaitForAssertion(() => Assert.Contains("Course successfully added to the group", page.Markup));
+        await page.Settle();
         Assert.Contains(backend.Store.Enrollments, e => e.UserId == stu && e.CourseId == course && e.GroupId == group);
         // The role is changed among the roles of the group's own type, and removing the member withdraws them.
         page.WaitForAssertion(() => page.FindAll("tr").Last(r => r.TextContent.Contains("stu@localhost")).QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Edit").Click());
         page.FindAll("tr.table-active select").Last().Change("0"); // Teacher
         Click(page, "Save", "tr.table-active");
         page.WaitForAssertion(() => Assert.Contains("Group user successfully edited", page.Markup));
+        await page.Settle();
         Assert.Equal(1, backend.Store.UserGroups.Single(m => m.UserId == stu).GroupRoleId);
         page.FindAll("tr").Last(r => r.TextContent.Contains("stu@localhost")).QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Delete").Click();
         page.WaitForAssertion(() => Assert.Contains("User removed from the group", page.Markup));

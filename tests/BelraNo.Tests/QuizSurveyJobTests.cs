@@ -22,13 +22,14 @@ public class QuizSurveyJobTests(Backend backend) : IClassFixture<Backend>
 
     private bool Answer(Taking d, int node) => backend.Store.QuizAnswers.Any(a => a.UserId == d.Student && a.ContentId == backend.Store.Contents.Single(c => c.NodeId == node).ContentId);
 
-    [Fact(Skip = "Flaky under load on a clean build: races a render; to be made to wait next session")]
+    [Fact]
     public async Task Learner_answers_single_and_multiple_choice_quizzes_and_sees_the_result_again_later()
     {
         var d = await Taking.Make(backend, "quiz");
         using var ctx = new ClientContext(backend, d.Student);
         var page = d.Reader(ctx, d.Q1);
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("input[type=radio]").Count), TimeSpan.FromSeconds(10));
+        await page.Settle();
         Assert.True(page.FindAll("button").Single(b => b.TextContent == "Answer").HasAttribute("disabled"));
         page.WaitForAssertion(() => page.FindAll("input[type=radio]")[0].Input(), TimeSpan.FromSeconds(10)); // Mars
         page.WaitForAssertion(() => Assert.False(page.FindAll("button").Single(b => b.TextContent == "Answer").HasAttribute("disabled")));
@@ -42,6 +43,7 @@ public class QuizSurveyJobTests(Backend backend) : IClassFixture<Backend>
 
         await Taking.Go(page, "Next", "Gas giants?");
         page.WaitForAssertion(() => Assert.Equal(3, page.FindAll("input[type=checkbox]").Count));
+        await page.Settle();
         page.FindAll("input[type=checkbox]")[0].Change(true);
         page.FindAll("input[type=checkbox]")[2].Change(true);
         Taking.Click(page, "Answer");
@@ -60,7 +62,9 @@ public class QuizSurveyJobTests(Backend backend) : IClassFixture<Backend>
         var d = await Taking.Make(backend, "open");
         using var ctx = new ClientContext(backend, d.Student);
         var page = d.Reader(ctx, d.Oq);
-        page.WaitForAssertion(() => page.Find("textarea.openarea").Input("Nuclear fusion"), TimeSpan.FromSeconds(10));
+        page.WaitForElement("textarea.openarea", TimeSpan.FromSeconds(10));
+        await page.Settle();
+        page.Find("textarea.openarea").Input("Nuclear fusion");
         Taking.Click(page, "Answer");
         page.WaitForAssertion(() => Assert.Contains("Accepted answer:", page.Markup));
         Assert.Contains("Explanation:", page.Markup);
