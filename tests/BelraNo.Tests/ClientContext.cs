@@ -60,7 +60,7 @@ public static class Renders
         for (int i = 0, last = -1; i < 20 && page.RenderCount != last; i++)
         {
             last = page.RenderCount;
-            await Task.Delay(250);
+            await Task.Delay(250).ConfigureAwait(false);
         }
     }
 }

@@ -55,6 +55,7 @@ public record Taking(int Course, int Root, int M1, int Q1, int Q2, int M2, int O
     {
         var page = ctx.Render<CourseNodes>(p => p.Add(x => x.courseId, Course.ToString()).Add(x => x.nodeId, node.ToString()).Add(x => x.groupId, Group.ToString()));
         page.WaitForAssertion(() => Assert.DoesNotContain("Loading course", page.Markup), TimeSpan.FromSeconds(10));
+        page.Settle().GetAwaiter().GetResult();
         return page;
     }
 
@@ -67,6 +68,7 @@ public record Taking(int Course, int Root, int M1, int Q1, int Q2, int M2, int O
         await Until(() => nav.Uri != before);
         page.Render(p => p.Add(x => x.nodeId, nav.Uri.Split("/node/")[1].Split('/')[0]));
         page.WaitForAssertion(() => Assert.Contains(shows, page.Markup), TimeSpan.FromSeconds(10));
+        await page.Settle();
     }
 
     /// <summary>Waits for what happens without a render (navigation after an async void handler).</summary>
