@@ -7,13 +7,14 @@ namespace BelraNo.Tests;
 
 /// <summary>
 /// Waiting clicks, changes and toasts for the admin pages' tests (users, organizations, agreements, groups): each
-/// finds its element once it has rendered and acts on it on the renderer's thread, waiting for the handler to finish.
+/// finds its element once it has rendered and the page has stopped rendering, and acts on it on the renderer's thread, waiting for the handler to finish.
 /// </summary>
 public static class AdminPages
 {
     private static void On<T>(IRenderedComponent<T> page, Func<IElement> find, Func<IElement, Task> act) where T : IComponent
     {
         page.WaitForAssertion(() => find());
+        page.Settle().GetAwaiter().GetResult();
         page.InvokeAsync(() => act(find())).GetAwaiter().GetResult();
     }
 

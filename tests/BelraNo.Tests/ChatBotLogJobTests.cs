@@ -34,6 +34,7 @@ public class ChatBotLogJobTests(Backend backend) : IClassFixture<Backend>
         {
             var manager = ctx.Render<UserCourseEditor>();
             manager.WaitForAssertion(() => Assert.Contains("Astronomy", manager.Markup), TimeSpan.FromSeconds(10));
+            await manager.Settle();
             await manager.InvokeAsync(() => manager.Find($"#course-{course} select").Change(manager.Find($"#course-{course} select").QuerySelectorAll("option").First(o => o.TextContent == "Normal").GetAttribute("value")));
             await manager.InvokeAsync(() => manager.FindAll($"#course-{course} button").First(b => b.TextContent.Contains("Synchronize")).Click());
             manager.WaitForAssertion(() => Assert.True(backend.Store.ChatBotData.ContainsKey($"{course}/3")));
@@ -41,6 +42,7 @@ public class ChatBotLogJobTests(Backend backend) : IClassFixture<Backend>
         using var student = new ClientContext(backend, 1);
         var bot = student.Render<ChatBot>(p => p.Add(c => c.UserId, 1).Add(c => c.GroupId, 7).Add(c => c.CourseId, course).Add(c => c.NodeId, node)
             .Add(c => c.ContentId, 5).Add(c => c.CurrentVariant, 3));
+        await bot.Settle();
         bot.Find("button").Click();
         bot.Find("input").Change("Which planets orbit around the sun?");
         bot.FindAll("button").First(b => b.TextContent == "Ask a bot").Click();
@@ -78,6 +80,7 @@ public class ChatBotLogJobTests(Backend backend) : IClassFixture<Backend>
         using var ctx = new ClientContext(backend, 1);
         var page = ctx.Render<SerilogPage>();
         page.WaitForAssertion(() => Assert.Contains("Client says hello", page.Markup), TimeSpan.FromSeconds(10));
+        await page.Settle();
         Assert.Contains(page.FindAll("tbody tr"), r => r.TextContent.Contains("Server") || r.TextContent.Contains("Microsoft"));
         page.Find("input.k-numerictextbox").Change("2.5");
         Assert.Equal("20", page.Find("input.k-numerictextbox").GetAttribute("value"));

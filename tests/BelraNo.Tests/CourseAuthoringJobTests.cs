@@ -52,8 +52,11 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
     }
 
     /// <summary>Finds and fires on the renderer's thread, so no render can replace the element's handler in between.</summary>
-    private static void On<T>(IRenderedComponent<T> page, Action<IRenderedComponent<T>> act) where T : IComponent =>
+    private static void On<T>(IRenderedComponent<T> page, Action<IRenderedComponent<T>> act) where T : IComponent
+    {
+        page.Settle().GetAwaiter().GetResult();
         page.InvokeAsync(() => act(page)).GetAwaiter().GetResult();
+    }
 
     private static void Click<T>(IRenderedComponent<T> page, string text, string selector = "button") where T : IComponent =>
         On(page, p => p.FindAll(selector).First(b => b.TextContent.Trim() == text).Click());

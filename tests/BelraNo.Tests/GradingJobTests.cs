@@ -15,6 +15,7 @@ public class GradingJobTests(Backend backend) : IClassFixture<Backend>
         var page = ctx.Render<GraderReview>(p => p.Add(x => x.questionAnswersId, answer.ToString()).Add(x => x.courseId, d.Course.ToString())
             .Add(x => x.groupId, d.Group.ToString()).Add(x => x.isReview, isReview));
         page.WaitForAssertion(() => page.Find("#feedback"), TimeSpan.FromSeconds(10));
+        page.Settle().GetAwaiter().GetResult();
         return page;
     }
 
@@ -57,6 +58,7 @@ public class GradingJobTests(Backend backend) : IClassFixture<Backend>
         var nav = ctx.Services.GetRequiredService<BunitNavigationManager>();
         var list = ctx.Render<Grader>(p => p.Add(x => x.isChange, "false"));
         list.WaitForAssertion(() => Assert.Contains("to review.", list.Markup), TimeSpan.FromSeconds(10));
+        await list.Settle();
         string Buttons() => string.Join(",", list.FindAll("button.btn-lg").Select(b => b.TextContent));
         Assert.Equal("Next,Go one by one", Buttons());
         var vm = ctx.Services.GetRequiredService<IGraderViewModel>();
@@ -110,8 +112,10 @@ public class GradingJobTests(Backend backend) : IClassFixture<Backend>
         using var ctx = new ClientContext(backend, d.Teacher);
         var page = ctx.Render<Gradebook>();
         page.WaitForAssertion(() => Assert.Contains($"Class {d.Tag}", page.Find("select").TextContent), TimeSpan.FromSeconds(10));
+        await page.Settle();
         page.FindAll("select")[0].Change("0");
         page.WaitForAssertion(() => Assert.Contains($"Plants {d.Tag}", page.FindAll("select")[1].TextContent));
+        await page.Settle();
         page.FindAll("select")[1].Change("0");
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
         string Rows() => string.Join(";", page.FindAll("tbody tr").Select(r => string.Join("|", r.QuerySelectorAll("td").Select(c => c.TextContent.Trim()))));

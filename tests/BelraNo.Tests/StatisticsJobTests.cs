@@ -17,6 +17,7 @@ public class StatisticsJobTests(Backend backend) : IClassFixture<Backend>
     {
         var page = ctx.Render<ProgressPage>();
         page.WaitForAssertion(() => Assert.Contains(group, page.Find(".k-treeview").TextContent), TimeSpan.FromSeconds(10));
+        page.Settle().GetAwaiter().GetResult();
         page.FindAll(".k-treeview li").First(li => li.TextContent.Contains(group)).QuerySelector(".k-treeview-toggle").Click();
         page.WaitForAssertion(() => Assert.Contains(learner, page.Markup));
         return page;
@@ -55,10 +56,12 @@ public class StatisticsJobTests(Backend backend) : IClassFixture<Backend>
         void Pick(int select, string option)
         {
             page.WaitForAssertion(() => Assert.Contains(page.FindAll("select")[select].QuerySelectorAll("option"), o => o.TextContent == option), TimeSpan.FromSeconds(10));
+            page.Settle().GetAwaiter().GetResult();
             page.FindAll("select")[select].Change(page.FindAll("select")[select].QuerySelectorAll("option").First(o => o.TextContent == option).GetAttribute("value"));
         }
         void Generate(string expected)
         {
+            page.Settle().GetAwaiter().GetResult();
             page.FindAll("button").First(b => b.TextContent == "Generate").Click();
             page.WaitForAssertion(() => Assert.Equal(expected, Rows(page, ".my-grid")));
         }
