@@ -139,7 +139,7 @@ public class CourseTakingJobTests(Backend backend) : IClassFixture<Backend>
         Assert.Equal("Planets orbit the sun.", ctx.JSInterop.Invocations["speakNow"].Single().Arguments[0] is ContentDto c ? c.ContentString : null);
 
         await Taking.Go(page, "Next", "Largest planet?");
-        Assert.Contains(backend.Store.NodeVisits, v => v.UserId == d.Student && v.NodeId == d.M1 && v.LeaveTime > v.VisitTime && v.VisitTime > DateTime.UtcNow.AddMinutes(-1));
+        page.WaitForAssertion(() => Assert.Contains(backend.Store.NodeVisits, v => v.UserId == d.Student && v.NodeId == d.M1 && v.LeaveTime > v.VisitTime && v.VisitTime > DateTime.UtcNow.AddMinutes(-1)));
         await Taking.Go(page, "Previous", "Planets orbit the sun.");
     }
 

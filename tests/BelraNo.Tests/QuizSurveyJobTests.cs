@@ -68,7 +68,7 @@ public class QuizSurveyJobTests(Backend backend) : IClassFixture<Backend>
         Taking.Click(page, "Answer");
         page.WaitForAssertion(() => Assert.Contains("Accepted answer:", page.Markup));
         Assert.Contains("Explanation:", page.Markup);
-        Assert.Contains(backend.Store.QuestionAnswers, a => a.UserId == d.Student && a.Answer == "Nuclear fusion" && a.Grade == null);
+        page.WaitForAssertion(() => Assert.Contains(backend.Store.QuestionAnswers, a => a.UserId == d.Student && a.Answer == "Nuclear fusion" && a.Grade == null)); // shown before it is posted
         Assert.Contains(d.Oq, Vm(ctx).CourseService.Visited);
 
         var corrupt = ctx.Render<CourseNodesItemViewQuiz>(p => p.Add(x => x.ContentQuiz, null));
