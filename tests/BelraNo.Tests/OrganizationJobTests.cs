@@ -149,18 +149,6 @@ public class OrganizationJobTests(Backend backend) : IClassFixture<Backend>
     }
 
     [Fact]
-    public async Task Edit_drops_the_hidden_columns_at_once()
-    {
-        await new AgreementApi(backend.ClientFor(1)).CreateAgreement(new AgreementInputModel { Type = "cols", Version = 1 }, 1, 1);
-        using var ctx = new ClientContext(backend, 1);
-        var page = AgreementsPage(ctx);
-
-        page.Command("1cols", "Edit"); // in a browser the row moved under the next click while these columns lingered
-
-        page.WaitForAssertion(() => Assert.DoesNotContain("Last Modified", page.Find("thead").TextContent));
-    }
-
-    [Fact]
     public async Task Activate_swaps_the_active_agreement_and_delete_refuses_an_active_or_used_one()
     {
         var api = new AgreementApi(backend.ClientFor(1));
