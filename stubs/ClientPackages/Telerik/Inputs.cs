@@ -94,7 +94,8 @@ namespace Telerik.Blazor.Components
         {
             var value = Value is DateTime d ? d : default;
             Input(b, "input", "time", "k-timepicker form-control", value.ToString("HH:mm", CultureInfo.InvariantCulture), "onchange",
-                s => (T)(object)value.Date.Add(TimeSpan.ParseExact(s ?? "", @"hh\:mm", CultureInfo.InvariantCulture)));
+                // The browser reports a time input's value with seconds (HH:mm:ss), so both forms are read.
+                s => (T)(object)value.Date.Add(TimeSpan.Parse(s ?? "", CultureInfo.InvariantCulture)));
         }
     }
 
