@@ -25,13 +25,7 @@ public class AccountJobTests(Backend backend) : IClassFixture<Backend>
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
     private HttpClient Admin => backend.ClientFor(1);
 
-    private async Task<int> NewStudent(string name)
-    {
-        var reply = await Admin.PostAsJsonAsync("users", new RegisterParameters { Email = name + "@localhost", DisplayName = name, UserRole = UserRole.Student });
-        var id = (await reply.Content.ReadFromJsonAsync<UserInfoDto>()).UserID;
-        await Admin.PostAsJsonAsync($"organizations/1/users/{id}", new OrganizationUserInputModel { UserId = id, OrganizationId = 1 });
-        return id;
-    }
+    private async Task<int> NewStudent(string name) => (await backend.NewUser(name + "@localhost", UserRole.Student)).UserID;
 
     private static AngleSharp.Dom.IElement Button(IRenderedComponent<IComponent> cut, string text) =>
         cut.FindAll("button").Single(b => b.TextContent.Trim() == text);

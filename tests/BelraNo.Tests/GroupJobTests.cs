@@ -15,12 +15,7 @@ public class GroupJobTests(Backend backend) : IClassFixture<Backend>
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
     private HttpClient Admin => backend.ClientFor(1);
 
-    private async Task<int> NewUser(string name, UserRole role)
-    {
-        var u = await (await Admin.PostAsJsonAsync("users", new RegisterParameters { Email = name + "@localhost", DisplayName = name, UserRole = role, AccessOpen = true })).Content.ReadFromJsonAsync<UserInfoDto>();
-        await Admin.PostAsJsonAsync($"organizations/1/users/{u.UserID}", new OrganizationUserInputModel { UserId = u.UserID, OrganizationId = 1 });
-        return u.UserID;
-    }
+    private async Task<int> NewUser(string name, UserRole role) => (await backend.NewUser(name + "@localhost", role, accessOpen: true)).UserID;
 
     private static void Click(IRenderedComponent<ManageGroupUsers> cut, string text, string scope = "") =>
         cut.FindAll(scope + " button").First(b => b.TextContent.Trim() == text).Click();

@@ -11,14 +11,6 @@ namespace BelraNo.Tests;
 /// <summary>Jobs 5 (/users/manage) and 6 (/CourseUsers).</summary>
 public class UserJobTests(Backend backend) : IClassFixture<Backend>
 {
-    /// <summary>A user of organization 1 made as the program makes one (AddUser, then the membership).</summary>
-    private async Task<UserInfoDto> NewUser(string email, UserRole role)
-    {
-        var user = await new UserApi(backend.ClientFor(1)).AddUser(new RegisterParameters { Email = email, DisplayName = email.Split('@')[0], UserRole = role });
-        await new OrganizationApi(backend.ClientFor(1)).AddOrganizationUser(1, user.UserID, new OrganizationUserInputModel { UserId = user.UserID, OrganizationId = 1, CreatorId = 1 });
-        return user;
-    }
-
     private static IRenderedComponent<ManageUsers> UsersPage(ClientContext ctx)
     {
         var page = ctx.Render<ManageUsers>();
@@ -51,7 +43,7 @@ public class UserJobTests(Backend backend) : IClassFixture<Backend>
     [Fact]
     public async Task Adding_refuses_a_bad_email_a_known_email_and_a_higher_role()
     {
-        var sup = await NewUser("sup-add@test", UserRole.Supervisor);
+        var sup = await backend.NewUser("sup-add@test", UserRole.Supervisor);
         using var ctx = new ClientContext(backend, sup.UserID);
         var page = UsersPage(ctx);
 
@@ -68,8 +60,8 @@ public class UserJobTests(Backend backend) : IClassFixture<Backend>
     [Fact]
     public async Task Supervisor_edits_a_lower_user_but_not_a_higher_one_or_themself()
     {
-        var sup = await NewUser("sup-edit@test", UserRole.Supervisor);
-        var student = await NewUser("stu-edit@test", UserRole.Student);
+        var sup = await backend.NewUser("sup-edit@test", UserRole.Supervisor);
+        var student = await backend.NewUser("stu-edit@test", UserRole.Student);
         using var ctx = new ClientContext(backend, sup.UserID);
         var page = UsersPage(ctx);
 
@@ -91,8 +83,8 @@ public class UserJobTests(Backend backend) : IClassFixture<Backend>
     [Fact]
     public async Task Delete_asks_first_and_keeps_a_user_with_dependent_data()
     {
-        var gone = await NewUser("gone@test", UserRole.Student);
-        var kept = await NewUser("kept@test", UserRole.Student);
+        var gone = await backend.NewUser("gone@test", UserRole.Student);
+        var kept = await backend.NewUser("kept@test", UserRole.Student);
         backend.Store.UserAgreements.Add(new() { UserId = kept.UserID, AgreementId = 1, Accepted = true });
         using var ctx = new ClientContext(backend, 1);
         var page = UsersPage(ctx);
@@ -134,7 +126,7 @@ public class UserJobTests(Backend backend) : IClassFixture<Backend>
     {
         var api = backend.ClientFor(1);
         var course = await new CourseApi(api).AddCourse(new CourseInputModel { Name = "Enrol", CourseName = "Enrol course" });
-        var member = await NewUser("member@test", UserRole.Student);
+        var member = await backend.NewUser("member@test", UserRole.Student);
         var group = await new GroupApi(api).AddGroup(new GroupInputModel { Name = "Enrol group", OrganizationId = 1, GroupTypeId = 1, CreatorId = 1 });
         await new UserCourseApi(api).RegisterForCourse(member.UserID, course.CourseId, group.GroupId);
         using var ctx = new ClientContext(backend, 1);
