@@ -125,7 +125,7 @@ public class QuizSurveyJobTests(Backend backend) : IClassFixture<Backend>
         page.Find("input[id='engagementradio 2 2']").Change(true);
         Taking.Click(page, "Confirm");
         page.WaitForAssertion(() => Assert.DoesNotContain("Please answer all questions", page.Markup));
-        Assert.Equal(new[] { 4, 2 }, backend.Store.EngagementResults.Where(r => r.UserId == d.Student).OrderBy(r => r.QuestionId).Select(r => r.Rating));
+        page.WaitForAssertion(() => Assert.Equal(new[] { 4, 2 }, backend.Store.EngagementResults.Where(r => r.UserId == d.Student).OrderBy(r => r.QuestionId).Select(r => r.Rating))); // posted after the window closes
         Assert.False(Vm(ctx).EngagementPopup);
     }
 
