@@ -29,7 +29,7 @@ public class ChatBotLogJobTests(Backend backend) : IClassFixture<Backend>
     public async Task Synchronize_then_the_chat_bot_answers_from_the_course_text_and_stores_the_exchange()
     {
         var (course, node) = await Course("Astronomy");
-        var supervisor = await (await backend.ClientFor(1).PostAsJsonAsync("users", new RegisterParameters { Email = "sup@localhost", DisplayName = "Sue Supervisor", UserRole = UserRole.Supervisor, AccessOpen = true })).Content.ReadFromJsonAsync<UserInfoDto>();
+        var supervisor = await backend.NewUser("sup@localhost", UserRole.Supervisor, true); // of the course's organization
         using (var ctx = new ClientContext(backend, supervisor.UserID))
         {
             var manager = ctx.Render<UserCourseEditor>();

@@ -134,12 +134,16 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
         Click(list, "Delete", $"#course-{course} button");
         list.WaitForAssertion(() => Assert.Equal(2, list.FindAll(".k-notification").Count), Wait);
 
+        var loner = await Post<UserInfoDto>(1, "users", new RegisterParameters { Email = "lone2@localhost", DisplayName = "lone2", UserRole = UserRole.Author });
+        await Course(loner.UserID, "Lagoon"); // of no organization
         using var admin = Context(1);
-        var none = admin.Render<UserCourseEditor>();
-        none.WaitForAssertion(() => Assert.Contains("You are not signed in any courses yet", none.Markup), Wait);
+        var all = admin.Render<UserCourseEditor>();
+        all.WaitForAssertion(() => Assert.Contains("Lagoon", all.Markup), Wait);
+        Assert.Contains("Reefs", all.Markup);
         using var supervisor = Context(boss);
-        var all = supervisor.Render<UserCourseEditor>();
-        all.WaitForAssertion(() => Assert.Contains("Reefs", all.Markup), Wait);
+        var own = supervisor.Render<UserCourseEditor>();
+        own.WaitForAssertion(() => Assert.Contains("Reefs", own.Markup), Wait);
+        Assert.DoesNotContain("Lagoon", own.Markup);
 
         using var ctx = Context(ann);
         var mine = ctx.Render<UserCourseEditor>();

@@ -287,7 +287,7 @@ namespace BelraNo.Client.ViewModels.Implementations
             Enum.TryParse(
                 (await authenticationState).User.Claims.FirstOrDefault((Claim m) => m.Type == "extension_MarvinRole")
                 ?.Value, true, out UserRole result);
-            if (result == UserRole.Supervisor)
+            if (result == UserRole.Sysadmin)
             {
                 List<CourseDto> allCourses = await _courseAPI.GetCourses();
                 apiCourses = allCourses;
