@@ -54,6 +54,10 @@ public class AccountJobTests(Backend backend) : IClassFixture<Backend>
         app.WaitForAssertion(() => Assert.Contains("You are not authorized to view this page.", app.Markup), Wait);
         nav.NavigateTo("/no/such/page");
         app.WaitForAssertion(() => Assert.Contains("Sorry, there is nothing at this address.", app.Markup), Wait);
+        nav.NavigateTo("/CourseUsers");
+        app.WaitForAssertion(() => Assert.EndsWith("/user", nav.Uri), Wait);
+        await app.Settle();
+        Assert.False(ctx.Renderer.UnhandledException.IsCompleted);
 
         using var visitor = WithHost(new ClientContext(backend, 1));
         visitor.AddAuthorization().SetNotAuthorized();

@@ -39,7 +39,7 @@ namespace BelraNo.Client.ViewModels.Implementations
 
         public List<UserCourseDto> CourseUsers { get; set; }
 
-        public List<CourseUser> UsersInCourse { get; set; }
+        public List<CourseUser> UsersInCourse { get; set; } = new();
         public List<CourseDto> Courses { get; set; }
 
 
