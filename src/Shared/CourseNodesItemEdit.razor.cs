@@ -87,10 +87,9 @@ namespace BelraNo.Client.Shared
         #region "Draft & Content"
 
         /// <summary>
-        /// Saving here goes through the quiz component's own validation, and the save only happens
-        /// when Validate returns true. The courseNodesItemEditQuiz reference is captured only while
-        /// the quiz editor is rendered, which is the draft, non-preview assessment case. The Save
-        /// Draft button that calls this method is shown in that same state.
+        /// Saves the draft. A quiz first goes through the quiz component's own validation, and is
+        /// saved only when Validate returns true; the courseNodesItemEditQuiz reference is captured
+        /// while the quiz editor is rendered, which is the draft, non-preview assessment case.
         /// </summary>
         private void ValidateDraft()
         {
@@ -99,6 +98,8 @@ namespace BelraNo.Client.Shared
                 if (courseNodesItemEditQuiz.Validate())
                     CourseNodesEditVM.SaveDraft();             
             }
+            else
+                CourseNodesEditVM.SaveDraft();
         }
 
         #endregion

@@ -265,6 +265,8 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
         page.WaitForAssertion(() => Assert.Contains("Content Created Successfully", page.Markup), Wait);
         var content = backend.Store.Contents.Single(c => c.NodeId == root);
         await page.InvokeAsync(() => page.FindComponent<TelerikEditor>().Instance.EditorInput("Coral reefs are home to fish."));
+        Click(page, "Save Draft");
+        page.WaitForAssertion(() => Assert.Equal("<div>Coral reefs are home to fish.</div>", content.ContentString), Wait);
         Click(page, "Publish Draft");
         Click(page, "Publish", ".k-window button");
         page.WaitForAssertion(() => Assert.Contains("Draft successfully published", page.Markup), Wait);
