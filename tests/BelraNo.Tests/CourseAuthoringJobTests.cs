@@ -228,6 +228,8 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
         Click(page, "Confirm");
         page.WaitForAssertion(() => Assert.Contains("Node successfully deleted", page.Markup), Wait);
         Assert.Empty(Children(a));
+        Menu(page, "Title!", "Fill With AI");
+        page.WaitForAssertion(() => Assert.StartsWith("*Title*", backend.Store.Contents.Single(c => c.NodeId == a).ContentString), Wait);
     }
 
     [Fact]

@@ -484,7 +484,14 @@ public class NavTreeSmallEditViewModel(
     public async Task updateNode(int nodeId, string text)
     {
         _courseContents[nodeId].ContentDtos = new List<ContentDto>();
-        _courseContents[nodeId].ContentDtos.Add(new ContentDto());
+        _courseContents[nodeId].ContentDtos.Add(await _courseNodeApi.AddCourseNodeContent(int.Parse(_courseId), nodeId,
+            await _courseAPI.GetDefaultCulture(int.Parse(_courseId)), new ContentInputModel
+            {
+                ContentType = ContentType.Text,
+                PublishStatus = PublishStatusValues.Working,
+                ContentVariant = ContentVariantValues.Course,
+                ContentString = text
+            }));
     }
 
     public async void moveNode(TreeViewDropEventArgs args)
