@@ -1,6 +1,6 @@
 // Stands in for the backend's database, course side: courses, node trees, contents, answers, enrolments,
-// visits, surveys and blobs, in memory. Seeds (languages, surveys, engagement questions) come from
-// appsettings.json "CourseSeed", bound in Endpoints/Courses.cs.
+// visits, surveys and blobs, in memory. Seeds (languages, surveys, engagement questions, and a blank placeholder for the
+// client's default course cover) come from appsettings.json "CourseSeed", bound in Endpoints/Courses.cs.
 using Marvin.Models.Dtos;
 using Marvin.Models.InputModels;
 
