@@ -256,6 +256,37 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
         demo.WaitForAssertion(() => Assert.Contains("breathe with gills", demo.Markup), Wait);
     }
 
+    /// <summary>Refuses the AI content calls (500) and counts them.</summary>
+    private class AiDown : DelegatingHandler
+    {
+        public int Count;
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token)
+        {
+            if (!request.RequestUri!.AbsolutePath.EndsWith("/ai/content")) return await base.SendAsync(request, token);
+            Interlocked.Increment(ref Count);
+            await Task.Yield();
+            return new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
+        }
+    }
+
+    [Fact]
+    public async Task Fill_with_ai_on_a_quiz_gives_up_with_a_notice_when_the_generation_fails()
+    {
+        var ann = await User("ann8");
+        var (course, root) = await Course(ann, "Reef");
+        using var ctx = Context(ann);
+        var aiDown = new AiDown();
+        ctx.Services.AddScoped(_ => backend.ClientFor(ann, aiDown));
+        var quiz = Manage(ctx, course, root);
+        Click(quiz, "Quiz");
+        quiz.WaitForAssertion(() => Assert.Contains("Add Answer", quiz.Markup), Wait);
+        await quiz.Settle();
+        await quiz.InvokeAsync(() => quiz.FindAll("button").First(b => b.TextContent.Trim() == "Fill with AI").ClickAsync(new())).WaitAsync(Wait);
+        quiz.Toast("The quiz could not be generated");
+        Assert.Equal(3, aiDown.Count);
+    }
+
     [Fact]
     public async Task Author_writes_publishes_and_unpublishes_content_and_quiz_drafts_are_checked()
     {

@@ -68,12 +68,12 @@ public class QuizEditViewModel : ObservableObject, IQuizEditViewModel
     }
 
     /// <summary>
-    /// Keeps retrying until a response parses and all four answers are present. A null result or
-    /// any exception starts a new request, with no limit on attempts and no delay between them.
+    /// Retries until a response parses and all four answers are present. A null result or any
+    /// exception starts a new request, up to three attempts; after that an error toast is shown.
     /// </summary>
     public async Task GenerateWithAi()
     {
-        while (true)
+        for (var tries = 0; tries < 3; tries++)
         {
             try
             {
@@ -107,13 +107,14 @@ public class QuizEditViewModel : ObservableObject, IQuizEditViewModel
                     IsCorrect = quizData.Answer4.isCorrect,
                     OptionText = quizData.Answer4.AnswerDescription
                 });
-                break;
+                return;
             }
             catch
             {
                 continue;
             }
         }
+        ShowNotificationToast("The quiz could not be generated", "error");
     }
 
     public void RemoveOption(QuizOptionDto option)
@@ -184,7 +185,7 @@ public class QuizEditViewModel : ObservableObject, IQuizEditViewModel
         {
             ShowNotificationToast("Quiz should have at least 1 option", "error");
         }
-        else
+        else if (!content.Quiz.Options.Any(x => x.IsCorrect))
         {
             ShowNotificationToast("Quiz should have at least 1 correct answer", "error");
         }
