@@ -256,6 +256,25 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
         demo.WaitForAssertion(() => Assert.Contains("breathe with gills", demo.Markup), Wait);
     }
 
+    [Fact]
+    public async Task Fill_with_ai_without_a_prompt_writes_on_the_node_title_and_a_wrong_image_height_is_refused()
+    {
+        var ann = await User("ann7");
+        var (course, root) = await Course(ann, "Kelp");
+        await new APIServices.Implementations.BlobStorageApi(backend.ClientFor(ann)).UploadImages(course, new ImageInputModel { Image = [1], Name = "kelp.png" });
+        using var ctx = Context(ann);
+        var page = Manage(ctx, course, root);
+        Click(page, "Text");
+        page.WaitForAssertion(() => Assert.Contains("Content Created Successfully", page.Markup), Wait);
+        Click(page, "Fill with AI");
+        Click(page, "Save Draft");
+        page.WaitForAssertion(() => Assert.Contains("Beginning of course", backend.Store.Contents.Single(c => c.NodeId == root).ContentString), Wait);
+        On(page, p => p.Find("button[title='Uploaded images']").Click());
+        Click(page, "kelp.png", "span");
+        On(page, p => p.Find("#img-height").Change("tall"));
+        page.Toast("The image height must be a number");
+    }
+
     /// <summary>Refuses the AI content calls (500) and counts them.</summary>
     private class AiDown : DelegatingHandler
     {

@@ -47,9 +47,9 @@ namespace BelraNo.Client.ViewModels.Implementations
 
         public async Task GenerateWithAi()
         {
-            string generatedText = await _courseAPI.GenerateNodeContent(NodeGeneratePrompt ?? Node.Title, ContentType.Text);
+            string generatedText = await _courseAPI.GenerateNodeContent(string.IsNullOrWhiteSpace(NodeGeneratePrompt) ? Node.Title : NodeGeneratePrompt, ContentType.Text);
             FirstText = generatedText.Replace("*", "").Replace("\n", "<br />");
-            Content.ContentString = FirstText;
+            await ValueChangedHandler(FirstText);
             await ContentStringHasChanged.InvokeAsync(Content);
         }
 
@@ -132,10 +132,10 @@ namespace BelraNo.Client.ViewModels.Implementations
                 // Only links already under this course's storage folder are left alone; any other
                 // image, including one stored under a different course, is uploaded again and its
                 // link rewritten.
-                if (!imageLink.StartsWith("https://storage.example/courseblobs/c-" + CourseId))
+                if (!imageLink.StartsWith("https://storage.example/courseblobs/c-" + CourseId + "/"))
                 {
                     //send image to blob storage
-                    HttpClient _httpClient = new HttpClient();
+                    using HttpClient _httpClient = new HttpClient();
 
                     byte[] imageBytes = new byte[0];
                     // The file name is whatever follows the last slash. For a data URI that is the

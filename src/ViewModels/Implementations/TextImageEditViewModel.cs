@@ -101,9 +101,13 @@ namespace BelraNo.Client.ViewModels.Implementations
         }
         public string setImageHeight(string s)
         {
-            // Input that is not a number throws here. A value above 1080, for example "1200", is
-            // stored as "1080" and a notice is shown.
-            if (int.Parse(s) > maxImageHeight)
+            // Input that is not a number is refused with a notice and the height stays as it was. A
+            // value above 1080, for example "1200", is stored as "1080" and a notice is shown.
+            if (!int.TryParse(s, out int height))
+            {
+                ShowNotificationToast("The image height must be a number", "error");
+            }
+            else if (height > maxImageHeight)
             {
                 ImageHeight = maxImageHeightString;
                 ShowNotificationToast("The image height is too great. It will automatically be set to " + maxImageHeightString, "error");
