@@ -106,20 +106,26 @@ namespace BelraNo.Client.ViewModels.Implementations
 
         /// <summary>
         /// Writes the private fields directly rather than IsSavingNodeTitle, so SetProperty raises
-        /// no change notification for the busy flag.
+        /// no change notification for the busy flag. The flag is cleared even when the save fails.
         /// </summary>
         public async Task SaveNodeTitle()
         {
             _isSavingNodeTitle = true;
-            CourseNodeInputModel newNode = _mapper.Map<CourseNodeInputModel>(_currentNodeForEditing);
-            newNode.Title = NodeTitle;
-            // CourseId is kept as a string and parsed for each API call, so a value that isn't
-            // numeric throws here.
-            CourseNodeDto newNodeDto = await _courseNodeApi.EditCourseNode(int.Parse(_courseId), _currentNodeId, newNode);
-            await _changeNode.InvokeAsync(newNodeDto);
+            try
+            {
+                CourseNodeInputModel newNode = _mapper.Map<CourseNodeInputModel>(_currentNodeForEditing);
+                newNode.Title = NodeTitle;
+                // CourseId is kept as a string and parsed for each API call, so a value that isn't
+                // numeric throws here.
+                CourseNodeDto newNodeDto = await _courseNodeApi.EditCourseNode(int.Parse(_courseId), _currentNodeId, newNode);
+                await _changeNode.InvokeAsync(newNodeDto);
 
-            await _showNotificationToast.InvokeAsync((_localizer["Title successfully changed"], "success"));
-            _isSavingNodeTitle = false;
+                await _showNotificationToast.InvokeAsync((_localizer["Title successfully changed"], "success"));
+            }
+            finally
+            {
+                _isSavingNodeTitle = false;
+            }
         }
         public async Task SaveDraft()
         {
@@ -278,8 +284,7 @@ namespace BelraNo.Client.ViewModels.Implementations
             EventCallback<ContentDto> editContent,
             EventCallback<ContentDto> deleteContent)
         {
-            // A different course means full re-initialization, callbacks included. For the same
-            // course, only the node and content state is refreshed.
+            // A different course means full re-initialization, callbacks included.
             if (courseId != _courseId)
                 await InitializeViewModel(
                 userId,
@@ -296,7 +301,7 @@ namespace BelraNo.Client.ViewModels.Implementations
                 addContent,
                 editContent,
                 deleteContent);
-            else
+            // For either course, the node and content state, preview mode and last editor are refreshed.
             {
                 _currentNodeId = currentNodeId;
                 _courseContents = courseContents;
@@ -312,9 +317,15 @@ namespace BelraNo.Client.ViewModels.Implementations
                 UserOfLastEditedContent = null;
                 // Uses the private field, so no change notification is raised for IsFetchingUser.
                 _isFetchingUser = true;
-                if (lastUpdateAuthorExists)
-                    UserOfLastEditedContent = await _userApi.GetUserById(currentContent.LastUpdateAuthorId);
-                _isFetchingUser = false;
+                try
+                {
+                    if (lastUpdateAuthorExists)
+                        UserOfLastEditedContent = await _userApi.GetUserById(currentContent.LastUpdateAuthorId);
+                }
+                finally
+                {
+                    _isFetchingUser = false;
+                }
             }
         }
     }
