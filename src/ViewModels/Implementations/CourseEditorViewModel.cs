@@ -229,9 +229,8 @@ namespace BelraNo.Client.ViewModels.Implementations
 
             foreach (string blobPath in imagePaths)
             {
-                // An empty src stops handling for the whole property, so any later images in the
-                // same text keep their URLs.
-                if(blobPath == "") { return; }
+                // An empty src is skipped; later images in the same text are still handled.
+                if(blobPath == "") { continue; }
                 var relativePath = blobPath.Replace(_serviceUri.ToString(), "");
                 var imageName = relativePath.Split('/')[relativePath.Split('/').Length - 1];
                 // Replaces every occurrence of this URL, and the property is read again each time,
