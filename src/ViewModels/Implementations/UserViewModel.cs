@@ -142,7 +142,7 @@ namespace BelraNo.Client.ViewModels.Implementations
         public async Task InitializeViewModel(Task<AuthenticationState> authenticationState)
         {
             //start Loading...
-            _isLoading = true;
+            IsLoading = true;
 
             _userInfo = await _userInfoCache.GetUserInfo();
             var authenticationStateExtracted = await authenticationState;
@@ -178,11 +178,11 @@ namespace BelraNo.Client.ViewModels.Implementations
                 await GetSelectedUserImages();
                 var _userCourse = await _userCourseApi.GetRegisteredCourses(userId);
                 // Sorting by GroupName keeps courses of the same group together.
-                _userCourses = _userCourse.OrderBy(uc => uc.GroupName).ToList();
+                UserCourses = _userCourse.OrderBy(uc => uc.GroupName).ToList();
 
                 
             }
-            _isLoading = false;
+            IsLoading = false;
         }       
        
 
