@@ -467,6 +467,7 @@ public class ManageCourseViewModel : ObservableObject, IManageCourseViewModel
         // The backing fields are set directly, which skips change notification; the view has to
         // re-render on its own for the loading state to show.
         _isLoading = true;
+        _error = null;
         try
         {
             var user = (await authenticationState).User;
@@ -500,9 +501,9 @@ public class ManageCourseViewModel : ObservableObject, IManageCourseViewModel
         }
         catch (Exception e)
         {
-            // Errors are only logged and not shown to the user, and loading is still turned off
-            // below.
+            // Errors are logged and shown to the user, and loading is still turned off below.
             _logger.Error(e, "Failed to load course");
+            _error = e.Message;
         }
 
         _isLoading = false;
