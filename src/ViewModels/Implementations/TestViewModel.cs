@@ -20,10 +20,15 @@ namespace BelraNo.Client.ViewModels.Implementations
         public async Task<CourseFormat> GenerateCourse(string text) 
         {
             IsLoading = true;
-            var x = await _courseAPI.GenerateCourse(text);
-            // If GenerateCourse throws, this is skipped and IsLoading stays true.
-            IsLoading = false;
-            return x;
+            try
+            {
+                var x = await _courseAPI.GenerateCourse(text);
+                return x;
+            }
+            finally
+            {
+                IsLoading = false;
+            }
         }
     }
 }
