@@ -32,7 +32,7 @@ namespace BelraNo.Client.Services
         {
             OnElapsed?.Invoke();
             if (!_timer.AutoReset)
-                _timer.Dispose();
+                _timer.Stop();
         }
 
     }
