@@ -118,7 +118,17 @@ public class CourseNavTreeLarge : ComponentBase
         builder.CloseElement();
         builder.AddMarkupContent(35, "\r\n                <button type=\"button\" class=\"btn-close\" data-bs-dismiss=\"modal\" aria-label=\"Close\"></button>");
         builder.CloseElement();
-        builder.AddMarkupContent(36, "\r\n            <div class=\"modal-body\"></div>");
+        builder.AddMarkupContent(36, "\r\n            ");
+        builder.OpenElement(37, "div");
+        builder.AddAttribute(38, "class", "modal-body");
+        builder.OpenComponent<CourseNodesItemView>(39);
+        builder.AddComponentParameter(40, "userId", userId.ToString());
+        builder.AddComponentParameter(41, "courseId", courseId);
+        builder.AddComponentParameter(42, "nodeId", SelectedContentNode.CourseNodeId.ToString());
+        builder.AddComponentParameter(43, "IdContentDict", contentDict);
+        builder.AddComponentReferenceCapture(44, value => contentBoxRef = (CourseNodesItemView)value);
+        builder.CloseComponent();
+        builder.CloseElement();
         builder.CloseElement();
         builder.CloseElement();
         builder.CloseElement();

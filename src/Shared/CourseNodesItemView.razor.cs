@@ -123,7 +123,7 @@ namespace BelraNo.Client.Shared
             {
                 contentIndex = 0;             
             }           
-            if (currentContent.ContentDtos[contentIndex].Obsolete)
+            if (currentContent.ContentDtos[contentIndex].Obsolete && currentContent.ContentDtos.Any(x => !x.Obsolete))
             {
                 raiseIndex();
                 return;

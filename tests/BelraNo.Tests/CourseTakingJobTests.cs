@@ -208,6 +208,38 @@ public class CourseTakingJobTests(Backend backend) : IClassFixture<Backend>
     }
 
     [Fact]
+    public async Task Large_tree_reports_the_item_left_and_shows_the_clicked_node()
+    {
+        var d = await Taking.Make(backend, "large");
+        var nodes = await new CourseNodeApi(backend.ClientFor(d.Student)).GetPublishedCourseNodes(d.Course);
+        var left = new List<(int, int, int)>();
+        using var ctx = new ClientContext(backend, d.Student);
+        ctx.Services.AddSingleton<Microsoft.Extensions.Configuration.IConfiguration>(new Microsoft.Extensions.Configuration.ConfigurationBuilder().Build());
+        var tree = ctx.Render<BelraNo.Client.Shared.CourseNavTreeLarge>(p => p.Add(x => x.courseId, d.Course.ToString()).Add(x => x.contentDict, nodes)
+            .Add(x => x.changedContent, new Action<int, int, int, int, int>((next, node, content, _, _) => left.Add((next, node, content)))));
+        tree.WaitForAssertion(() => Assert.Contains("Welcome", tree.Find(".modal-body").TextContent), TimeSpan.FromSeconds(10));
+        await tree.Settle();
+        tree.FindAll(".content").First(x => x.TextContent == "Module 1").Click();
+        Assert.Equal((d.M1, d.Root, backend.Store.Contents.Single(c => c.NodeId == d.Root).ContentId), left.Single());
+        tree.WaitForAssertion(() => Assert.Contains("Planets orbit the sun.", tree.Find(".modal-body").TextContent));
+    }
+
+    [Fact]
+    public async Task Additional_content_on_a_node_whose_items_are_all_obsolete_keeps_showing_one()
+    {
+        var d = await Taking.Make(backend, "obsolete");
+        await new CourseNodeApi(backend.ClientFor(1)).AddCourseNodeContent(d.Course, d.M1, "en-US",
+            new ContentInputModel { ContentString = "Easy planets.", ContentVariant = ContentVariantValues.Easy, PublishStatus = PublishStatusValues.Published });
+        backend.Store.Contents.Where(c => c.NodeId == d.M1).ToList().ForEach(c => c.Obsolete = true);
+        using var ctx = new ClientContext(backend, d.Student);
+        var tree = ctx.Render<CourseTreeView>(p => p.Add(x => x.courseId, d.Course.ToString()).Add(x => x.nodeId, d.M1.ToString()).Add(x => x.groupId, d.Group.ToString()));
+        tree.WaitForAssertion(() => Assert.Contains("lanets", tree.Find(".k-window").TextContent), TimeSpan.FromSeconds(10));
+        var shown = tree.Find(".k-window").TextContent.Contains("Easy planets.");
+        Taking.Click(tree, "Additional Content");
+        tree.WaitForAssertion(() => Assert.Contains(shown ? "Planets orbit the sun." : "Easy planets.", tree.Find(".k-window").TextContent));
+    }
+
+    [Fact]
     public async Task Module_end_proposes_a_level_and_the_course_end_asks_for_a_rating_first()
     {
         var d = await Taking.Make(backend, "end");
