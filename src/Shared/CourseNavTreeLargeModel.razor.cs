@@ -257,8 +257,8 @@ namespace BelraNo.Client.Shared
                             {
                                 __builder.OpenElement(15, "div");
                                 __builder.AddAttribute(16, "class", "branch");
-                                // depth is passed to children unchanged, so once maxDepth is
-                                // reached at the root, no level below it gets a branch either.
+                                // Each child gets depth + 1, so branches stop once maxDepth
+                                // levels have been drawn.
                                 if (maxDepth == -1 || (maxDepth != -1 && depth < maxDepth))
                                 {
                                     foreach (var e in children)
@@ -277,7 +277,7 @@ namespace BelraNo.Client.Shared
                                                 __builder.AddComponentParameter(19, "treeRoot", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BelraNo.Client.Shared.CourseNavTreeLargeModel>(treeRoot));
                                                 __builder.AddComponentParameter(20, "nodeClick", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Action>(nodeClick));
                                                 __builder.AddComponentParameter(21, "maxDepth", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(maxDepth));
-                                                __builder.AddComponentParameter(22, "depth", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(depth));
+                                                __builder.AddComponentParameter(22, "depth", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(depth + 1));
                                                 __builder.AddComponentParameter(23, "contentDict", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.Dictionary<int, Marvin.Models.Dtos.CourseNodeDto>>(contentDict));
                                                 __builder.AddComponentParameter(24, "selectedNode", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(selectedNode));
                                                 __builder.AddComponentParameter(25, "currentNode", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(currentNode));
