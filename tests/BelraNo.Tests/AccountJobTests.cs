@@ -69,6 +69,17 @@ public class AccountJobTests(Backend backend) : IClassFixture<Backend>
     }
 
     [Fact]
+    public async Task Home_page_offers_a_signed_in_user_only_the_start_button()
+    {
+        using var ctx = new ClientContext(backend, await NewStudent("home"));
+        var home = ctx.Render<BelraNo.Client.Index>();
+        Assert.Equal("Start...", home.Find("button").TextContent);
+        Assert.Equal("Start...", home.Find("div").TextContent.Trim());
+        home.Find("button").Click();
+        Assert.EndsWith("/user", ctx.Services.GetRequiredService<NavigationManager>().Uri);
+    }
+
+    [Fact]
     public async Task Gdpr_is_forced_then_accepted_and_withdrawn()
     {
         var id = await NewStudent("gdpr");

@@ -29,7 +29,6 @@ namespace BelraNo.Client.Shared.Site
                     authorizedBuilder.AddContent(7, Localizer["Start..."].Value);
                     authorizedBuilder.CloseElement();
                     authorizedBuilder.AddMarkupContent(8, "\r\n            ");
-                    authorizedBuilder.AddContent(9, new Action(() => NavigateToUser()));
                 }));
                 stateBuilder.AddAttribute(10, "NotAuthorized", new RenderFragment<AuthenticationState>(context => notAuthorizedBuilder =>
                 {
