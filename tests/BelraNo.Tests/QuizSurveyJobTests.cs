@@ -57,6 +57,25 @@ public class QuizSurveyJobTests(Backend backend) : IClassFixture<Backend>
     }
 
     [Fact]
+    public async Task Two_single_choice_quizzes_shown_together_keep_their_own_radio_groups()
+    {
+        var d = await Taking.Make(backend, "radios");
+        await new CourseNodeApi(backend.ClientFor(1)).AddCourseNodeContent(d.Course, d.Q1, "en-US", new ContentInputModel
+        {
+            ContentType = ContentType.Quiz, ContentVariant = ContentVariantValues.Easy, PublishStatus = PublishStatusValues.Published,
+            Quiz = new QuizDto { Question = "Closest planet?", Options = new() { new() { OptionNum = 1, OptionText = "Mercury", IsCorrect = true }, new() { OptionNum = 2, OptionText = "Venus" } } }
+        });
+        using var ctx = new ClientContext(backend, 1);
+        var overview = ctx.Render<BelraNo.Client.Pages.InnerPage.StudentPages.CourseOverView>(p => p.Add(x => x.courseId, d.Course.ToString()));
+        overview.WaitForAssertion(() => overview.FindAll("tbody tr").First(r => r.TextContent.Contains("Single")).QuerySelector("button").Click(), TimeSpan.FromSeconds(10));
+        overview.WaitForAssertion(() => Assert.Equal(2, overview.FindAll("table table tbody tr").Count));
+        overview.FindAll("table table tbody tr")[0].QuerySelector("button").Click();
+        overview.FindAll("table table tbody tr").Last().QuerySelector("button").Click();
+        overview.WaitForAssertion(() => Assert.Equal(4, overview.FindAll("input[type=radio]").Count), TimeSpan.FromSeconds(10));
+        Assert.Equal(2, overview.FindAll("input[type=radio]").Select(r => r.GetAttribute("name")).Distinct().Count());
+    }
+
+    [Fact]
     public async Task Open_answer_is_shown_accepted_and_stored_for_grading_and_a_quiz_without_data_is_corrupt()
     {
         var d = await Taking.Make(backend, "open");

@@ -20,6 +20,8 @@ namespace BelraNo.Client.Shared.Grid
 
         #endregion
 
+        private readonly string radioGroup = "quizRadioGroup" + Guid.NewGuid();
+
         private async Task HandleInput(QuizOptionDto option)
         {
             if (Type == Radio)
@@ -81,7 +83,7 @@ namespace BelraNo.Client.Shared.Grid
                     builder.AddAttribute(17, "class", "btn-radio");
                     builder.AddAttribute(18, "type", "radio");
                     builder.AddAttribute(19, "checked", option.UserSelect);
-                    builder.AddAttribute(20, "name", "quizRadioGroup");
+                    builder.AddAttribute(20, "name", radioGroup);
                     builder.AddAttribute(21, "disabled", IsCompleted);
                     builder.AddAttribute(22, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, () => HandleInput(option)));
                     builder.CloseElement();
