@@ -161,6 +161,7 @@ namespace BelraNo.Client.Shared
         {
             // The question is added before the awaited call so it shows as soon as the handler
             // yields, while the answer is still pending.
+            string question = Query;
             ChatHistory.Add(new ChatMessage { Content = Query, Sender = "Me" });
             string content = await ChatBotViewModel.GetAnswerFromSemanticKernel(CourseId, CurrentVariant, Query);
             ChatHistory.Add(new ChatMessage { Content = content, Sender = "Bot" });
@@ -175,7 +176,7 @@ namespace BelraNo.Client.Shared
                 CourseId = CourseId,
                 CourseNodeId = NodeId,
                 CourseContentItemId = ContentId,
-                StudentQuestion = Query,
+                StudentQuestion = question,
                 ChatBotAnswer = content
             });
         }

@@ -56,6 +56,25 @@ public class ChatBotLogJobTests(Backend backend) : IClassFixture<Backend>
     }
 
     [Fact]
+    public async Task A_question_edited_while_the_answer_is_pending_is_stored_as_asked()
+    {
+        var (course, node) = await Course("Orbits");
+        using var ctx = new ClientContext(backend, 1);
+        await ctx.Services.GetRequiredService<ISemanticKernelApi>().PrepareData(course, 3);
+        var bot = ctx.Render<ChatBot>(p => p.Add(c => c.UserId, 1).Add(c => c.CourseId, course).Add(c => c.NodeId, node).Add(c => c.CurrentVariant, 3));
+        bot.Find("button").Click();
+        bot.Find("input").Change("Which planets orbit around the sun?");
+        await bot.InvokeAsync(() =>
+        {
+            bot.FindAll("button").First(b => b.TextContent == "Ask a bot").Click();
+            bot.Find("input").Change("Why do stars shine?"); // before the answer has come
+        });
+        bot.WaitForAssertion(() => Assert.Single(backend.Store.ChatBotQuestions, q => q.CourseId == course));
+        var stored = backend.Store.ChatBotQuestions.Single(q => q.CourseId == course);
+        Assert.Equal(("Which planets orbit around the sun?", "Planets orbit the sun."), (stored.StudentQuestion, stored.ChatBotAnswer));
+    }
+
+    [Fact]
     public async Task The_answer_comes_from_the_prepared_variant_only()
     {
         var (course, _) = await Course("Sky");
