@@ -22,7 +22,7 @@ namespace BelraNo.Client.Shared;
 /// open-question, one-column or two-column text view from the content type and whether SecondColumn
 /// is set.
 /// </summary>
-public class CourseContentView : ComponentBase
+public class CourseContentView : ComponentBase, IDisposable
 {
     [Parameter] public ContentDto currentContent { get; set; }
     [Parameter] public int userId { get; set; }
@@ -40,6 +40,8 @@ public class CourseContentView : ComponentBase
     /// 1.0 until one is clicked.
     /// </summary>
     private double Speed { get; set; } = 1.0; // Default speed value
+
+    private DotNetObjectReference<CourseContentView> objRef;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -205,15 +207,18 @@ public class CourseContentView : ComponentBase
     }
 
     /// <summary>
-    /// The JS side receives a reference to this instance so it can call SaveWidgetResults back.
+    /// The JS side receives a reference to this instance so it can call SaveWidgetResults back;
+    /// the reference is released when the component is removed.
     /// </summary>
     protected override async Task OnInitializedAsync()
     {
         await jsRuntime.InvokeVoidAsync(
             "initializeQuizWidget",
-            DotNetObjectReference.Create(this)
+            objRef = DotNetObjectReference.Create(this)
         );
     }
+
+    public void Dispose() => objRef?.Dispose();
 
     protected override void OnAfterRender(bool firstRender)
     {

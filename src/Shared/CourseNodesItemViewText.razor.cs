@@ -112,7 +112,7 @@ namespace BelraNo.Client.Shared
                 // Get index of alt element, but return an empty string if not there
                 // Alt must come before the end of the img element
                 // Index to the beginning of the alt string
-                int altIndex = content.IndexOf("alt=");
+                int altIndex = content.IndexOf("alt=", startIndex);
                 if (altIndex == -1 || altIndex >= endIndex)
                 {
                     return "";

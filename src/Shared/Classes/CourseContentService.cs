@@ -35,7 +35,7 @@ public class CourseContentService
 
     public bool isNewVisitedNode(int newNodeId)
     {
-        return Visited == null ? false : (!Visited.Contains(newNodeId));
+        return Visited == null ? true : (!Visited.Contains(newNodeId));
     }
 
     public void addVisitedNode(int newNodeId)

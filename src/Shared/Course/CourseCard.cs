@@ -30,7 +30,7 @@ namespace BelraNo.Client.Shared.Course
         private string cardLink;
         #endregion
 
-        protected override void OnInitialized()
+        protected override void OnParametersSet()
         {
             cardLink = $"/course/{courseId}/manage/node/";
         }
