@@ -174,9 +174,9 @@ public class ManageUserViewModel(
             return;
         }
         
-        // The rights check compares against CurrentlyEditedUser, not against the row passed in.
-        // When IsNew is true, the check is skipped entirely.
-        if (CheckIfAllowed(args.IsNew))
+        // The rights check compares against the row passed in. When IsNew is true, the check is
+        // skipped entirely.
+        if (CheckIfAllowed(user, args.IsNew))
         {
             await _userApi.UpdateLMSUserAccess(user);
             
@@ -218,14 +218,14 @@ public class ManageUserViewModel(
     }
     
     // Prevents editing users if their role is higher than the user doing the edit
-    private bool CheckIfAllowed(bool isAddUser = false)
+    private bool CheckIfAllowed(UserInfoDto user, bool isAddUser = false)
     {
         if (isAddUser)
             return true;
         
         // An edit is refused only when the target's role is strictly higher. Equal roles may edit
         // each other.
-        if (userRole < CurrentlyEditedUser.UserRole)
+        if (userRole < user.UserRole)
             return false;
         
         return true;
