@@ -266,9 +266,9 @@ public class ManageUserViewModel(
                     });
             }
 
-            // The form state is reset here, before the user is added to the list. As a result,
-            // UpdateExtraParameters below reads a fresh ExtraParameters, whose OrganizationId is
-            // 0.
+            // The form state is reset here, before the user is added to the list. The chosen
+            // organization is read first, so UpdateExtraParameters below sends it, not the fresh 0.
+            var organizationId = _extraParameters.OrganizationId;
             _registerParameters = new RegisterParameters();
             _extraParameters = new ExtraParameters();
             
@@ -277,7 +277,7 @@ public class ManageUserViewModel(
             UserDtos.Add(user);
             // This goes through UpdateHandler with IsNew set, so the rights check is skipped. It
             // also triggers a server update, a list reload and a second success toast.
-            await UpdateExtraParameters(user.UserID);
+            await UpdateExtraParameters(user.UserID, organizationId);
             
             ShowNotificationToast(_localizer["User has been created"], "success");
         }
@@ -288,7 +288,7 @@ public class ManageUserViewModel(
         }
     }
     
-    public async Task UpdateExtraParameters(int userId)
+    public async Task UpdateExtraParameters(int userId, int organizationId)
     {
         // First throws if the new user is not in UserDtos. The Add call just before this
         // guarantees that it is.
@@ -297,7 +297,7 @@ public class ManageUserViewModel(
         {
             new OrganizationDto()
             {
-                OrganizationId = this.ExtraParameters.OrganizationId,
+                OrganizationId = organizationId,
             }
         };
         await UpdateHandler(new GridCommandEventArgs { Item = userInfo, IsNew = true});
