@@ -72,6 +72,7 @@ public class UserJobTests(Backend backend) : IClassFixture<Backend>
         page.Command("sup-edit@test", "Save");
         page.Toast("Error: Cannot modify yourself");
         page.Command("stu-edit@test", "Edit");
+        page.Change("tr.table-active select", ""); // the organization picker, cleared
         page.Change("tr.table-active select", "Teacher", 1); // after the organization picker
         page.Command("stu-edit@test", "Save");
         page.Toast("User successfully updated");

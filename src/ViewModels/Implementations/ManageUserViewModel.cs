@@ -103,7 +103,8 @@ public class ManageUserViewModel(
         set
         {
             var organizations = new List<OrganizationDto>();
-            organizations.Add(new OrganizationDto() { OrganizationId = value!.Value });
+            if (value != null)
+                organizations.Add(new OrganizationDto() { OrganizationId = value.Value });
             CurrentlyEditedUser.Organizations = organizations;
             OnPropertyChanged(nameof(CurrentlyEditedUserOrganization));
         }
