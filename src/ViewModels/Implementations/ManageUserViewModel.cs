@@ -369,11 +369,11 @@ public class ManageUserViewModel(
     /// Expects one e-mail address per line. Blank lines are skipped. Reading stops with an
     /// exception once the file exceeds 512000 bytes.
     /// </summary>
-    public async void LoadFile(InputFileChangeEventArgs eventArgs)
+    public async Task LoadFile(InputFileChangeEventArgs eventArgs)
     {
         file = eventArgs.File;
-        var fileStream = file.OpenReadStream(maxAllowedSize: 512000);
-        var reader = new StreamReader(fileStream);
+        using var fileStream = file.OpenReadStream(maxAllowedSize: 512000);
+        using var reader = new StreamReader(fileStream);
         string line;
 
         while ((line = await reader.ReadLineAsync()) != null)

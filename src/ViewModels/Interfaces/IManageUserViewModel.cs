@@ -57,7 +57,7 @@ namespace BelraNo.Client.ViewModels.Interfaces
         /// <summary>
         /// Parses the chosen file into ImportUserDtos; Import then saves them.
         /// </summary>
-        void LoadFile(InputFileChangeEventArgs eventArgs);
+        Task LoadFile(InputFileChangeEventArgs eventArgs);
         Task HandleValidSubmit();
         /// <summary>
         /// Maps a role to the role names used for display.
