@@ -104,6 +104,35 @@ public class GroupJobTests(Backend backend) : IClassFixture<Backend>
     }
 
     [Fact]
+    public async Task A_member_or_course_the_server_refuses_enrolls_no_one()
+    {
+        var (stu, mem) = (await NewUser("bay-stu", UserRole.Student), await NewUser("bay-mem", UserRole.Student));
+        var kelp = (await (await Admin.PostAsJsonAsync("courses", new CourseInputModel { CourseName = "Kelp", Name = "Kelp", PublishStatus = 1 })).Content.ReadFromJsonAsync<CourseDto>()).CourseId;
+        await Admin.PostAsJsonAsync("courses", new CourseInputModel { CourseName = "Tides", Name = "Tides", PublishStatus = 1 });
+        var group = (await (await Admin.PostAsJsonAsync("groups", new GroupInputModel { Name = "Bay", OrganizationId = 1, GroupTypeId = 1, CreatorId = 1 })).Content.ReadFromJsonAsync<GroupDto>()).GroupId;
+        await Admin.PostAsJsonAsync($"groups/{group}/courses/{kelp}", new GroupCourseInputModel { GroupId = group, CourseId = kelp, CreatorId = 1 });
+        await Admin.PostAsJsonAsync($"groups/{group}/users?creatorId=1", new UserGroupInputModel { UserId = mem, GroupId = group, GroupRoleId = 2, CreatorId = 1 });
+        await using var ctx = new ClientContext(backend, 1);
+        var page = ctx.Render<ManageGroupUsers>(p => p.Add(x => x.OrganizationId, "1"));
+        page.WaitForAssertion(() => Assert.Contains("Bay", page.Find("tbody").TextContent), Wait);
+        await page.Settle();
+        page.FindAll("tbody tr").First(r => r.TextContent.Contains("Bay")).QuerySelector("button.btn-link").Click();
+        await page.Settle();
+        Click(page, "Add an user to the group");
+        page.Find("tr.table-active select").Change(page.FindAll("tr.table-active option").First(o => o.TextContent == "bay-stu@localhost").GetAttribute("value"));
+        page.FindAll("tr.table-active select")[1].Change("1"); // Student
+        await Admin.DeleteAsync($"groups/{group}"); // meanwhile, in another window
+        Click(page, "Save", "tr.table-active");
+        page.WaitForAssertion(() => Assert.Contains("Could not add user to the group", page.Markup));
+        await page.Settle();
+        Click(page, "Add an course to the group");
+        page.Find("tr.table-active select").Change(page.FindAll("tr.table-active option").First(o => o.TextContent == "Tides").GetAttribute("value"));
+        Click(page, "Save", "tr.table-active");
+        page.WaitForAssertion(() => Assert.Contains("Could not add course to the group", page.Markup));
+        Assert.DoesNotContain(backend.Store.Enrollments, e => e.GroupId == group);
+    }
+
+    [Fact]
     public async Task Supervisor_changes_a_groups_type_on_myorggroups()
     {
         var sue = await NewUser("sue", UserRole.Supervisor);

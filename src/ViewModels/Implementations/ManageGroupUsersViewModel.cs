@@ -117,10 +117,10 @@ namespace BelraNo.Client.ViewModels.Implementations
             await UpdateUsersInGroup(group.GroupId);
 
 
-            // Enrollment runs even when AddGroupUser returned null, so each course currently
-            // cached for the group is registered for the user regardless of the outcome shown in
-            // the toast.
-            await AddUserCoursesOnAddUser(addedUserId, group.GroupId);
+            // Enrollment runs only when AddGroupUser succeeded; each course currently cached for
+            // the group is then registered for the user.
+            if (GroupUser != null)
+                await AddUserCoursesOnAddUser(addedUserId, group.GroupId);
             if (GroupUser == null)
                 ShowNotificationToast(_localizer["Could not add user to the group"], "error");
             else
@@ -150,9 +150,10 @@ namespace BelraNo.Client.ViewModels.Implementations
             var GroupUser = await _groupApi.AddGroupCourse(group.GroupId, addedCourseId, groupCourseInput);
             await UpdateCoursesInGroup(group.GroupId);
 
-            // Every user in the cached member list is registered for the new course, and this runs
-            // whether or not AddGroupCourse succeeded.
-            await AddUserCoursesOnAddCourse(addedCourseId, group.GroupId);
+            // Every user in the cached member list is registered for the new course, once
+            // AddGroupCourse has succeeded.
+            if (GroupUser != null)
+                await AddUserCoursesOnAddCourse(addedCourseId, group.GroupId);
             if (GroupUser == null)
                 ShowNotificationToast(_localizer["Could not add course to the group"], "error");
             else
