@@ -133,6 +133,30 @@ public class GroupJobTests(Backend backend) : IClassFixture<Backend>
     }
 
     [Fact]
+    public async Task A_member_of_a_retyped_group_is_saved_only_with_a_role_of_the_new_type()
+    {
+        var stu = await NewUser("cove-stu", UserRole.Student);
+        var group = (await (await Admin.PostAsJsonAsync("groups", new GroupInputModel { Name = "Cove", OrganizationId = 1, GroupTypeId = 1, CreatorId = 1 })).Content.ReadFromJsonAsync<GroupDto>()).GroupId;
+        await Admin.PostAsJsonAsync($"groups/{group}/users?creatorId=1", new UserGroupInputModel { UserId = stu, GroupId = group, GroupRoleId = 2, CreatorId = 1 });
+        await Admin.PutAsJsonAsync($"groups/{group}", new GroupInputModel { Name = "Cove", OrganizationId = 1, GroupTypeId = 2, CreatorId = 1 });
+        await using var ctx = new ClientContext(backend, 1);
+        var page = ctx.Render<ManageGroupUsers>(p => p.Add(x => x.OrganizationId, "1"));
+        page.WaitForAssertion(() => Assert.Contains("Cove", page.Find("tbody").TextContent), Wait);
+        await page.Settle();
+        page.FindAll("tbody tr").First(r => r.TextContent.Contains("Cove")).QuerySelector("button.btn-link").Click();
+        await page.Settle();
+        page.WaitForAssertion(() => page.FindAll("tr").Last(r => r.TextContent.Contains("cove-stu@localhost")).QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Edit").Click());
+        Click(page, "Save", "tr.table-active"); // the Student role of the former type is not among the new type's roles
+        page.WaitForAssertion(() => Assert.Contains("No group role is selected", page.Markup));
+        await page.Settle();
+        page.FindAll("tr").Last(r => r.TextContent.Contains("cove-stu@localhost")).QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Edit").Click();
+        page.FindAll("tr.table-active select").Last().Change("1"); // Member
+        Click(page, "Save", "tr.table-active");
+        page.WaitForAssertion(() => Assert.Contains("Group user successfully edited", page.Markup));
+        Assert.Equal(4, backend.Store.UserGroups.Single(m => m.UserId == stu).GroupRoleId);
+    }
+
+    [Fact]
     public async Task Supervisor_changes_a_groups_type_on_myorggroups()
     {
         var sue = await NewUser("sue", UserRole.Supervisor);

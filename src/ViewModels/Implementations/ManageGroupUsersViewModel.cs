@@ -363,8 +363,13 @@ namespace BelraNo.Client.ViewModels.Implementations
             UserGroupDto userGroupToEdit = (UserGroupDto)args.Item;
 
             // Looks up the role among the roles of this group's type. Find returns null if no
-            // role matches, and the next statement then throws.
-            userGroupToEdit.GroupRole = GroupRolesPerGroup[userGroupToEdit.Group.GroupId].Find(x => x.GroupRoleId == CurrentGroupRoleId)!;
+            // role matches, for example the member's role of the group's former type.
+            userGroupToEdit.GroupRole = GroupRolesPerGroup[userGroupToEdit.Group.GroupId].Find(x => x.GroupRoleId == CurrentGroupRoleId);
+            if (userGroupToEdit.GroupRole == null)
+            {
+                ShowNotificationToast(_localizer["No group role is selected"], "error");
+                return;
+            }
 
             UserGroupInputModel userGroupModel = new UserGroupInputModel()
             {
