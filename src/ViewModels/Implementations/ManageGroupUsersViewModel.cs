@@ -548,12 +548,11 @@ namespace BelraNo.Client.ViewModels.Implementations
         {
             bool isSuccess = await _groupApi.EditGroupName(groupId, newName);
 
-            // The local name changes even when the server call fails, so the grid can show a name
-            // the server rejected. First throws if the id is not in the list.
-            OrganizationGroup.First(g => g.GroupId == groupId).Name = newName;
-
+            // The local name changes only when the server accepted it. First throws if the id is
+            // not in the list.
             if (isSuccess)
             {
+                OrganizationGroup.First(g => g.GroupId == groupId).Name = newName;
                 ShowNotificationToast(_localizer["Group name changed"], "success");
             }
             else
