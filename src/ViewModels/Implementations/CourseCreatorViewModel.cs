@@ -256,7 +256,7 @@ namespace BelraNo.Client.ViewModels.Implementations
                                 var links = Regex.Matches(item.ContentDtos.FirstOrDefault()?.ContentString ?? "", @"<img src=""(.*?)"".*?>")
                                 .Cast<Match>().Select(match => match.Groups[1].Value).ToList();
                             foreach (string imageLink in links) {
-                                var aid = new HttpClient();
+                                using var aid = new HttpClient();
                                 var data = await aid.GetByteArrayAsync(imageLink);
                                 var image = new ImageInputModel
                                     {
@@ -272,7 +272,8 @@ namespace BelraNo.Client.ViewModels.Implementations
                         foreach (ZipArchiveEntry entry in imagesEntries)
                         {
                             MemoryStream entryMs = new MemoryStream();
-                            entry.Open().CopyTo(entryMs);
+                            using (var entryStream = entry.Open())
+                                entryStream.CopyTo(entryMs);
 
                             byte[] dataBin = entryMs.ToArray();
                             var image = new ImageInputModel
