@@ -117,10 +117,10 @@ namespace BelraNo.Client.ViewModels.Implementations
             await UpdateUsersInGroup(group.GroupId);
 
 
-            // Enrollment runs even when AddGroupUser returned null, so each course currently
-            // cached for the group is registered for the user regardless of the outcome shown in
-            // the toast.
-            await AddUserCoursesOnAddUser(addedUserId, group.GroupId);
+            // Enrollment runs only when AddGroupUser succeeded; each course currently cached for
+            // the group is then registered for the user.
+            if (GroupUser != null)
+                await AddUserCoursesOnAddUser(addedUserId, group.GroupId);
             if (GroupUser == null)
                 ShowNotificationToast(_localizer["Could not add user to the group"], "error");
             else
@@ -150,9 +150,10 @@ namespace BelraNo.Client.ViewModels.Implementations
             var GroupUser = await _groupApi.AddGroupCourse(group.GroupId, addedCourseId, groupCourseInput);
             await UpdateCoursesInGroup(group.GroupId);
 
-            // Every user in the cached member list is registered for the new course, and this runs
-            // whether or not AddGroupCourse succeeded.
-            await AddUserCoursesOnAddCourse(addedCourseId, group.GroupId);
+            // Every user in the cached member list is registered for the new course, once
+            // AddGroupCourse has succeeded.
+            if (GroupUser != null)
+                await AddUserCoursesOnAddCourse(addedCourseId, group.GroupId);
             if (GroupUser == null)
                 ShowNotificationToast(_localizer["Could not add course to the group"], "error");
             else
@@ -362,8 +363,13 @@ namespace BelraNo.Client.ViewModels.Implementations
             UserGroupDto userGroupToEdit = (UserGroupDto)args.Item;
 
             // Looks up the role among the roles of this group's type. Find returns null if no
-            // role matches, and the next statement then throws.
-            userGroupToEdit.GroupRole = GroupRolesPerGroup[userGroupToEdit.Group.GroupId].Find(x => x.GroupRoleId == CurrentGroupRoleId)!;
+            // role matches, for example the member's role of the group's former type.
+            userGroupToEdit.GroupRole = GroupRolesPerGroup[userGroupToEdit.Group.GroupId].Find(x => x.GroupRoleId == CurrentGroupRoleId);
+            if (userGroupToEdit.GroupRole == null)
+            {
+                ShowNotificationToast(_localizer["No group role is selected"], "error");
+                return;
+            }
 
             UserGroupInputModel userGroupModel = new UserGroupInputModel()
             {
@@ -542,12 +548,11 @@ namespace BelraNo.Client.ViewModels.Implementations
         {
             bool isSuccess = await _groupApi.EditGroupName(groupId, newName);
 
-            // The local name changes even when the server call fails, so the grid can show a name
-            // the server rejected. First throws if the id is not in the list.
-            OrganizationGroup.First(g => g.GroupId == groupId).Name = newName;
-
+            // The local name changes only when the server accepted it. First throws if the id is
+            // not in the list.
             if (isSuccess)
             {
+                OrganizationGroup.First(g => g.GroupId == groupId).Name = newName;
                 ShowNotificationToast(_localizer["Group name changed"], "success");
             }
             else

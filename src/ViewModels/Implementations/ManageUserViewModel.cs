@@ -103,7 +103,8 @@ public class ManageUserViewModel(
         set
         {
             var organizations = new List<OrganizationDto>();
-            organizations.Add(new OrganizationDto() { OrganizationId = value!.Value });
+            if (value != null)
+                organizations.Add(new OrganizationDto() { OrganizationId = value.Value });
             CurrentlyEditedUser.Organizations = organizations;
             OnPropertyChanged(nameof(CurrentlyEditedUserOrganization));
         }
@@ -174,9 +175,9 @@ public class ManageUserViewModel(
             return;
         }
         
-        // The rights check compares against CurrentlyEditedUser, not against the row passed in.
-        // When IsNew is true, the check is skipped entirely.
-        if (CheckIfAllowed(args.IsNew))
+        // The rights check compares against the row passed in. When IsNew is true, the check is
+        // skipped entirely.
+        if (CheckIfAllowed(user, args.IsNew))
         {
             await _userApi.UpdateLMSUserAccess(user);
             
@@ -218,14 +219,14 @@ public class ManageUserViewModel(
     }
     
     // Prevents editing users if their role is higher than the user doing the edit
-    private bool CheckIfAllowed(bool isAddUser = false)
+    private bool CheckIfAllowed(UserInfoDto user, bool isAddUser = false)
     {
         if (isAddUser)
             return true;
         
         // An edit is refused only when the target's role is strictly higher. Equal roles may edit
         // each other.
-        if (userRole < CurrentlyEditedUser.UserRole)
+        if (userRole < user.UserRole)
             return false;
         
         return true;
@@ -266,9 +267,9 @@ public class ManageUserViewModel(
                     });
             }
 
-            // The form state is reset here, before the user is added to the list. As a result,
-            // UpdateExtraParameters below reads a fresh ExtraParameters, whose OrganizationId is
-            // 0.
+            // The form state is reset here, before the user is added to the list. The chosen
+            // organization is read first, so UpdateExtraParameters below sends it, not the fresh 0.
+            var organizationId = _extraParameters.OrganizationId;
             _registerParameters = new RegisterParameters();
             _extraParameters = new ExtraParameters();
             
@@ -277,7 +278,7 @@ public class ManageUserViewModel(
             UserDtos.Add(user);
             // This goes through UpdateHandler with IsNew set, so the rights check is skipped. It
             // also triggers a server update, a list reload and a second success toast.
-            await UpdateExtraParameters(user.UserID);
+            await UpdateExtraParameters(user.UserID, organizationId);
             
             ShowNotificationToast(_localizer["User has been created"], "success");
         }
@@ -288,7 +289,7 @@ public class ManageUserViewModel(
         }
     }
     
-    public async Task UpdateExtraParameters(int userId)
+    public async Task UpdateExtraParameters(int userId, int organizationId)
     {
         // First throws if the new user is not in UserDtos. The Add call just before this
         // guarantees that it is.
@@ -297,7 +298,7 @@ public class ManageUserViewModel(
         {
             new OrganizationDto()
             {
-                OrganizationId = this.ExtraParameters.OrganizationId,
+                OrganizationId = organizationId,
             }
         };
         await UpdateHandler(new GridCommandEventArgs { Item = userInfo, IsNew = true});
@@ -368,11 +369,11 @@ public class ManageUserViewModel(
     /// Expects one e-mail address per line. Blank lines are skipped. Reading stops with an
     /// exception once the file exceeds 512000 bytes.
     /// </summary>
-    public async void LoadFile(InputFileChangeEventArgs eventArgs)
+    public async Task LoadFile(InputFileChangeEventArgs eventArgs)
     {
         file = eventArgs.File;
-        var fileStream = file.OpenReadStream(maxAllowedSize: 512000);
-        var reader = new StreamReader(fileStream);
+        using var fileStream = file.OpenReadStream(maxAllowedSize: 512000);
+        using var reader = new StreamReader(fileStream);
         string line;
 
         while ((line = await reader.ReadLineAsync()) != null)
