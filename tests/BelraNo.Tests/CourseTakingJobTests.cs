@@ -208,6 +208,19 @@ public class CourseTakingJobTests(Backend backend) : IClassFixture<Backend>
     }
 
     [Fact]
+    public async Task Sections_page_shows_a_section_that_has_no_content_yet()
+    {
+        var d = await Taking.Make(backend, "bare");
+        using var ctx = new ClientContext(backend, d.Student);
+        var sections = ctx.Render<CourseSections>(p => p.Add(x => x.courseId, d.Course.ToString()).Add(x => x.groupId, d.Group.ToString()));
+        sections.WaitForAssertion(() => Assert.Contains("Stars shine.", sections.Markup), TimeSpan.FromSeconds(10));
+        ((CourseSectionsViewModel)ctx.Services.GetRequiredService(typeof(CourseSectionsViewModel).GetInterface("ICourseSectionsViewModel"))).sections[0].Node.ContentDtos.Clear(); // as a server sends a new, empty section
+        sections.Render();
+        Assert.DoesNotContain("Planets orbit the sun.", sections.Markup);
+        Assert.Equal(2, sections.FindAll("button").Count(b => b.TextContent.Contains("View")));
+    }
+
+    [Fact]
     public async Task Module_end_proposes_a_level_and_the_course_end_asks_for_a_rating_first()
     {
         var d = await Taking.Make(backend, "end");

@@ -397,9 +397,9 @@ using APIServices.Models;
                     __builder.OpenElement(19, "div");
                     __builder.AddAttribute(20, "class", "card-body section-body");
                     __builder.OpenComponent<global::BelraNo.Client.Shared.CourseNodesItemViewText>(21);
-                    // Only the first content variant of each section node is shown, so a node
-                    // whose ContentDtos list is empty throws here during rendering.
-                    __builder.AddComponentParameter(22, "content", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(sections.Node.ContentDtos[0].ContentString));
+                    // Only the first content variant of each section node is shown; a node with
+                    // no content yet shows an empty card body.
+                    __builder.AddComponentParameter(22, "content", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(sections.Node.ContentDtos.FirstOrDefault()?.ContentString ?? ""));
                     __builder.CloseComponent();
                     __builder.CloseElement();
                     __builder.AddMarkupContent(23, "\r\n                            ");
