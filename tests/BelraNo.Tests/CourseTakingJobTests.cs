@@ -259,6 +259,15 @@ public class CourseTakingJobTests(Backend backend) : IClassFixture<Backend>
     }
 
     [Fact]
+    public void Course_info_collapses_a_chapter_without_the_chapters_below_it()
+    {
+        using var ctx = new ClientContext(backend, 1);
+        var page = ctx.Render<CourseInfo>();
+        Assert.Null(page.Find("#Block-1").QuerySelector("#Node-2"));
+        Assert.DoesNotContain("Making safe spaces", page.Find("#Block-2").TextContent);
+    }
+
+    [Fact]
     public void Course_chooser_opens()
     {
         using var ctx = new ClientContext(backend, 1);

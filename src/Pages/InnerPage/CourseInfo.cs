@@ -132,13 +132,13 @@ public class CourseInfo : ComponentBase
         "                        <span class=\"dark-gunmetal-3 gothic float-right type-content-size\"><img src=\"/images/Vector.png\" class=\"margin-r-8\" style=\"margin-left: 16px;\">article</span></div>\r\n" +
         "                    <div class=\"margin-t-8 pill-height\"><img src=\"/images/Empty.png\" class=\"margin-r-16\">\r\n" +
         "                        <span class=\"poppins\"><strong>Quiz</strong></span>\r\n" +
-        "                        <span class=\"dark-gunmetal-3 gothic float-right type-content-size\">7 questions</span></div>\r\n" +
+        "                        <span class=\"dark-gunmetal-3 gothic float-right type-content-size\">7 questions</span></div></div>\r\n" +
         "                    <div style=\"margin-top: 16px;\"><button id=\"Node-2\" onclick=\"expand(2)\" style=\"border: none; background-color: white;\"><img src=\"/images/Up.svg\" id=\"Chevron-2\" style=\"margin-right: 8px;\"><span style=\"font-family: Poppins;font-size: 20px; text-decoration: underline; text-decoration-thickness: 1px;\"><strong>Building future leaders</strong></span></button>\r\n" +
         "                        <div class=\"float-right\"><span class=\"margin-r-16 dark-gunmetal-4 gothic explanation-size\">1 hour 20 min</span>\r\n" +
-        "                            <span class=\"background-bg poppins b-radius-16 progress-size\" style=\"padding: 4px 16px;\"><strong><img src=\"/images/Check.png\" class=\"margin-r-8\">40 % completed</strong></span></div></div></div>\r\n" +
+        "                            <span class=\"background-bg poppins b-radius-16 progress-size\" style=\"padding: 4px 16px;\"><strong><img src=\"/images/Check.png\" class=\"margin-r-8\">40 % completed</strong></span></div></div>\r\n" +
         "                <div id=\"Block-2\" style=\"padding-right: 270px;\"><div class=\"margin-t-16 pill-height\"><img src=\"/images/Done.jpg\" class=\"margin-r-16\"><img src=\"/images/Polygon.svg\" class=\"margin-r-8\">\r\n" +
         "                        <span class=\"background-bg poppins b-radius-20 pill-size\" style=\"padding: 8px 16px;\"><strong>Sending a message with relatability</strong></span>\r\n" +
-        "                        <span class=\"dark-gunmetal-3 gothic float-right type-content-size\">50 min<img src=\"/images/Camera.png\" class=\"margin-r-8\" style=\"margin-left: 16px;\">video</span></div>\r\n" +
+        "                        <span class=\"dark-gunmetal-3 gothic float-right type-content-size\">50 min<img src=\"/images/Camera.png\" class=\"margin-r-8\" style=\"margin-left: 16px;\">video</span></div></div>\r\n" +
         "                    <div style=\"margin-top: 16px;\"><span style=\"font-family: Poppins; font-size: 20px; color: #7A7C7D; text-decoration: underline; text-decoration-thickness: 1px;\"><strong><img src=\"/images/Inactive.svg\" style=\"margin-right: 8px; margin-left: 6px;\">Making safe spaces to communicate</strong></span>\r\n" +
         "                        <div style=\"float: right;\"><span style=\"font-family: Didact Gothic; font-size: 14px; color: #636668; margin-right: 16px;\">1 hour 20 min</span>\r\n" +
         "                            <span style=\"font-family: Poppins; font-size: 14px;  padding: 4px 16px; background-color:#D7D7D7; border-radius: 16px;\"><strong><img src=\"/images/NotCheck.png\" style=\"margin-right: 8px;\">0 % completed</strong></span></div></div>\r\n" +
@@ -150,7 +150,7 @@ public class CourseInfo : ComponentBase
         "                            <span style=\"font-family: Poppins; font-size: 14px;  padding: 4px 16px; background-color:#D7D7D7; border-radius: 16px;\"><strong><img src=\"/images/NotCheck.png\" style=\"margin-right: 8px;\">0 % completed</strong></span></div></div>\r\n" +
         "                    <div style=\"margin-top: 16px;\"><span style=\"font-family: Poppins; font-size: 20px; color: #7A7C7D; text-decoration: underline; text-decoration-thickness: 1px;\"><strong><img src=\"/images/Inactive.svg\" style=\"margin-right: 8px; margin-left: 6px;\">Course Conclusion</strong></span>\r\n" +
         "                        <div style=\"float: right;\"><span style=\"font-family: Didact Gothic; font-size: 14px; color: #636668; margin-right: 16px;\">1 hour 20 min</span>\r\n" +
-        "                            <span style=\"font-family: Poppins; font-size: 14px;  padding: 4px 16px; background-color:#D7D7D7; border-radius: 16px;\"><strong><img src=\"/images/NotCheck.png\" style=\"margin-right: 8px;\">0 % completed</strong></span></div></div></div></div></div>";
+        "                            <span style=\"font-family: Poppins; font-size: 14px;  padding: 4px 16px; background-color:#D7D7D7; border-radius: 16px;\"><strong><img src=\"/images/NotCheck.png\" style=\"margin-right: 8px;\">0 % completed</strong></span></div></div></div></div>";
 
     /// <summary>
     /// This field is set once in OnInitializedAsync and is read only as the page title.
