@@ -122,6 +122,25 @@ public class UserJobTests(Backend backend) : IClassFixture<Backend>
     }
 
     [Fact]
+    public async Task Course_enrollments_save_without_a_picked_user_enrolls_nobody()
+    {
+        var orgs = new OrganizationApi(backend.ClientFor(1));
+        var org = await orgs.AddOrganization(new OrganizationInputModel { Name = "Quiet org" });
+        var course = await new CourseApi(backend.ClientFor(1)).AddCourse(new CourseInputModel { Name = "Quiet", CourseName = "Quiet course" });
+        await orgs.AddOrganizationCourse(org.OrganizationId, course.CourseId, new OrganizationCourseInputModel());
+        var sup = await backend.NewUser("quiet-sup@test", UserRole.Supervisor);
+        await orgs.AddOrganizationUser(org.OrganizationId, sup.UserID, new OrganizationUserInputModel());
+        using var ctx = new ClientContext(backend, sup.UserID);
+        var page = ctx.Render<UserCourse>();
+        page.WaitForAssertion(() => Assert.Contains("Quiet course", page.Markup), TimeSpan.FromSeconds(10));
+        page.Click("tbody tr button", "+");
+        page.Click("button", "Add New User"); // the organization has no enrollments, so no user is preselected
+        page.Click("tr.table-active button", "Save");
+
+        Assert.DoesNotContain(backend.Store.Enrollments, e => e.CourseId == course.CourseId);
+    }
+
+    [Fact]
     public async Task Course_enrollments_add_and_delete_a_direct_enrollment_but_not_a_group_one()
     {
         var api = backend.ClientFor(1);

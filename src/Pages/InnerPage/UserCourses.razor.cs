@@ -67,8 +67,8 @@ namespace BelraNo.Client.Pages.InnerPage
                 exception.Redirect();
             }
             // The first user in UsersInCourse, across all courses, is preselected so the Add
-            // editor opens with a value; if the list is empty this stays null and the create
-            // callback's SelectedValue!.Value throws.
+            // editor opens with a value; if the list is empty this stays null and Save adds
+            // nobody.
             SelectedValue = UserCourseVm.UsersInCourse.FirstOrDefault()?.UserId;
         }
 
@@ -153,10 +153,10 @@ namespace BelraNo.Client.Pages.InnerPage
             builder.AddAttribute(32, "Sortable", true);
             builder.AddAttribute(33, "EditMode", GridEditMode.Incell);
             // The new enrollment uses SelectedValue from the dropdown, not the grid's edited item,
-            // so the user chosen in the Mail editor decides who is added; it must hold a value
-            // when Save runs.
+            // so the user chosen in the Mail editor decides who is added; with no user picked,
+            // Save adds nobody.
             builder.AddAttribute(34, "OnCreate", EventCallback.Factory.Create<GridCommandEventArgs>(this,
-                () => UserCourseVm.CreateCourseUser(course.CourseId, SelectedValue!.Value)));
+                () => SelectedValue is int userId ? UserCourseVm.CreateCourseUser(course.CourseId, userId) : Task.CompletedTask));
             builder.AddAttribute(35, "OnDelete", EventCallback.Factory.Create<GridCommandEventArgs>(this,
                 (GridCommandEventArgs args) => UserCourseVm.DeleteCourseUser(course.CourseId, args)));
             builder.AddAttribute(36, "GridToolBar", (RenderFragment)(toolBarBuilder =>
