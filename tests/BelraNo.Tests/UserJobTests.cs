@@ -46,11 +46,15 @@ public class UserJobTests(Backend backend) : IClassFixture<Backend>
         var sup = await backend.NewUser("sup-add@test", UserRole.Supervisor);
         using var ctx = new ClientContext(backend, sup.UserID);
         var page = UsersPage(ctx);
+        bool Closes() => page.FindAll("#addUser button").First(b => b.TextContent == "Add").HasAttribute("data-bs-dismiss");
+        Assert.False(Closes()); // an empty form keeps the modal open
 
         await Add(page, "not-an-email", "Student");
         page.WaitForAssertion(() => Assert.Contains("The Email field is not a valid e-mail address.", page.Markup));
+        Assert.False(Closes());
         await Add(page, "sysadmin@localhost", "Student");
         page.Toast("User with this email already exists");
+        Assert.True(Closes());
         await Add(page, "boss@test", "Sysadmin");
         page.Toast("Cannot create an user with higher access");
 

@@ -643,12 +643,12 @@ public class ManageUsers : ComponentBase
         formBuilder.AddAttribute(249, "class", "d-flex justify-content-end");
         formBuilder.OpenElement(250, "div");
         formBuilder.AddAttribute(251, "class", "p-3");
-        // The submit button also carries data-bs-dismiss, so the modal closes on click whether or
-        // not validation passes.
+        // The submit button carries data-bs-dismiss only while the entries pass validation, so an
+        // invalid form keeps the modal open and shows its messages.
         formBuilder.OpenElement(252, "button");
         formBuilder.AddAttribute(253, "type", "submit");
         formBuilder.AddAttribute(254, "class", "btn btn-sm btn-secondary");
-        formBuilder.AddAttribute(255, "data-bs-dismiss", "modal");
+        formBuilder.AddAttribute(255, "data-bs-dismiss", System.ComponentModel.DataAnnotations.Validator.TryValidateObject(ManageUserVM.RegisterParameters, new(ManageUserVM.RegisterParameters), null, true) ? "modal" : null);
         formBuilder.AddContent(256, Localizer["Add"].Value);
         formBuilder.CloseElement();
         formBuilder.AddMarkupContent(257, " ");
