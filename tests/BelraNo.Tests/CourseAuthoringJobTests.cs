@@ -89,16 +89,16 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
         page.WaitForAssertion(() => Assert.Contains("CouseName field is required", page.Markup), Wait);
         foreach (var message in new[] { "Short description is required", "Name field is required", "Long description is required", "Authors are required" })
             Assert.Contains(message, page.Markup);
-        On(page, p => p.FindAll("#nameTextbox")[0].Change("Oc"));
+        On(page, p => p.Find("#nameTextbox").Change("Oc"));
         On(page, p => p.Find("#longDescription").Change("Too short"));
-        On(page, p => p.FindAll("#nameTextbox")[1].Change(new string('x', 51)));
+        On(page, p => p.Find("#shortNameTextbox").Change(new string('x', 51)));
         On(page, p => p.Find("form").Submit());
         page.WaitForAssertion(() => Assert.Contains("Name cannot be longer than 50 characters", page.Markup), Wait);
         foreach (var message in new[] { "CouseName cannot be shorter than 3 characters", "Long description cannot be shorter than 10 characters", "Name cannot be longer than 50 characters" })
             Assert.Contains(message, page.Markup);
 
-        On(page, p => p.FindAll("#nameTextbox")[0].Change("Ocean Life"));
-        On(page, p => p.FindAll("#nameTextbox")[1].Change("Marine Biology"));
+        On(page, p => p.Find("#nameTextbox").Change("Ocean Life"));
+        On(page, p => p.Find("#shortNameTextbox").Change("Marine Biology"));
         On(page, p => p.Find("#shortDescription").Input("Fish and whales"));
         On(page, p => p.Find("#longDescription").Change("Life in the ocean: fish, whales and coral reefs."));
         On(page, p => p.Find("#authors").Change("Ann"));
@@ -119,6 +119,29 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
         On(edit, p => p.Find("form").Submit());
         edit.WaitForAssertion(() => Assert.Contains("Course successfully updated", edit.Markup), Wait);
         Assert.Equal("Fish, whales and reefs", course.ShortDescription);
+    }
+
+    [Fact]
+    public async Task Author_removes_an_image_uploaded_to_the_course_just_created()
+    {
+        using var ctx = Context(await User("rem"));
+        var page = ctx.Render<CourseCreator>();
+        page.WaitForAssertion(() => Assert.True(page.RenderCount >= 3), Wait);
+        On(page, p => p.Find("#nameTextbox").Change("Rivers"));
+        On(page, p => p.Find("#shortNameTextbox").Change("Rivers"));
+        On(page, p => p.Find("#shortDescription").Input("Water"));
+        On(page, p => p.Find("#longDescription").Change("Rivers flow down to the sea."));
+        On(page, p => p.Find("#authors").Change("Rem"));
+        On(page, p => p.Find("select.k-dropdownlist").Change("0"));
+        On(page, p => p.Find("form").Submit());
+        page.WaitForAssertion(() => Assert.Contains("Course successfully created", page.Markup), Wait);
+        Click(page, "Setup Image");
+        var png = "data:image/png;base64," + Convert.ToBase64String(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+        await page.InvokeAsync(() => page.FindComponent<BelraNo.Client.Shared.Site.UploadImage>().Instance.Upload.InvokeAsync(png));
+        Click(page, "Remove");
+        page.WaitForAssertion(() => Assert.Contains("Image deleted successfully", page.Markup), Wait);
+        var course = backend.Store.Courses.Single(c => c.CourseName == "Rivers").CourseId;
+        Assert.DoesNotContain(backend.Store.Blobs.Keys, k => k.Contains($"/c-{course}/"));
     }
 
     [Fact]
@@ -176,8 +199,8 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
 
         var page = ctx.Render<CourseCreator>();
         page.WaitForAssertion(() => Assert.True(page.RenderCount >= 3), Wait); // after OnInitializedAsync and OnParametersSetAsync both loaded it
-        On(page, p => p.FindAll("#nameTextbox")[0].Change("Whales again"));
-        On(page, p => p.FindAll("#nameTextbox")[1].Change("Whales II"));
+        On(page, p => p.Find("#nameTextbox").Change("Whales again"));
+        On(page, p => p.Find("#shortNameTextbox").Change("Whales II"));
         On(page, p => p.Find("#shortDescription").Input("A copy"));
         On(page, p => p.Find("#longDescription").Change("An imported copy of the whale course."));
         On(page, p => p.Find("#authors").Change("Ann"));

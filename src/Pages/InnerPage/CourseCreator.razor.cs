@@ -249,8 +249,8 @@ public class CourseCreator : ComponentBase
 
         builder.OpenElement(2, "div");
         builder.AddAttribute(3, "class", "mb-3");
-        RenderLabel(builder, 4, "nameTextbox", "form-label", Text("Name"));
-        RenderBoundTextField(builder, 5, "input", "nameTextbox", Text("Enter Name"), CourseCreatorVM.data.Name, value => CourseCreatorVM.data.Name = value);
+        RenderLabel(builder, 4, "shortNameTextbox", "form-label", Text("Name"));
+        RenderBoundTextField(builder, 5, "input", "shortNameTextbox", Text("Enter Name"), CourseCreatorVM.data.Name, value => CourseCreatorVM.data.Name = value);
         RenderValidationMessage(builder, 6, () => CourseCreatorVM.data.Name);
         builder.CloseElement();
 
@@ -575,9 +575,9 @@ public class CourseCreator : ComponentBase
                 builder.AddMarkupContent(28, " ");
                 builder.OpenElement(29, "button");
                 builder.AddAttribute(30, "class", "btn btn-sm btn-secondary");
-                // The course id is parsed from the route string. This modal is reachable only for
-                // a stored course.
-                builder.AddAttribute(31, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async _ => await CourseCreatorVM.DeleteCourseImage(int.Parse(courseId), image.BlobPath)));
+                // The course id is the view model's, which is set on the create route too once the
+                // course is stored. This modal is reachable only for a stored course.
+                builder.AddAttribute(31, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async _ => await CourseCreatorVM.DeleteCourseImage(CourseCreatorVM.courseId, image.BlobPath)));
                 builder.AddContent(32, Text("Remove"));
                 builder.CloseElement();
                 builder.CloseElement();
