@@ -106,6 +106,18 @@ public class GradingJobTests(Backend backend) : IClassFixture<Backend>
     }
 
     [Fact]
+    public async Task Results_page_follows_a_move_to_another_groups_results()
+    {
+        var (first, second) = (await ClassData.Build(backend, "r2"), await ClassData.Build(backend, "r3"));
+        using var ctx = new ClientContext(backend, 1);
+        var page = ctx.Render<GroupCourseResults>(p => p.Add(x => x.groupId, first.Group.ToString()).Add(x => x.courseId, first.Course.ToString()));
+        page.WaitForAssertion(() => Assert.Contains("Stu r2", page.Markup), TimeSpan.FromSeconds(10));
+        page.Render(p => p.Add(x => x.groupId, second.Group.ToString()).Add(x => x.courseId, second.Course.ToString())); // as the router does
+        page.WaitForAssertion(() => Assert.Contains("Stu r3", page.Markup), TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain("Stu r2", page.Markup);
+    }
+
+    [Fact]
     public async Task Gradebook_shows_each_students_quizzes_and_engagement_for_a_chosen_group_and_course()
     {
         var d = await ClassData.Build(backend, "b1");

@@ -21,13 +21,14 @@ public partial class GroupCourseResults
     [Inject] private IGroupCourseResultsViewModel GroupCourseResultsViewModel { get; set; }
     [Inject] private IStringLocalizer<GroupCourseResults> Localizer { get; set; }
 
-    protected override async Task OnInitializedAsync()
+    protected override async Task OnParametersSetAsync()
     {
         try
         {
-            // int.Parse throws if either route value is null or not a whole number; only a missing
-            // access token is caught here, so any other failure from parsing or loading propagates
-            // out of initialization.
+            // Runs for each group and course the page is given, also when the router reuses this
+            // instance. int.Parse throws if either route value is null or not a whole number; only
+            // a missing access token is caught here, so any other failure from parsing or loading
+            // propagates.
             await GroupCourseResultsViewModel.InitializeViewModel(int.Parse(groupId), int.Parse(courseId));
         }
         catch (AccessTokenNotAvailableException ex)
@@ -43,9 +44,9 @@ public partial class GroupCourseResults
         title = Localizer["Group Course Results"];
     }
 
-    private void UpdateHandler(GridCommandEventArgs args)
+    private Task UpdateHandler(GridCommandEventArgs args)
     {
         // The cast assumes every grid row is a QuestionAnswerStringsDto.
-        GroupCourseResultsViewModel.UpdateHandler((QuestionAnswerStringsDto)args.Item);
+        return GroupCourseResultsViewModel.UpdateHandler((QuestionAnswerStringsDto)args.Item);
     }
 }

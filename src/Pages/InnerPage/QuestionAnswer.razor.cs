@@ -79,9 +79,9 @@ public class QuestionAnswer : ComponentBase
     /// Copies the edited values back into the row held in Data so the grid shows them without a
     /// reload.
     /// </summary>
-    private void UpdateHandler(GridCommandEventArgs args)
+    private async Task UpdateHandler(GridCommandEventArgs args)
     {
-        OnUpdate.InvokeAsync(args);
+        await OnUpdate.InvokeAsync(args);
         var data = (QuestionAnswerStringsDto)args.Item;
         // First throws when no row carries the edited id, so edited rows must come from Data.
         var answer = Data.Where(qa => qa.QuestionAnswersId == data.QuestionAnswersId).First();
