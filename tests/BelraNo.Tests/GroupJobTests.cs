@@ -59,6 +59,20 @@ public class GroupJobTests(Backend backend) : IClassFixture<Backend>
     }
 
     [Fact]
+    public async Task Supervisor_changes_a_groups_type_on_groups_manage()
+    {
+        var sam = await NewUser("sam", UserRole.Supervisor);
+        await Admin.PostAsJsonAsync("groups", new GroupInputModel { Name = "Debate", OrganizationId = 1, GroupTypeId = 2, CreatorId = 1 });
+        await using var ctx = new ClientContext(backend, sam);
+        var page = ctx.Render<ManageGroupUsers>();
+        page.WaitForAssertion(() => page.FindAll("tbody tr").Last(r => r.TextContent.Contains("Debate")).QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Edit").Click(), Wait);
+        page.WaitForAssertion(() => page.Find("tr.table-active td:nth-child(4) select").Change("0")); // Class, after Study group
+        Click(page, "Save", "tr.table-active");
+        page.WaitForAssertion(() => Assert.Contains("Group successfully edited", page.Markup));
+        Assert.Equal(1, backend.Store.Groups.Single(g => g.Name == "Debate").GroupTypeId);
+    }
+
+    [Fact]
     public async Task Teacher_gives_a_group_its_courses_and_members_who_are_enrolled_and_withdrawn()
     {
         var (tina, stu) = (await NewUser("tina", UserRole.Teacher), await NewUser("stu", UserRole.Student));

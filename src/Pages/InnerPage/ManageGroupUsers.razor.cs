@@ -319,9 +319,13 @@ public class ManageGroupUsers : ComponentBase
             editor.AddComponentParameter(84, "DefaultText", Localizer["No Group Type"].Value);
             editor.AddComponentParameter(85, "ValueField", "GroupTypeId");
             editor.AddComponentParameter(86, "Value", ManageOrgUsersVM.CurrentGroupTypeId);
-            // The choice goes to the view model rather than the row. Saving therefore depends on
-            // the view model reading CurrentGroupTypeId.
-            editor.AddComponentParameter(87, "ValueChanged", EventCallback.Factory.Create<int>(this, value => ManageOrgUsersVM.CurrentGroupTypeId = value));
+            // The choice goes to the view model, which saving reads, and to the edited row, so the
+            // next render seeds the dropdown with the choice rather than the old type.
+            editor.AddComponentParameter(87, "ValueChanged", EventCallback.Factory.Create<int>(this, value =>
+            {
+                item.GroupType = ManageOrgUsersVM.CurrentOrgGroupTypes.Find(gt => gt.GroupTypeId == value);
+                ManageOrgUsersVM.CurrentGroupTypeId = value;
+            }));
             editor.AddComponentParameter(88, "ValueExpression", (Expression<Func<int>>)(() => ManageOrgUsersVM.CurrentGroupTypeId));
             editor.CloseComponent();
         }));
