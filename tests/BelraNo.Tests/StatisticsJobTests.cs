@@ -88,6 +88,6 @@ public class StatisticsJobTests(Backend backend) : IClassFixture<Backend>
         Pick(2, "Leaves");
         Generate($"1|Stu {d.Tag}|00:01:30|1|5;2|Sue {d.Tag}|00:00:30|0|2");
         page.Find("#Insights-Course").Click();
-        Generate($"1|Stu {d.Tag}|00:01:30|1||100 %;2|Sue {d.Tag}|00:00:30|0||100 %");
+        Generate($"1|Stu {d.Tag}|00:01:30|1|5|100 %;2|Sue {d.Tag}|00:00:30|0|2|100 %"); // Engagement Points
     }
 }

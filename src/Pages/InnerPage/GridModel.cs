@@ -14,7 +14,7 @@ public class GridModel
     public List<UserChatBotQuestion> ChatBot { get; set; }
     public double? EngagementAssessment { get; set; }
     public int Points { get; set; }
-    public int? EngagementPoints { get; set; }
+    public double? EngagementPoints { get; set; }
     public string CompletionRate { get; set; }
     public string ChosenEmotions { get; set; }
 }

@@ -561,6 +561,7 @@ public class Insights : ComponentBase
             ChatBot = item.DeserializedUserChatBotQuestions,
             EngagementAssessment = item.AverageEngagement,
             Points = item.TotalCorrectAnswers,
+            EngagementPoints = item.AverageEngagement,
             CompletionRate = item.PercentageCompleted == null ? "0 %" : ((int)item.PercentageCompleted.Value).ToString() + " %"
         }).ToList();
     }
