@@ -124,10 +124,9 @@ namespace BelraNo.Client.Pages.InnerPage
                     builder.AddMarkupContent(37, "<tr><td class=\"pe-3\">Duration</td>\r\n                                            <td class=\"pe-3\">Availability</td></tr>\r\n                                        ");
                     builder.OpenElement(38, "tr");
                     builder.OpenElement(39, "td");
-                    // Hours is the hour component (0–23) of the parsed TimeSpan, not the total
-                    // hours. "1.02:30:00" shows 2, not 26. TimeSpan.Parse throws on a null or
-                    // badly formatted ExpectedDuration, which stops the render.
-                    builder.AddContent(40, TimeSpan.Parse(userCourse.Course.ExpectedDuration).Hours);
+                    // The whole hours of the parsed TimeSpan: "1.02:30:00" shows 26. TimeSpan.Parse
+                    // throws on a null or badly formatted ExpectedDuration, which stops the render.
+                    builder.AddContent(40, (int)TimeSpan.Parse(userCourse.Course.ExpectedDuration).TotalHours);
                     builder.AddContent(41, " Hours");
                     builder.CloseElement();
                     builder.AddMarkupContent(42, "\r\n                                            ");
@@ -197,7 +196,7 @@ namespace BelraNo.Client.Pages.InnerPage
                     builder.AddMarkupContent(81, "<tr><td class=\"pe-3\">Duration</td>\r\n                                                <td class=\"pe-3\">Availability</td></tr>\r\n                                            ");
                     builder.OpenElement(82, "tr");
                     builder.OpenElement(83, "td");
-                    builder.AddContent(84, TimeSpan.Parse(userCourse.Course.ExpectedDuration).Hours);
+                    builder.AddContent(84, (int)TimeSpan.Parse(userCourse.Course.ExpectedDuration).TotalHours);
                     builder.AddContent(85, " Hours");
                     builder.CloseElement();
                     builder.AddMarkupContent(86, "\r\n                                                ");
@@ -313,9 +312,10 @@ namespace BelraNo.Client.Pages.InnerPage
                     builder.AddMarkupContent(158, "<tr><td class=\"pe-3\">Duration</td>\r\n                                                <td class=\"pe-3\">Availability</td></tr>\r\n                                            ");
                     builder.OpenElement(159, "tr");
                     builder.OpenElement(160, "td");
-                    builder.AddContent(161, TimeSpan.Parse(userCourse.Course.ExpectedDuration).Hours);
+                    builder.AddContent(161, (int)TimeSpan.Parse(userCourse.Course.ExpectedDuration).TotalHours);
                     builder.AddContent(162, " Hours");
                     builder.CloseElement();
+                    builder.OpenElement(196, "td");
                     if (userCourse.EnrollEnd.HasValue)
                     {
                         builder.OpenElement(163, "b");
@@ -328,6 +328,7 @@ namespace BelraNo.Client.Pages.InnerPage
                     {
                         builder.AddMarkupContent(167, "<b class=\"till-text\">Perpetual</b>");
                     }
+                    builder.CloseElement();
                     builder.CloseElement();
                     builder.CloseElement();
                     builder.CloseElement();
