@@ -813,10 +813,10 @@ public class CourseNodes : ComponentBase
         catch (AccessTokenNotAvailableException e)
         {
             e.Redirect();
+            return;
         }
 
-        // This runs even when InitializeViewModel threw AccessTokenNotAvailableException and
-        // Redirect was called. int.Parse throws if courseId or nodeId is not an integer.
+        // int.Parse throws if courseId or nodeId is not an integer.
         title = await CourseNodesVM.GetNodeName(int.Parse(courseId), int.Parse(nodeId));
         await RunScript();
     }
@@ -843,7 +843,7 @@ public class CourseNodes : ComponentBase
     /// the call from JavaScript without any compile error.
     /// </summary>
     [JSInvokable("BelraNo.Client")]
-    public async void OnPageCloseFromJavaScript()
+    public async Task OnPageCloseFromJavaScript()
     {
         await CourseNodesVM.PageCloseHandler();
     }
