@@ -46,11 +46,15 @@ public class UserJobTests(Backend backend) : IClassFixture<Backend>
         var sup = await backend.NewUser("sup-add@test", UserRole.Supervisor);
         using var ctx = new ClientContext(backend, sup.UserID);
         var page = UsersPage(ctx);
+        bool Closes() => page.FindAll("#addUser button").First(b => b.TextContent == "Add").HasAttribute("data-bs-dismiss");
+        Assert.False(Closes()); // an empty form keeps the modal open
 
         await Add(page, "not-an-email", "Student");
         page.WaitForAssertion(() => Assert.Contains("The Email field is not a valid e-mail address.", page.Markup));
+        Assert.False(Closes());
         await Add(page, "sysadmin@localhost", "Student");
         page.Toast("User with this email already exists");
+        Assert.True(Closes());
         await Add(page, "boss@test", "Sysadmin");
         page.Toast("Cannot create an user with higher access");
 
@@ -120,6 +124,25 @@ public class UserJobTests(Backend backend) : IClassFixture<Backend>
         var imported = backend.Store.Users.Where(u => u.Email.StartsWith("imp")).ToList();
         Assert.Equal(["imp1", "imp2"], imported.Select(u => u.DisplayName));
         Assert.All(imported, u => Assert.Equal(("Author", 1), (u.Role, u.OrganizationId)));
+    }
+
+    [Fact]
+    public async Task Course_enrollments_save_without_a_picked_user_enrolls_nobody()
+    {
+        var orgs = new OrganizationApi(backend.ClientFor(1));
+        var org = await orgs.AddOrganization(new OrganizationInputModel { Name = "Quiet org" });
+        var course = await new CourseApi(backend.ClientFor(1)).AddCourse(new CourseInputModel { Name = "Quiet", CourseName = "Quiet course" });
+        await orgs.AddOrganizationCourse(org.OrganizationId, course.CourseId, new OrganizationCourseInputModel());
+        var sup = await backend.NewUser("quiet-sup@test", UserRole.Supervisor);
+        await orgs.AddOrganizationUser(org.OrganizationId, sup.UserID, new OrganizationUserInputModel());
+        using var ctx = new ClientContext(backend, sup.UserID);
+        var page = ctx.Render<UserCourse>();
+        page.WaitForAssertion(() => Assert.Contains("Quiet course", page.Markup), TimeSpan.FromSeconds(10));
+        page.Click("tbody tr button", "+");
+        page.Click("button", "Add New User"); // the organization has no enrollments, so no user is preselected
+        page.Click("tr.table-active button", "Save");
+
+        Assert.DoesNotContain(backend.Store.Enrollments, e => e.CourseId == course.CourseId);
     }
 
     [Fact]
