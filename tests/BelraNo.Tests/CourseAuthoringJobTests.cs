@@ -104,9 +104,13 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
         On(page, p => p.Find("#authors").Change("Ann"));
         On(page, p => p.Find("input[type=time]").Change("02:30"));
         On(page, p => p.Find("select.k-dropdownlist").Change("0"));
+        Click(page, "Setup Image"); // a cover uploaded before the course is saved goes to the tile folder's root, not to c-0
+        await page.InvokeAsync(() => page.FindComponent<BelraNo.Client.Shared.Site.UploadImage>().Instance.Upload.InvokeAsync("data:image/png;base64,iVBORw0KGgo="));
         On(page, p => p.Find("form").Submit());
         page.WaitForAssertion(() => Assert.Contains("Course successfully created", page.Markup), Wait);
         var course = backend.Store.Courses.Single(c => c.CourseName == "Ocean Life");
+        Assert.Matches("^https://coursestorage.example/courseblobs/coursetileblobs/[^/]+.png$", course.CourseImageUrl);
+        Assert.Contains(new Uri(course.CourseImageUrl).AbsolutePath.TrimStart('/'), backend.Store.Blobs.Keys);
         Assert.Equal(("Marine Biology", "02:30:00", "en-US", me), (course.Name, course.ExpectedDuration, course.Language, course.CreatorId));
         Assert.Equal("Beginning of course", backend.Store.Nodes.Single(n => n.CourseId == course.CourseId).Title);
         Assert.Contains(backend.Store.Enrollments, e => e.UserId == me && e.CourseId == course.CourseId);

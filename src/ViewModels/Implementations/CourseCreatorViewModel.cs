@@ -357,7 +357,7 @@ namespace BelraNo.Client.ViewModels.Implementations
             if (await _blobStorageApi.UploadCourseImage(courseId, image)) {
             if (courseId == 0) {
                 data.CourseImageUrl = $"{_serviceUri}coursetileblobs/{image.Name}";
-            }
+            } else
             data.CourseImageUrl = $"{_serviceUri}coursetileblobs/c-{courseId}/{image.Name}";
             courseContentImages.Add(new CourseBlobPathDto() { BlobPath = data.CourseImageUrl });
             }
@@ -442,7 +442,7 @@ namespace BelraNo.Client.ViewModels.Implementations
             if (await _blobStorageApi.UploadCourseImage(courseId, image)) {
                 if (courseId == 0) {
                     data.CourseImageUrl = $"{_serviceUri}coursetileblobs/{image.Name}";
-                }
+                } else
                 data.CourseImageUrl = $"{_serviceUri}coursetileblobs/c-{courseId}/{image.Name}";
                 courseContentImages.Add(new CourseBlobPathDto() { BlobPath = data.CourseImageUrl });
             } else {

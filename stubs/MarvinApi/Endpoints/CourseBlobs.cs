@@ -1,7 +1,8 @@
 // Stands in for the product's blob storage (IBlobStorageApi) and its public image hosts: uploaded images are kept in
 // memory and served back at the URLs the client builds (storage.example, coursestorage.example, userstorage.example
 // and organizationstorage.example map to this server): /courseblobs/c-{courseId}/{file},
-// /courseblobs/coursetileblobs/c-{courseId}/{file}, /userblobs/u-{userId}/{file}, /organizationblobs/o-{id}/{file}.
+// /courseblobs/coursetileblobs/c-{courseId}/{file} (for a course not yet saved, id 0: /courseblobs/coursetileblobs/{file}),
+// /userblobs/u-{userId}/{file}, /organizationblobs/o-{id}/{file}.
 using Marvin.Models.Dtos;
 using Marvin.Models.InputModels;
 using MarvinApi.Data;
@@ -25,7 +26,7 @@ public static class CourseBlobEndpoints
         });
 
         api.MapPost("courses/{courseId:int}/images", (int courseId, ImageInputModel image, Store store) => Put(store, $"courseblobs/c-{courseId}/", image));
-        api.MapPost("courses/{courseId:int}/tile-images", (int courseId, ImageInputModel image, Store store) => Put(store, $"courseblobs/coursetileblobs/c-{courseId}/", image));
+        api.MapPost("courses/{courseId:int}/tile-images", (int courseId, ImageInputModel image, Store store) => Put(store, courseId == 0 ? "courseblobs/coursetileblobs/" : $"courseblobs/coursetileblobs/c-{courseId}/", image));
         api.MapPost("users/{userId:int}/images", (int userId, ImageInputModel image, Store store) => Put(store, $"userblobs/u-{userId}/", image));
         api.MapPost("organizations/{organizationId:int}/images", (int organizationId, ImageInputModel image, Store store) => Put(store, $"organizationblobs/o-{organizationId}/", image));
 
