@@ -233,6 +233,25 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
     }
 
     [Fact]
+    public async Task Outline_editor_keeps_the_order_when_a_node_is_dropped_next_to_its_neighbour()
+    {
+        var ann = await User("ann9");
+        var (course, root) = await Course(ann, "Birds");
+        var (a, b, c) = (await Post<CourseNodeDto>(ann, $"courses/{course}/nodes", new CourseNodeInputModel { Title = "A", Parent = root }),
+            await Post<CourseNodeDto>(ann, $"courses/{course}/nodes", new CourseNodeInputModel { Title = "B", Parent = root }),
+            await Post<CourseNodeDto>(ann, $"courses/{course}/nodes", new CourseNodeInputModel { Title = "C", Parent = root }));
+        using var ctx = Context(ann);
+        var page = Manage(ctx, course, root);
+        TreeItem Item(CourseNodeDto n) => page.FindComponent<TelerikTreeView>().Instance.Data.Cast<TreeItem>().Single(i => i.Id == n.CourseNodeId);
+        Task Drop(CourseNodeDto item, CourseNodeDto onto, TreeViewDropPosition at) => page.InvokeAsync(() => page.FindComponent<TelerikTreeView>().Instance.OnDrop.InvokeAsync(
+            new TreeViewDropEventArgs { Item = Item(item), DestinationItem = Item(onto), DropPosition = at }));
+        await Drop(a, c, TreeViewDropPosition.After); // B C A
+        await Drop(c, a, TreeViewDropPosition.Before); // C stays just before A
+        Click(page, "Save Changes");
+        await Taking.Until(() => backend.Store.Nodes.Single(n => n.CourseNodeId == root).Children.SequenceEqual(new[] { b.CourseNodeId, c.CourseNodeId, a.CourseNodeId }));
+    }
+
+    [Fact]
     public async Task Generate_with_ai_rebuilds_the_outline_and_the_demo_page_shows_the_same()
     {
         var ann = await User("ann5");

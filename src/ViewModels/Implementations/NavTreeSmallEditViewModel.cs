@@ -535,7 +535,8 @@ public class NavTreeSmallEditViewModel(
             return;
         }
 
-        if (destinationItem.ParentIdValue == null)
+        // Only a drop before or after the root is refused; a drop over it makes a child of the root.
+        if (destinationItem.ParentIdValue == null && args.DropPosition != TreeViewDropPosition.Over)
         {
             await _showNotificationToast.InvokeAsync(
                 (_localizer["Cannot move node to root"], "error"));
@@ -553,9 +554,11 @@ public class NavTreeSmallEditViewModel(
         if (args.DropPosition == TreeViewDropPosition.Before)
         {
             newParentId = destinationItem.ParentIdValue;
+            // The dragged item leaves the list first, so a drop next to its own neighbour does not
+            // find the dragged item itself as the new neighbour.
+            _contentItems.Remove(droppedItem);
             newPrevSiblingId = getPreviousSiblingId(destinationItem.Id);
             newNextSiblingId = destinationItem.Id;
-            _contentItems.Remove(droppedItem);
             droppedItem.ParentIdValue = destinationItem.ParentIdValue;
             _contentItems.Insert(_contentItems.IndexOf(_contentItems.Find(a => a.Id == destinationItem.Id)),
                 droppedItem);
@@ -567,9 +570,9 @@ public class NavTreeSmallEditViewModel(
         else if (args.DropPosition == TreeViewDropPosition.After)
         {
             newParentId = destinationItem.ParentIdValue;
+            _contentItems.Remove(droppedItem);
             newPrevSiblingId = destinationItem.Id;
             newNextSiblingId = getNextSiblingId(destinationItem.Id);
-            _contentItems.Remove(droppedItem);
             droppedItem.ParentIdValue = destinationItem.ParentIdValue;
             _contentItems.Insert(
                 _contentItems.IndexOf(_contentItems.Find(a => a.Id == destinationItem.Id)) + 1,
@@ -614,18 +617,9 @@ public class NavTreeSmallEditViewModel(
         _courseContents.Remove(droppedItem.Id);
         _courseContents.Add(droppedItem.Id, nodeToMove);
 
-        // The new neighbours are relinked first, then the old ones. For old chain 3 -> x -> 5 the
-        // old pair becomes 3 -> 5, and x is spliced between its new neighbours.
-        if (newPrevSiblingId != 0)
-        {
-            _courseContents[newPrevSiblingId].NextSiblingId = droppedItem.Id;
-        }
-
-        if (newNextSiblingId != 0)
-        {
-            _courseContents[newNextSiblingId].PreviousSiblingId = droppedItem.Id;
-        }
-
+        // The old neighbours are relinked first, then the new ones, so a new neighbour that was
+        // also an old one ends up pointing at x. For old chain 3 -> x -> 5 the old pair becomes
+        // 3 -> 5, and x is spliced between its new neighbours.
         if (oldPrevSiblingId != 0)
         {
             _courseContents[oldPrevSiblingId].NextSiblingId = oldNextSiblingId;
@@ -634,6 +628,16 @@ public class NavTreeSmallEditViewModel(
         if (oldNextSiblingId != 0)
         {
             _courseContents[oldNextSiblingId].PreviousSiblingId = oldPrevSiblingId;
+        }
+
+        if (newPrevSiblingId != 0)
+        {
+            _courseContents[newPrevSiblingId].NextSiblingId = droppedItem.Id;
+        }
+
+        if (newNextSiblingId != 0)
+        {
+            _courseContents[newNextSiblingId].PreviousSiblingId = droppedItem.Id;
         }
 
         var target = _contentItems.Find(x => x.Id == nodeToMove.Parent);
