@@ -248,11 +248,13 @@ public class NavTreeSmallEditViewModel(
         // pending returns at once instead of sending the request again.
         _treeUnchanged = true;
         var courseContents2 = new Dictionary<int, CourseNodeInputModel>();
-        // Every node is mapped to an input model and sent in one request, keyed by node id, so the
-        // server receives the complete order and not just a diff.
+        // Every node still in the tree is mapped to an input model and sent in one request, keyed
+        // by node id, so the server receives the complete order and not just a diff. A deleted
+        // node is not sent back.
         foreach (var (id, node) in _courseContents)
         {
-            courseContents2.Add(id, _mapper.Map<CourseNodeInputModel>(node));
+            if (_contentItems.Exists(x => x.Id == id))
+                courseContents2.Add(id, _mapper.Map<CourseNodeInputModel>(node));
         }
 
         await _courseNodeApi.RearrangeCourseNodes(int.Parse(_courseId), courseContents2);
@@ -465,10 +467,19 @@ public class NavTreeSmallEditViewModel(
             // as a leaf.
             if (!_contentItems.Where(a => a.ParentIdValue == LastClickedItem.ParentIdValue).Any())
             {
-                _contentItems.Find(a => a.Id == LastClickedItem.ParentIdValue).HasChildren = false;
+                var parentItem = _contentItems.Find(a => a.Id == LastClickedItem.ParentIdValue);
+                parentItem.HasChildren = false;
+                parentItem.Icon = "exe";
             }
 
             _courseContents[(int)LastClickedItem.ParentIdValue].Children.Remove(LastClickedItem.Id);
+            // Links that pointed at the deleted node now skip it, so a later save does not name it.
+            var deletedNode = _courseContents[LastClickedItem.Id];
+            foreach (var node in _courseContents.Values)
+            {
+                if (node.PreviousSiblingId == deletedNode.CourseNodeId) node.PreviousSiblingId = deletedNode.PreviousSiblingId;
+                if (node.NextSiblingId == deletedNode.CourseNodeId) node.NextSiblingId = deletedNode.NextSiblingId;
+            }
             await _showNotificationToast.InvokeAsync((_localizer["Node successfully deleted"], "success"));
         }
         else
@@ -668,10 +679,15 @@ public class NavTreeSmallEditViewModel(
         var courseFormat = await _courseAPI.GenerateCourse(classPrompt);
 
         // Every existing node is deleted on the server one at a time before the generated outline
-        // is built. Failures are not checked.
+        // is built. Deleting the root takes the whole tree, so the later deletes may find their
+        // node gone; only a refused root stops the rebuild, with the old outline left in place.
         foreach (var node in _courseContents)
         {
-            await _courseNodeApi.DeleteCourseNode(int.Parse(_courseId), node.Key);
+            if (!await _courseNodeApi.DeleteCourseNode(int.Parse(_courseId), node.Key) && node.Value.Parent == null)
+            {
+                await _showNotificationToast.InvokeAsync((_localizer["Unexpected error while deleting node"], "error"));
+                return;
+            }
         }
 
         _contentItems = new List<TreeItem>();
