@@ -352,9 +352,9 @@ namespace BelraNo.Client.ViewModels.Implementations
         ///</summary>
         public async Task PageCloseHandler()
         {
-            // Only records the last visit if a node was selected. With -1, no node is marked as
-            // visited.
-            if (_selectedItemNode != null)
+            // Only records the last visit if a node with content was selected. With -1, no node is
+            // marked as visited.
+            if (_selectedItemNode != null && _currentContent != null)
             {
                 ChangedContent(
                     newNodeId: -1,
@@ -368,7 +368,7 @@ namespace BelraNo.Client.ViewModels.Implementations
 
         public async Task PreviousNodeButtonHandler()
         {
-            if (_selectedItemNode.Previous != null)
+            if (_selectedItemNode?.Previous != null)
             {
                 await _jsRuntime.InvokeVoidAsync("ScrollToTop");
                 NavigateToNode(_selectedItemNode.Previous.Value);
@@ -446,9 +446,13 @@ namespace BelraNo.Client.ViewModels.Implementations
             }
             else
             {
-                await ChangedContent(
-                    -1, _currentNodeId, _currentContent.ContentId, (int)_currentVariant, _currentContent.EstimatedViewTime
-                );
+                // As in NavigateToNode, a node without content records no visit.
+                if (_currentContent != null)
+                {
+                    await ChangedContent(
+                        -1, _currentNodeId, _currentContent.ContentId, (int)_currentVariant, _currentContent.EstimatedViewTime
+                    );
+                }
                 // A survey id of 0 means there is no after-course survey. The id is also set to 0
                 // when this learner has already taken it.
                 surveyAfterId = await _surveyApi.GetSurveyId(_courseId, "after");
@@ -733,7 +737,7 @@ namespace BelraNo.Client.ViewModels.Implementations
             // The index must be a position in UserEngagementSurveyResults, which matches the order
             // of the loaded questions.
             UserEngagementSurveyResults[index].Rating = rating;
-            UserEngagementSurveyResults[index].ContentId = _currentContent.ContentId;
+            UserEngagementSurveyResults[index].ContentId = _currentContentId;
         }
 
         public async Task submitUserRating()
@@ -934,9 +938,9 @@ namespace BelraNo.Client.ViewModels.Implementations
                         }
                         else if (nodeId == null)
                         {
-                            // Without a node id the reader redirects to the course root node. The
-                            // new route then calls ParametersSetViewModel with that id.
-                            _navigationManager.NavigateTo($"/course/{_courseId}/node/{CourseService.rootNode.CourseNodeId}", false, false);
+                            // Without a node id the reader redirects to the course root node, in the
+                            // same group. The new route then calls ParametersSetViewModel with that id.
+                            _navigationManager.NavigateTo($"/course/{_courseId}/node/{CourseService.rootNode.CourseNodeId}/{_groupId}", false, false);
                         }
                         else
                         {
@@ -950,7 +954,7 @@ namespace BelraNo.Client.ViewModels.Implementations
                 }
 
                 // Convert.ToInt32 returns 0 for a null node id.
-                await GetCourseComments(userId, _courseId, Convert.ToInt32(nodeId), _currentContent.ContentId);
+                await GetCourseComments(userId, _courseId, Convert.ToInt32(nodeId), _currentContentId);
             }
             catch (Exception e)
             {
@@ -1007,7 +1011,7 @@ namespace BelraNo.Client.ViewModels.Implementations
                     _engagementQuestionCountdown--;
                 }
             }
-            await GetCourseComments(userId, _courseId,Convert.ToInt32(nodeId),_currentContent.ContentId);
+            await GetCourseComments(userId, _courseId,Convert.ToInt32(nodeId),_currentContentId);
             _isLoading = false;
         }
 
@@ -1031,7 +1035,7 @@ namespace BelraNo.Client.ViewModels.Implementations
                     UserId = userId,
                     CourseId = _courseId,
                     NodeId = _currentNodeId,
-                    ContentId = this._currentContent.ContentId,
+                    ContentId = this._currentContentId,
                     Type = CommentType.Comment,
                     CreateTime = DateTime.Now,
                     Comment = comment
@@ -1044,7 +1048,7 @@ namespace BelraNo.Client.ViewModels.Implementations
             }
             // The list is refreshed only after the comment is saved. A failed save is rethrown
             // before this point.
-            await GetCourseComments(userId, _courseId, _currentNodeId, _currentContent.ContentId);
+            await GetCourseComments(userId, _courseId, _currentNodeId, _currentContentId);
         }
 
         public string GetCurrentContentId()
