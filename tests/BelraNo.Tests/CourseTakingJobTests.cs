@@ -208,6 +208,50 @@ public class CourseTakingJobTests(Backend backend) : IClassFixture<Backend>
     }
 
     [Fact]
+    public async Task Structure_pages_follow_the_route_to_another_group_node_or_course()
+    {
+        var (d, e) = (await Taking.Make(backend, "route"), await Taking.Make(backend, "route2"));
+        var g2 = (await new GroupApi(backend.ClientFor(1)).AddGroup(new GroupInputModel { Name = "Class route b", OrganizationId = 1, GroupTypeId = 1, CreatorId = 1 })).GroupId;
+        await new UserCourseApi(backend.ClientFor(1)).RegisterForCourse(d.Student, d.Course, g2);
+        string Stats<T>(IRenderedComponent<T> page) where T : IComponent => page.FindAll("a").Select(a => a.GetAttribute("href")).Single(h => h?.Contains("/statistics/") == true);
+        using var ctx = new ClientContext(backend, d.Student);
+        var sections = ctx.Render<CourseSections>(p => p.Add(x => x.courseId, d.Course.ToString()).Add(x => x.groupId, d.Group.ToString()));
+        sections.WaitForAssertion(() => Assert.Contains("Stars shine.", sections.Markup), TimeSpan.FromSeconds(10));
+        sections.Render(p => p.Add(x => x.groupId, g2.ToString()));
+        Assert.EndsWith($"/statistics/{g2}", Stats(sections));
+        sections.FindAll("button").Where(b => b.TextContent.Contains("View")).Last().Click();
+        await Taking.Until(() => Uri(ctx).EndsWith($"/course/{d.Course}/node/{d.M2}/{g2}"));
+
+        var tree = ctx.Render<CourseTreeView>(p => p.Add(x => x.courseId, d.Course.ToString()).Add(x => x.nodeId, d.M1.ToString()).Add(x => x.groupId, d.Group.ToString()));
+        tree.WaitForAssertion(() => Assert.Contains("lanets", tree.Find(".k-window").TextContent), TimeSpan.FromSeconds(10));
+        tree.Render(p => p.Add(x => x.nodeId, "999999").Add(x => x.groupId, g2.ToString())); // a node the course does not publish
+        Assert.EndsWith($"/statistics/{g2}", Stats(tree));
+        Assert.Empty(tree.FindAll(".k-window"));
+
+        using var admin = new ClientContext(backend, 1);
+        var overview = admin.Render<CourseOverView>(p => p.Add(x => x.courseId, d.Course.ToString()).Add(x => x.groupId, d.Group.ToString()));
+        overview.WaitForAssertion(() => Assert.Equal(7, overview.FindAll("tbody tr").Count), TimeSpan.FromSeconds(10));
+        overview.Render(p => p.Add(x => x.groupId, g2.ToString()));
+        Assert.EndsWith($"/statistics/{g2}", Stats(overview));
+        overview.Render(p => p.Add(x => x.courseId, e.Course.ToString()));
+        await overview.Settle();
+        Assert.Equal(7, overview.FindAll("tbody tr").Count); // not 14: the first course's nodes are gone
+    }
+
+    [Fact]
+    public async Task Node_overview_opens_for_a_teacher_and_ends_a_failed_load_with_an_error()
+    {
+        var d = await Taking.Make(backend, "teach");
+        var teacher = await backend.NewUser("ovteacher@localhost", UserRole.Teacher);
+        using var ctx = new ClientContext(backend, teacher.UserID);
+        var overview = ctx.Render<CourseOverView>(p => p.Add(x => x.courseId, d.Course.ToString()));
+        overview.WaitForAssertion(() => Assert.Equal(7, overview.FindAll("tbody tr").Count), TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain("/user", Uri(ctx));
+        var broken = ctx.Render<CourseOverView>(p => p.Add(x => x.courseId, "sky"));
+        broken.WaitForAssertion(() => Assert.Contains("Something went wrong", broken.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
     public async Task Module_end_proposes_a_level_and_the_course_end_asks_for_a_rating_first()
     {
         var d = await Taking.Make(backend, "end");

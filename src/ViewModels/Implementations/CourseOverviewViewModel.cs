@@ -122,6 +122,8 @@ namespace BelraNo.Client.ViewModels.Implementations
         public async Task InitializeViewModel(string courseId, string groupId, string nodeId, Task<AuthenticationState> authenticationState)
         {
             IsLoading = true;
+            // An error of an earlier course does not carry over to this one.
+            Error = null;
             _courseId = courseId;
             _groupId = groupId;
 
@@ -133,20 +135,21 @@ namespace BelraNo.Client.ViewModels.Implementations
             try
             {
                 createCourseNavLinks(courseId, nodeId, userRole);
-                // Roles at or below Faculty are sent to "/user", but the method keeps going and
-                // still loads the course nodes.
-                if (userRole <= UserRole.Faculty)
+                // Roles below Faculty are sent to "/user", but the method keeps going and still
+                // loads the course nodes.
+                if (userRole < UserRole.Faculty)
                 {
                     _navigationManager.NavigateTo("/user");
                 }
-                // A non-numeric courseId throws here; the catch logs it and IsLoading stays true.
+                // A non-numeric courseId throws here; the catch logs it and sets Error.
                 int courseIdInt = int.Parse(courseId);
                 await setupCourse(courseIdInt);
                 courseContents = await _courseNodeApi.GetPublishedCourseNodes(courseIdInt);
 
                 var courseNodes = courseContents.Values.ToList();
-                // Nodes are appended to the existing list, so calling this again for another
-                // course keeps the earlier entries.
+                // The list is emptied first, so calling this again for another course drops the
+                // earlier course's entries.
+                CourseNodes.Clear();
                 foreach (var node in courseNodes)
                 {
                     CourseNodes.Add(new CourseNodesDisplay
@@ -171,11 +174,13 @@ namespace BelraNo.Client.ViewModels.Implementations
             catch (Exception e)
             {
                 _logger.Error(e, "Failed to load course");
+                Error = "Something went wrong";
+                IsLoading = false;
             }
         }
         /// <summary>
         /// A full reload happens only when the course id changes; group or node changes only
-        /// rebuild the links.
+        /// rebuild the links, with the new group.
         /// </summary>
         public async Task ParametersSetViewModel(string courseId, string groupId, string nodeId, Task<AuthenticationState> authenticationState)
         {
@@ -183,6 +188,7 @@ namespace BelraNo.Client.ViewModels.Implementations
             {
                 await InitializeViewModel(courseId, groupId, nodeId, authenticationState);
             }
+            _groupId = groupId;
             createCourseNavLinks(courseId, nodeId, userRole);
         }
     }

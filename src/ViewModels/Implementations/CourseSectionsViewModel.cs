@@ -149,12 +149,15 @@ namespace BelraNo.Client.ViewModels.Implementations
         }
         public async Task ParametersSetViewModel(string courseId, string groupId, string nodeId, Task<AuthenticationState> authenticationState)
         {
-            // Only a course change reloads; unlike the overview, the links are not rebuilt for a
-            // new node id.
+            // Only a course change reloads; a new group or node id only rebuilds the links and the
+            // route to a section's first node.
             if (_courseId != courseId)
             {
                 await InitializeViewModel(courseId, groupId, nodeId, authenticationState);
             }
+            _groupId = groupId;
+            _nodeId = nodeId;
+            createCourseNavLinks(courseId, _nodeId, userRole);
         }
     }
 

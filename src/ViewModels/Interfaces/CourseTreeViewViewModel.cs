@@ -182,14 +182,15 @@ namespace BelraNo.Client.ViewModels.Interfaces
         public async Task ParametersSetViewModel(string courseId, string groupId, string nodeId, string currentCourseNode, Task<AuthenticationState> authenticationState)
         {
             // Only a change of course reloads the data. A change of group alone just updates the
-            // selection and the links, and _groupId keeps its old value.
+            // selection and the links. A node the course does not publish opens no window.
             if (_courseId != courseId)
             {
                 await InitializeViewModel(courseId, groupId, nodeId, currentCourseNode, authenticationState);
             }
             else
             {
-                if (nodeId != null)
+                _groupId = groupId;
+                if (nodeId != null && CourseContents.ContainsKey(int.Parse(nodeId)))
                 {
                     var id = int.Parse(nodeId);
                     SelectedContentNode = CourseContents[id];
