@@ -125,6 +125,26 @@ public class CourseTakingJobTests(Backend backend) : IClassFixture<Backend>
     }
 
     [Fact]
+    public async Task Course_pages_forget_a_refusal_when_the_learner_opens_an_own_course()
+    {
+        var (d, e) = (await Taking.Make(backend, "forget"), await Taking.Make(backend, "forget2"));
+        using var ctx = new ClientContext(backend, d.Student);
+        var stats = ctx.Render<CourseStatistics>(p => p.Add(x => x.courseId, e.Course.ToString()));
+        stats.WaitForAssertion(() => Assert.Contains("You are not enrolled in this course", stats.Find(".alert-danger").TextContent), TimeSpan.FromSeconds(10));
+        var sections = ctx.Render<CourseSections>(p => p.Add(x => x.courseId, e.Course.ToString()));
+        sections.WaitForAssertion(() => Assert.Contains("You are not enrolled in this course", sections.Markup), TimeSpan.FromSeconds(10));
+        var reader = ctx.Render<CourseNodes>(p => p.Add(x => x.courseId, e.Course.ToString()).Add(x => x.nodeId, e.M1.ToString()));
+        reader.WaitForAssertion(() => Assert.Contains("You are not enrolled in this course", reader.Find(".alert-danger").TextContent), TimeSpan.FromSeconds(10));
+
+        stats = ctx.Render<CourseStatistics>(p => p.Add(x => x.courseId, d.Course.ToString()).Add(x => x.groupId, d.Group.ToString()));
+        stats.WaitForAssertion(() => Assert.Contains("Module 2", stats.Markup), TimeSpan.FromSeconds(10));
+        sections = ctx.Render<CourseSections>(p => p.Add(x => x.courseId, d.Course.ToString()).Add(x => x.groupId, d.Group.ToString()));
+        sections.WaitForAssertion(() => Assert.Contains("Stars shine.", sections.Markup), TimeSpan.FromSeconds(10));
+        var reader2 = d.Reader(ctx, d.M1);
+        reader2.WaitForAssertion(() => Assert.Contains("Planets orbit the sun.", reader2.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
     public async Task Reader_steps_through_nodes_records_visits_and_reads_aloud()
     {
         var d = await Taking.Make(backend, "read");

@@ -851,8 +851,9 @@ namespace BelraNo.Client.ViewModels.Implementations
                 _groupId = null;
 
             // The loading flag is set before the awaits, so the page can show a loading state
-            // while data is fetched.
+            // while data is fetched. An error of an earlier course does not carry over.
             _isLoading = true;
+            _error = null;
             var moderatorClaim = (await authenticationState).User.Claims.FirstOrDefault(m => m.Type == "extension_MarvinUserId");
             // The user id claim is parsed outside the try block. A missing or non-numeric claim
             // therefore throws to the caller instead of setting Error.

@@ -89,6 +89,8 @@ namespace BelraNo.Client.ViewModels.Implementations
         public async Task InitializeViewModel(string courseId, string groupId, string nodeId, Task<AuthenticationState> authenticationState)
         {
             IsLoading = true;
+            // An error of an earlier course does not carry over to this one.
+            _error = null;
 
             try
             {

@@ -290,13 +290,15 @@ namespace BelraNo.Client.ViewModels.Interfaces
         public async Task InitializeViewModel(string courseId, string groupId, Task<AuthenticationState> authenticationState)
         {
             try {
-                // When this page has not been loaded yet.
+                // When this page has not been loaded yet. An error of an earlier course does not
+                // carry over.
                 _isLoading = true;
+                _error = null;
                 _courseId = int.Parse(courseId);
                 _groupId = groupId != null ? int.Parse(groupId) : null;
                 AuthenticationState authState = await authenticationState;
-                // Throws if the user-id claim is missing. The catch below only logs it, and
-                // loading then goes on with userId 0.
+                // Throws if the user-id claim is missing. The catch below then ends the load with
+                // an error.
                 userId = int.Parse(authState.User.Claims.FirstOrDefault(m => m.Type == "extension_MarvinUserId").Value);
                 Enum.TryParse((await authenticationState).User.Claims.FirstOrDefault(m => m.Type == "extension_MarvinRole").Value, true, out userRole);
                 _courseChapters = new Dictionary<CourseNodeDto, Tuple<int, int>>();
@@ -305,6 +307,9 @@ namespace BelraNo.Client.ViewModels.Interfaces
             } catch (Exception ex) {
                 _logger.Error(ex.Message);
                 Console.WriteLine(ex.Message);
+                _error = "Something went wrong";
+                IsLoading = false;
+                return;
             }
 
             try {
