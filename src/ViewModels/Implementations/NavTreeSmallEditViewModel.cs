@@ -248,11 +248,13 @@ public class NavTreeSmallEditViewModel(
         // pending returns at once instead of sending the request again.
         _treeUnchanged = true;
         var courseContents2 = new Dictionary<int, CourseNodeInputModel>();
-        // Every node is mapped to an input model and sent in one request, keyed by node id, so the
-        // server receives the complete order and not just a diff.
+        // Every node still in the tree is mapped to an input model and sent in one request, keyed
+        // by node id, so the server receives the complete order and not just a diff. A deleted
+        // node is not sent back.
         foreach (var (id, node) in _courseContents)
         {
-            courseContents2.Add(id, _mapper.Map<CourseNodeInputModel>(node));
+            if (_contentItems.Exists(x => x.Id == id))
+                courseContents2.Add(id, _mapper.Map<CourseNodeInputModel>(node));
         }
 
         await _courseNodeApi.RearrangeCourseNodes(int.Parse(_courseId), courseContents2);
@@ -465,10 +467,19 @@ public class NavTreeSmallEditViewModel(
             // as a leaf.
             if (!_contentItems.Where(a => a.ParentIdValue == LastClickedItem.ParentIdValue).Any())
             {
-                _contentItems.Find(a => a.Id == LastClickedItem.ParentIdValue).HasChildren = false;
+                var parentItem = _contentItems.Find(a => a.Id == LastClickedItem.ParentIdValue);
+                parentItem.HasChildren = false;
+                parentItem.Icon = "exe";
             }
 
             _courseContents[(int)LastClickedItem.ParentIdValue].Children.Remove(LastClickedItem.Id);
+            // Links that pointed at the deleted node now skip it, so a later save does not name it.
+            var deletedNode = _courseContents[LastClickedItem.Id];
+            foreach (var node in _courseContents.Values)
+            {
+                if (node.PreviousSiblingId == deletedNode.CourseNodeId) node.PreviousSiblingId = deletedNode.PreviousSiblingId;
+                if (node.NextSiblingId == deletedNode.CourseNodeId) node.NextSiblingId = deletedNode.NextSiblingId;
+            }
             await _showNotificationToast.InvokeAsync((_localizer["Node successfully deleted"], "success"));
         }
         else
@@ -535,7 +546,8 @@ public class NavTreeSmallEditViewModel(
             return;
         }
 
-        if (destinationItem.ParentIdValue == null)
+        // Only a drop before or after the root is refused; a drop over it makes a child of the root.
+        if (destinationItem.ParentIdValue == null && args.DropPosition != TreeViewDropPosition.Over)
         {
             await _showNotificationToast.InvokeAsync(
                 (_localizer["Cannot move node to root"], "error"));
@@ -553,9 +565,11 @@ public class NavTreeSmallEditViewModel(
         if (args.DropPosition == TreeViewDropPosition.Before)
         {
             newParentId = destinationItem.ParentIdValue;
+            // The dragged item leaves the list first, so a drop next to its own neighbour does not
+            // find the dragged item itself as the new neighbour.
+            _contentItems.Remove(droppedItem);
             newPrevSiblingId = getPreviousSiblingId(destinationItem.Id);
             newNextSiblingId = destinationItem.Id;
-            _contentItems.Remove(droppedItem);
             droppedItem.ParentIdValue = destinationItem.ParentIdValue;
             _contentItems.Insert(_contentItems.IndexOf(_contentItems.Find(a => a.Id == destinationItem.Id)),
                 droppedItem);
@@ -567,9 +581,9 @@ public class NavTreeSmallEditViewModel(
         else if (args.DropPosition == TreeViewDropPosition.After)
         {
             newParentId = destinationItem.ParentIdValue;
+            _contentItems.Remove(droppedItem);
             newPrevSiblingId = destinationItem.Id;
             newNextSiblingId = getNextSiblingId(destinationItem.Id);
-            _contentItems.Remove(droppedItem);
             droppedItem.ParentIdValue = destinationItem.ParentIdValue;
             _contentItems.Insert(
                 _contentItems.IndexOf(_contentItems.Find(a => a.Id == destinationItem.Id)) + 1,
@@ -614,18 +628,9 @@ public class NavTreeSmallEditViewModel(
         _courseContents.Remove(droppedItem.Id);
         _courseContents.Add(droppedItem.Id, nodeToMove);
 
-        // The new neighbours are relinked first, then the old ones. For old chain 3 -> x -> 5 the
-        // old pair becomes 3 -> 5, and x is spliced between its new neighbours.
-        if (newPrevSiblingId != 0)
-        {
-            _courseContents[newPrevSiblingId].NextSiblingId = droppedItem.Id;
-        }
-
-        if (newNextSiblingId != 0)
-        {
-            _courseContents[newNextSiblingId].PreviousSiblingId = droppedItem.Id;
-        }
-
+        // The old neighbours are relinked first, then the new ones, so a new neighbour that was
+        // also an old one ends up pointing at x. For old chain 3 -> x -> 5 the old pair becomes
+        // 3 -> 5, and x is spliced between its new neighbours.
         if (oldPrevSiblingId != 0)
         {
             _courseContents[oldPrevSiblingId].NextSiblingId = oldNextSiblingId;
@@ -634,6 +639,16 @@ public class NavTreeSmallEditViewModel(
         if (oldNextSiblingId != 0)
         {
             _courseContents[oldNextSiblingId].PreviousSiblingId = oldPrevSiblingId;
+        }
+
+        if (newPrevSiblingId != 0)
+        {
+            _courseContents[newPrevSiblingId].NextSiblingId = droppedItem.Id;
+        }
+
+        if (newNextSiblingId != 0)
+        {
+            _courseContents[newNextSiblingId].PreviousSiblingId = droppedItem.Id;
         }
 
         var target = _contentItems.Find(x => x.Id == nodeToMove.Parent);
@@ -664,10 +679,15 @@ public class NavTreeSmallEditViewModel(
         var courseFormat = await _courseAPI.GenerateCourse(classPrompt);
 
         // Every existing node is deleted on the server one at a time before the generated outline
-        // is built. Failures are not checked.
+        // is built. Deleting the root takes the whole tree, so the later deletes may find their
+        // node gone; only a refused root stops the rebuild, with the old outline left in place.
         foreach (var node in _courseContents)
         {
-            await _courseNodeApi.DeleteCourseNode(int.Parse(_courseId), node.Key);
+            if (!await _courseNodeApi.DeleteCourseNode(int.Parse(_courseId), node.Key) && node.Value.Parent == null)
+            {
+                await _showNotificationToast.InvokeAsync((_localizer["Unexpected error while deleting node"], "error"));
+                return;
+            }
         }
 
         _contentItems = new List<TreeItem>();
