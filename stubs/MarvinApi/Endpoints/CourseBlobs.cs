@@ -26,7 +26,7 @@ public static class CourseBlobEndpoints
         });
 
         api.MapPost("courses/{courseId:int}/images", (int courseId, ImageInputModel image, Store store) => Put(store, $"courseblobs/c-{courseId}/", image));
-        api.MapPost("courses/{courseId:int}/tile-images", (int courseId, ImageInputModel image, Store store) => Put(store, courseId == 0 ? "courseblobs/coursetileblobs/" : $"courseblobs/coursetileblobs/c-{courseId}/", image));
+        api.MapPost("courses/{courseId:int}/tile-images", (int courseId, ImageInputModel image, Store store) => Put(store, Tiles(courseId), image));
         api.MapPost("users/{userId:int}/images", (int userId, ImageInputModel image, Store store) => Put(store, $"userblobs/u-{userId}/", image));
         api.MapPost("organizations/{organizationId:int}/images", (int organizationId, ImageInputModel image, Store store) => Put(store, $"organizationblobs/o-{organizationId}/", image));
 
@@ -35,14 +35,14 @@ public static class CourseBlobEndpoints
         {
             if (!Uri.TryCreate(blobPath, UriKind.Absolute, out var uri)) return Results.BadRequest();
             var key = Uri.UnescapeDataString(uri.AbsolutePath).TrimStart('/');
-            if (!key.StartsWith(isCourseTile ? $"courseblobs/coursetileblobs/c-{courseId}/" : $"courseblobs/c-{courseId}/")) return Results.NotFound();
+            if (!key.StartsWith(isCourseTile ? Tiles(courseId) : $"courseblobs/c-{courseId}/")) return Results.NotFound();
             lock (store) return store.Blobs.Remove(key) ? Results.Ok() : Results.NotFound();
         });
 
         api.MapGet("courses/{courseId:int}/images/{imageName}", (int courseId, string imageName, bool isCourseTile, Store store) =>
         {
             lock (store)
-                return store.Blobs.TryGetValue(isCourseTile ? $"courseblobs/coursetileblobs/c-{courseId}/{imageName}" : $"courseblobs/c-{courseId}/{imageName}", out var blob)
+                return store.Blobs.TryGetValue(isCourseTile ? Tiles(courseId) + imageName : $"courseblobs/c-{courseId}/{imageName}", out var blob)
                     ? Results.File(blob.Bytes, "application/octet-stream") : Results.NotFound();
         });
 
@@ -52,6 +52,9 @@ public static class CourseBlobEndpoints
                 lock (store) return store.Blobs.TryGetValue($"{container}/{path}", out var blob) ? Results.File(blob.Bytes, blob.ContentType) : Results.NotFound();
             }).AllowAnonymous();
     }
+
+    /// <summary>The tile images' folder of a course; a course not yet saved (id 0) keeps them at the root.</summary>
+    private static string Tiles(int courseId) => courseId == 0 ? "courseblobs/coursetileblobs/" : $"courseblobs/coursetileblobs/c-{courseId}/";
 
     /// <summary>Stores the image under the folder by its file name (a URL given as name keeps only its last segment).</summary>
     private static IResult Put(Store store, string folder, ImageInputModel image)
