@@ -251,7 +251,7 @@ namespace BelraNo.Client.ViewModels.Implementations
                             }
                         }
                         var nodeContents = JsonConvert.DeserializeObject<List<CourseNodeDto>>(newCourseJson);
-                        foreach (var item in nodeContents) {
+                        foreach (var item in nodeContents ?? new List<CourseNodeDto>()) {
                     
                                 var links = Regex.Matches(item.ContentDtos.FirstOrDefault()?.ContentString ?? "", @"<img src=""(.*?)"".*?>")
                                 .Cast<Match>().Select(match => match.Groups[1].Value).ToList();
