@@ -61,6 +61,17 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
     private static void Click<T>(IRenderedComponent<T> page, string text, string selector = "button") where T : IComponent =>
         On(page, p => p.FindAll(selector).First(b => b.TextContent.Trim() == text).Click());
 
+    /// <summary>Fills the course creator's fields, with the first language.</summary>
+    private static void Fill(IRenderedComponent<CourseCreator> page, string courseName, string name, string shortDescription, string longDescription, string authors)
+    {
+        On(page, p => p.Find("#nameTextbox").Change(courseName));
+        On(page, p => p.Find("#shortNameTextbox").Change(name));
+        On(page, p => p.Find("#shortDescription").Input(shortDescription));
+        On(page, p => p.Find("#longDescription").Change(longDescription));
+        On(page, p => p.Find("#authors").Change(authors));
+        On(page, p => p.Find("select.k-dropdownlist").Change("0"));
+    }
+
     private static IRenderedComponent<CourseManage> Manage(ClientContext ctx, int course, int node)
     {
         var page = ctx.Render<CourseManage>(p => p.Add(x => x.courseId, course.ToString()).Add(x => x.nodeId, node.ToString()));
@@ -97,13 +108,8 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
         foreach (var message in new[] { "CouseName cannot be shorter than 3 characters", "Long description cannot be shorter than 10 characters", "Name cannot be longer than 50 characters" })
             Assert.Contains(message, page.Markup);
 
-        On(page, p => p.Find("#nameTextbox").Change("Ocean Life"));
-        On(page, p => p.Find("#shortNameTextbox").Change("Marine Biology"));
-        On(page, p => p.Find("#shortDescription").Input("Fish and whales"));
-        On(page, p => p.Find("#longDescription").Change("Life in the ocean: fish, whales and coral reefs."));
-        On(page, p => p.Find("#authors").Change("Ann"));
+        Fill(page, "Ocean Life", "Marine Biology", "Fish and whales", "Life in the ocean: fish, whales and coral reefs.", "Ann");
         On(page, p => p.Find("input[type=time]").Change("02:30"));
-        On(page, p => p.Find("select.k-dropdownlist").Change("0"));
         Click(page, "Setup Image"); // a cover uploaded before the course is saved goes to the tile folder's root, not to c-0
         await page.InvokeAsync(() => page.FindComponent<BelraNo.Client.Shared.Site.UploadImage>().Instance.Upload.InvokeAsync("data:image/png;base64,iVBORw0KGgo="));
         On(page, p => p.Find("form").Submit());
@@ -131,12 +137,7 @@ public class CourseAuthoringJobTests(Backend backend) : IClassFixture<Backend>
         using var ctx = Context(await User("rem"));
         var page = ctx.Render<CourseCreator>();
         page.WaitForAssertion(() => Assert.True(page.RenderCount >= 3), Wait);
-        On(page, p => p.Find("#nameTextbox").Change("Rivers"));
-        On(page, p => p.Find("#shortNameTextbox").Change("Rivers"));
-        On(page, p => p.Find("#shortDescription").Input("Water"));
-        On(page, p => p.Find("#longDescription").Change("Rivers flow down to the sea."));
-        On(page, p => p.Find("#authors").Change("Rem"));
-        On(page, p => p.Find("select.k-dropdownlist").Change("0"));
+        Fill(page, "Rivers", "Rivers", "Water", "Rivers flow down to the sea.", "Rem");
         On(page, p => p.Find("form").Submit());
         page.WaitForAssertion(() => Assert.Contains("Course successfully created", page.Markup), Wait);
         Click(page, "Setup Image");

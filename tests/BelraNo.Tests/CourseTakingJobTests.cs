@@ -111,21 +111,7 @@ public class CourseTakingJobTests(Backend backend) : IClassFixture<Backend>
     }
 
     [Fact]
-    public async Task Course_pages_show_the_servers_refusal_to_someone_not_enrolled()
-    {
-        var d = await Taking.Make(backend, "deny");
-        var other = (await new UserApi(backend.ClientFor(1)).AddUser(new RegisterParameters { Email = "other@localhost", DisplayName = "Other", UserRole = UserRole.Student })).UserID;
-        using var ctx = new ClientContext(backend, other);
-        var stats = ctx.Render<CourseStatistics>(p => p.Add(x => x.courseId, d.Course.ToString()));
-        stats.WaitForAssertion(() => Assert.Contains("You are not enrolled in this course", stats.Find(".alert-danger").TextContent), TimeSpan.FromSeconds(10));
-        var sections = ctx.Render<CourseSections>(p => p.Add(x => x.courseId, d.Course.ToString()));
-        sections.WaitForAssertion(() => Assert.Contains("You are not enrolled in this course", sections.Markup), TimeSpan.FromSeconds(10));
-        var reader = ctx.Render<CourseNodes>(p => p.Add(x => x.courseId, d.Course.ToString()).Add(x => x.nodeId, d.M1.ToString()));
-        reader.WaitForAssertion(() => Assert.Contains("You are not enrolled in this course", reader.Find(".alert-danger").TextContent), TimeSpan.FromSeconds(10));
-    }
-
-    [Fact]
-    public async Task Course_pages_forget_a_refusal_when_the_learner_opens_an_own_course()
+    public async Task Course_pages_show_the_servers_refusal_to_someone_not_enrolled_and_forget_it_on_an_own_course()
     {
         var (d, e) = (await Taking.Make(backend, "forget"), await Taking.Make(backend, "forget2"));
         using var ctx = new ClientContext(backend, d.Student);
