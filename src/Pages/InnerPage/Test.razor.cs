@@ -5,7 +5,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using BelraNo.Client.Shared.Layouts;
 using BelraNo.Client.Shared.Site;
-using BelraNo.Client.ViewModels;
+using BelraNo.Client.ViewModels.Interfaces;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,5 +1,6 @@
 using APIServices.Implementations;
 using APIServices.Interfaces;
+using BelraNo.Client.ViewModels.Interfaces;
 
 namespace BelraNo.Client.ViewModels.Implementations
 {
@@ -22,8 +23,7 @@ namespace BelraNo.Client.ViewModels.Implementations
             IsLoading = true;
             try
             {
-                var x = await _courseAPI.GenerateCourse(text);
-                return x;
+                return await _courseAPI.GenerateCourse(text);
             }
             finally
             {

@@ -12,13 +12,13 @@ using Marvin.Models.InputModels;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using BelraNo.Client.Pages.InnerPage.StudentPages;
-using BelraNo.Client.ViewModels.Implementations;
+using BelraNo.Client.ViewModels.Interfaces;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Microsoft.Extensions.Localization;
 using Serilog;
 
-namespace BelraNo.Client.ViewModels.Interfaces
+namespace BelraNo.Client.ViewModels.Implementations
 {
     /// <summary>
     /// Progress view for one learner in one course. InitializeViewModel must finish before
@@ -40,7 +40,7 @@ namespace BelraNo.Client.ViewModels.Interfaces
         private readonly ICourseApi _courseAPI;
         private int _courseId;
         private int? _groupId;
-        private int? _groupId_parm;
+        private int? _requestedGroupId;
         private int _rootNodeId;
         private int userId;
         private UserRole userRole;
@@ -210,14 +210,14 @@ namespace BelraNo.Client.ViewModels.Interfaces
             // With nothing answered, accuracy reads as 100 rather than dividing by zero.
             if (answeredQuestions == 0) return 100;
             // Two decimals, e.g. 2 correct of 3 answered gives 66.67.
-            return Math.Round(((double)totalCorrect / (double)answeredQuestions) * 100, 2);
+            return Math.Round(((double)totalCorrect / answeredQuestions) * 100, 2);
         }        
             
         /// <summary>
         /// Fills CourseChapters and the overall percentage. It reads _quizzes and _questions, so
         /// those must be loaded first, as InitializeViewModel does.
         /// </summary>
-        public async Task countVisitedNodes(List<CourseNodeDto> courseChapterNodes, Dictionary<int, CourseNodeDto> publishedCourseContents) {
+        public async Task calculateProgress(List<CourseNodeDto> courseChapterNodes, Dictionary<int, CourseNodeDto> publishedCourseContents) {
 
             List<int> visitedCourseNodes = await _userCourseApi.GetVisitedContent(userId, _courseId);
             int? userLastVisitedContent = await _userCourseApi.GetLastVisitedContent(userId, _courseId);
@@ -239,30 +239,30 @@ namespace BelraNo.Client.ViewModels.Interfaces
             {
                 // Stage 2:
                 // Filter out unanswered quizzes and questions
-                foreach(var contentNode in validNodesVisited)
+                foreach(var nodeId in validNodesVisited)
                 {
                     // Only the first content entry of a node decides its type, so every published
                     // node needs at least one entry.
-                    ContentDto courseNode = publishedCourseContents[contentNode].ContentDtos[0];
-                    if (courseNode.ContentType == ContentType.Question)
+                    ContentDto firstContent = publishedCourseContents[nodeId].ContentDtos[0];
+                    if (firstContent.ContentType == ContentType.Question)
                     {
-                        if (_questions.Find(c => c.ContentId == courseNode.ContentId) != null)
+                        if (_questions.Find(c => c.ContentId == firstContent.ContentId) != null)
                         {
-                            visitedActivities.Add(contentNode);
+                            visitedActivities.Add(nodeId);
                         }
                     }
-                    else if (courseNode.ContentType == ContentType.Quiz)
+                    else if (firstContent.ContentType == ContentType.Quiz)
                     {
-                        if (_quizzes.Find(c => c.ContentId == courseNode.ContentId) != null) // If we find the node visited in the quizzes that the user has answered
+                        if (_quizzes.Find(c => c.ContentId == firstContent.ContentId) != null) // If we find the node visited in the quizzes that the user has answered
                         {                                                                    // then we add the course node Id to the visited list
-                            visitedActivities.Add(contentNode);
+                            visitedActivities.Add(nodeId);
                         }
                     }
                     else
                     {
                         // Nodes that are neither questions nor quizzes count as done just by being
                         // visited.
-                        visitedActivities.Add(contentNode);
+                        visitedActivities.Add(nodeId);
                     }
                 }
             }
@@ -279,12 +279,12 @@ namespace BelraNo.Client.ViewModels.Interfaces
             }
 
             // Calculate the chapter percentage.
-            int totalPublishedCourses = publishedCourseContents.Count;
-            int totalActivitesVisited = visitedActivities.Count;
+            int totalPublishedNodes = publishedCourseContents.Count;
+            int totalActivitiesVisited = visitedActivities.Count;
 
             // The denominator is every published node, including the root and any nodes outside
             // chapters. For example, 7 valid visits of 20 nodes gives 35.
-            _percentageDone = (int)Math.Round((double)(100 * totalActivitesVisited) / totalPublishedCourses);
+            _percentageDone = (int)Math.Round((double)(100 * totalActivitiesVisited) / totalPublishedNodes);
         }
 
         public async Task InitializeViewModel(string courseId, string groupId, Task<AuthenticationState> authenticationState)
@@ -343,7 +343,7 @@ namespace BelraNo.Client.ViewModels.Interfaces
 
                 // Compute progress percentage & get user info for the cards
                 Console.WriteLine("Getting visited nodes");
-                await countVisitedNodes(courseChapterNodes, publishedCourseContents); 
+                await calculateProgress(courseChapterNodes, publishedCourseContents); 
                 Console.WriteLine("Getting answered quizzes");
                 await getAnsweredQuizzesFromUser();
                 Console.WriteLine("Getting total quizzes");
@@ -359,11 +359,11 @@ namespace BelraNo.Client.ViewModels.Interfaces
 
         public async Task ParametersSetViewModel(string courseId, string groupId, Task<AuthenticationState> authenticationState)
         {
-            _groupId_parm = groupId != null ? int.Parse(groupId) : null;
+            _requestedGroupId = groupId != null ? int.Parse(groupId) : null;
 
             // The view reloads only when the course or the group changes. Repeated parameter sets
             // for the same pair keep the cached data.
-            if (int.Parse(courseId) == _courseId && _groupId_parm == _groupId) return;
+            if (int.Parse(courseId) == _courseId && _requestedGroupId == _groupId) return;
 
             //Clears cached data when navigating to another course
             _userCourseDto = null;
@@ -386,7 +386,7 @@ namespace BelraNo.Client.ViewModels.Interfaces
         {
             CourseNodeDto rootNode = publishedCourseContents[_rootNodeId];
             var variant = ContentVariantValues.Original;
-            int typeId;
+            int contentId;
             ContentDto dto = new ContentDto();
             if (rootNode.ContentDtos.Exists(x => x.PublishStatus == PublishStatusValues.Published))
             {
@@ -400,11 +400,11 @@ namespace BelraNo.Client.ViewModels.Interfaces
             if (dto != null)
             {
                 variant = dto.ContentVariant;
-                typeId = dto.ContentId;
+                contentId = dto.ContentId;
             }
             else
             {
-                typeId = -1;
+                contentId = -1;
                 variant = ContentVariantValues.Original;
             }
 
@@ -413,7 +413,7 @@ namespace BelraNo.Client.ViewModels.Interfaces
                 UserId = userId,
                 CourseId = _courseId,
                 NodeId = _rootNodeId,
-                ContentId = typeId,
+                ContentId = contentId,
                 VariantId = (int)variant,
                 VisitTime = DateTime.UtcNow,
                 LeaveTime = DateTime.UtcNow,

@@ -1,6 +1,6 @@
 using APIServices.Implementations;
 
-namespace BelraNo.Client.ViewModels;
+namespace BelraNo.Client.ViewModels.Interfaces;
 
 public interface ITestViewModel
 {

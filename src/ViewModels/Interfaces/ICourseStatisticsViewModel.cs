@@ -1,7 +1,7 @@
 using Marvin.Models.Dtos;
 using Microsoft.AspNetCore.Components.Authorization;
 
-namespace BelraNo.Client.ViewModels.Implementations;
+namespace BelraNo.Client.ViewModels.Interfaces;
 
 public interface ICourseStatisticsViewModel
 {

@@ -15,9 +15,9 @@ using Serilog;
 using BelraNo.Client.Pages.InnerPage.StudentPages;
 using BelraNo.Client.Shared;
 using BelraNo.Client.Shared.Classes;
-using BelraNo.Client.ViewModels.Implementations;
+using BelraNo.Client.ViewModels.Interfaces;
 
-namespace BelraNo.Client.ViewModels.Interfaces
+namespace BelraNo.Client.ViewModels.Implementations
 {
     /// <summary>
     /// Tree view of a course. An optional node id in the route opens that node in a modal.

@@ -2,7 +2,7 @@ using Marvin.Models.Dtos;
 using Microsoft.AspNetCore.Components.Authorization;
 using BelraNo.Client.Shared;
 
-namespace BelraNo.Client.ViewModels.Implementations;
+namespace BelraNo.Client.ViewModels.Interfaces;
 
 public interface ICourseTreeViewViewModel
 {
