@@ -45,7 +45,7 @@ public partial class CourseNavTreeSmallEdit : ComponentBase
     
     protected override async Task OnInitializedAsync()
     {
-        await NavTreeSmallEditVM.InitalizeViewModel( CurrentNodeId, CourseContents, CourseId, navigateToNode, OnToggleNavNodesMenuButton,ShowNotificationToast, CourseContentsChanged);
+        await NavTreeSmallEditVM.InitializeViewModel( CurrentNodeId, CourseContents, CourseId, navigateToNode, OnToggleNavNodesMenuButton,ShowNotificationToast, CourseContentsChanged);
     }
     
     /// <summary>

@@ -192,7 +192,7 @@ public class Insights : ComponentBase
             builder.OpenComponent<TelerikDropDownList<QuizDropDownDto, int>>(64);
             builder.AddComponentParameter(65, "Class", "custom-dropdown");
             builder.AddComponentParameter(66, "Width", "382px;");
-            builder.AddComponentParameter(67, "Data", InsightsVM.Quizs);
+            builder.AddComponentParameter(67, "Data", InsightsVM.Quizzes);
             builder.AddComponentParameter(68, "TextField", "Name");
             builder.AddComponentParameter(69, "ValueField", "Id");
             builder.AddComponentParameter(70, "Value", QuizId);

@@ -80,7 +80,7 @@ public class ManageGroupUsers : ComponentBase
         try
         {
             title = Localizer["Groups"];
-             Task taskOrg = ManageOrgUsersVM.InitalizeViewModel(OrganizationId,AuthenticationState);
+             Task taskOrg = ManageOrgUsersVM.InitializeViewModel(OrganizationId,AuthenticationState);
              Task<UserInfoDto> taskGetUser = userInfoCache.GetUserInfo();
                    await Task.WhenAll(taskOrg, taskGetUser);
             // Reading Result cannot block here, because WhenAll has already completed and any

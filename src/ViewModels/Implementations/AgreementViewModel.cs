@@ -129,7 +129,7 @@ public class AgreementViewModel : ObservableObject, IAgreementViewModel
         newAgreementTextInput.Language = _selectedLanguage;
         // One text per language per agreement. First throws if agreementId is not in the loaded
         // list.
-        if (Agreements.First(aid => aid.AgreementId == agreementId).Agreement_Texts.Select(l => l.Language)
+        if (Agreements.First(agreement => agreement.AgreementId == agreementId).Agreement_Texts.Select(l => l.Language)
             .Contains(newAgreementTextInput.Language))
         {
             NotificationComponent.Show(new NotificationModel
@@ -179,8 +179,8 @@ public class AgreementViewModel : ObservableObject, IAgreementViewModel
         // Activating swaps with the current active agreement of the same type. If none is active,
         // nothing changes, so a type with no active agreement cannot get one here.
         if (activateAgreement.Active) return;
-        var inactiveAgreement = getActiveAgreementOfType(activateAgreement.Type);
-        if (inactiveAgreement is null)
+        var currentActiveAgreement = getActiveAgreementOfType(activateAgreement.Type);
+        if (currentActiveAgreement is null)
         {
             SLog.Information("Agreements.razor no active agreement");
             return;
@@ -188,11 +188,11 @@ public class AgreementViewModel : ObservableObject, IAgreementViewModel
 
         // The local copies are flipped before the calls, so if the second update fails the server
         // and the list disagree until updateAgreements reloads.
-        inactiveAgreement.Active = false;
+        currentActiveAgreement.Active = false;
         activateAgreement.Active = true;
         var agreementsToChange = new List<AgreementDto>
         {
-            inactiveAgreement,
+            currentActiveAgreement,
             activateAgreement
         };
         // The old agreement is deactivated first, so the server never holds two active agreements

@@ -71,7 +71,7 @@ namespace BelraNo.Client.ViewModels.Implementations
         public List<CourseDto> orgCourses { get; set; }
         public int currentOrgId { get; set; }
         public int courseId { get; set; } 
-        public bool confirmCourseCreaton { get; set; }
+        public bool confirmCourseCreation { get; set; }
         public bool isImportingCourseContentsFromJson { get; set; }
         public bool CropImageModalShow { get; set; } = false;
         public TelerikNotification ImportNotificationRef { get; set; }
@@ -140,7 +140,7 @@ namespace BelraNo.Client.ViewModels.Implementations
         {
             TimeSpan parsedTimeSpan;
             TimeSpan.TryParseExact(data.ExpectedDuration.ToString("HH:mm"), "hh\\:mm", CultureInfo.InvariantCulture, out parsedTimeSpan);
-            CourseInputModel courseInput = new CourseInputModel()
+            return new CourseInputModel()
             {
                 Name = data.Name,
                 CourseName = data.CourseName,
@@ -155,7 +155,6 @@ namespace BelraNo.Client.ViewModels.Implementations
                 PublishStatus = data.PublishStatus != false ? 1 : 0,
                 Language = Languages.First(l => l.GuidId == data.LanguageId).CultureInfoName
             };
-            return courseInput;
         }
 
         public void HandleInvalidSubmit() {
@@ -254,13 +253,13 @@ namespace BelraNo.Client.ViewModels.Implementations
                         foreach (var item in nodeContents ?? new List<CourseNodeDto>()) {
                     
                                 var links = Regex.Matches(item.ContentDtos.FirstOrDefault()?.ContentString ?? "", @"<img src=""(.*?)"".*?>")
-                                .Cast<Match>().Select(match => match.Groups[1].Value).ToList();
+                                .Select(match => match.Groups[1].Value).ToList();
                             foreach (string imageLink in links) {
-                                using var aid = new HttpClient();
-                                var data = await aid.GetByteArrayAsync(imageLink);
+                                using var httpClient = new HttpClient();
+                                var imageBytes = await httpClient.GetByteArrayAsync(imageLink);
                                 var image = new ImageInputModel
                                     {
-                                        Image = data,
+                                        Image = imageBytes,
                                         Name = imageLink
                                     };
                                 await _blobStorageApi.UploadImages(courseId, image);

@@ -217,14 +217,14 @@ namespace BelraNo.Client.ViewModels.Implementations
         /// </summary>
         private void HandleContentString(ContentDto content, string propName)
         {
-            var browserPagePropInfo = content.GetType().GetProperty(propName);
+            var propInfo = content.GetType().GetProperty(propName);
 
-            if (browserPagePropInfo.GetValue(content) == null){ return;}
-            if (String.IsNullOrEmpty(browserPagePropInfo.GetValue(content).ToString())) { return; }
+            if (propInfo.GetValue(content) == null){ return;}
+            if (String.IsNullOrEmpty(propInfo.GetValue(content).ToString())) { return; }
 
             // This only matches tags written exactly as <img src="..."> with double quotes and src
             // as the first attribute. Other image markup keeps its full URL.
-            List<string> imagePaths = Regex.Matches(browserPagePropInfo.GetValue(content).ToString(), "<img src=\"(.*?)\".*?>")
+            List<string> imagePaths = Regex.Matches(propInfo.GetValue(content).ToString(), "<img src=\"(.*?)\".*?>")
             .Select(match => match.Groups[1].Value).ToList();
 
             foreach (string blobPath in imagePaths)
@@ -235,8 +235,8 @@ namespace BelraNo.Client.ViewModels.Implementations
                 var imageName = relativePath.Split('/')[relativePath.Split('/').Length - 1];
                 // Replaces every occurrence of this URL, and the property is read again each time,
                 // so earlier replacements are kept.
-                string updatedValue = browserPagePropInfo.GetValue(content).ToString().Replace(blobPath, imageName);
-                browserPagePropInfo.SetValue(content, updatedValue);
+                string updatedValue = propInfo.GetValue(content).ToString().Replace(blobPath, imageName);
+                propInfo.SetValue(content, updatedValue);
             }
         }
         /// <summary>
@@ -253,8 +253,7 @@ namespace BelraNo.Client.ViewModels.Implementations
         }
         private List<CourseNodeDto> DictToList(Dictionary<int, CourseNodeDto> courseContent)
         {
-            List<CourseNodeDto> nodes = courseContent.Select(x => x.Value).ToList();
-            return nodes;
+            return courseContent.Select(x => x.Value).ToList();
         }
 
         private static async Task SaveAs(IJSRuntime js, string filename, byte[] data)
@@ -288,8 +287,7 @@ namespace BelraNo.Client.ViewModels.Implementations
                 ?.Value, true, out UserRole result);
             if (result == UserRole.Sysadmin)
             {
-                List<CourseDto> allCourses = await _courseAPI.GetCourses();
-                apiCourses = allCourses;
+                apiCourses = await _courseAPI.GetCourses();
             }
             else
             {
@@ -297,29 +295,26 @@ namespace BelraNo.Client.ViewModels.Implementations
                 {
                     case UserRole.Admin:
                         {
-                            UserInfoDto userInfoCourseEditor2 = await _userInfoCache.GetUserInfo();
-                            int organizationId2 = await _userApi.GetOrganizationIdForUser(userInfoCourseEditor2.UserID);
-                            List<CourseDto> organizationCourses2 = await _courseAPI.GetCoursesForOrganization(organizationId2);
-                            apiCourses = organizationCourses2;
+                            UserInfoDto userInfo = await _userInfoCache.GetUserInfo();
+                            int organizationId = await _userApi.GetOrganizationIdForUser(userInfo.UserID);
+                            apiCourses = await _courseAPI.GetCoursesForOrganization(organizationId);
                             break;
                         }
                     case UserRole.ContentEditor:
                         {
-                            UserInfoDto userInfoCourseEditor = await _userInfoCache.GetUserInfo();
-                            int organizationId = await _userApi.GetOrganizationIdForUser(userInfoCourseEditor.UserID);
-                            List<CourseDto> organizationCourses = await _courseAPI.GetCoursesForOrganization(organizationId);
-                            apiCourses = organizationCourses;
+                            UserInfoDto userInfo = await _userInfoCache.GetUserInfo();
+                            int organizationId = await _userApi.GetOrganizationIdForUser(userInfo.UserID);
+                            apiCourses = await _courseAPI.GetCoursesForOrganization(organizationId);
                             break;
                         }
                     case UserRole.CourseParticipant:
                         {
-                            UserInfoDto userInfoResults = await _userInfoCache.GetUserInfo();
-                            int organizationId5 = await _userApi.GetOrganizationIdForUser(userInfoResults.UserID);
+                            UserInfoDto userInfo = await _userInfoCache.GetUserInfo();
+                            int organizationId = await _userApi.GetOrganizationIdForUser(userInfo.UserID);
                             // The organization just looked up is replaced with 0, so participants
                             // always request organization 0's course list.
-                            organizationId5 = 0;
-                            List<CourseDto> organizationCourses4 = await _courseAPI.GetCoursesForOrganization(organizationId5);
-                            apiCourses = organizationCourses4;
+                            organizationId = 0;
+                            apiCourses = await _courseAPI.GetCoursesForOrganization(organizationId);
                             break;
                         }
                     // A signed-in user with no other role gets no courses; apiCourses keeps its

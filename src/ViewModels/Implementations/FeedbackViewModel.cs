@@ -47,8 +47,8 @@ namespace BelraNo.Client.ViewModels.Implementations
             // with null feedback and can be found below.
             List<GraderDto> GraderDtos = await _groupCourseResultsApi.GetGraderDtos();
 
-            bool sucess = await _groupCourseResultsApi.UpdateFeedbackAndGrade(feedbackInputModel);
-            if (sucess)
+            bool success = await _groupCourseResultsApi.UpdateFeedbackAndGrade(feedbackInputModel);
+            if (success)
             {
                 ShowNotificationToast("Grade and feedback successfully updated.", "success");
 

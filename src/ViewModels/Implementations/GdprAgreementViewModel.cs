@@ -307,8 +307,7 @@ namespace BelraNo.Client.ViewModels.Implementations
         {
             // The stored culture selects the agreement language; if nothing is stored this is null
             // and goes to the API as such.
-            string language = await _localStorage.GetItemAsync<string>("blazorCulture");
-            _userLang = language;
+            _userLang = await _localStorage.GetItemAsync<string>("blazorCulture");
             userId = int.Parse((await authenticationState).User.Claims.FirstOrDefault(m => m.Type == "extension_MarvinUserId")?.Value);
 
             // The agreement content is only fetched once per view model instance.

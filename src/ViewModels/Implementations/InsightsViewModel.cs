@@ -33,7 +33,7 @@ namespace BelraNo.Client.ViewModels.Implementations
         public List<GroupDropDownDto> Groups { get; set; }
         public List<CourseDropDownDto> Courses { get; set; }
         public List<ModuleDropDownDto> Modules { get; set; }
-        public List<QuizDropDownDto> Quizs { get; set; }
+        public List<QuizDropDownDto> Quizzes { get; set; }
         public List<NodeDropDownDto> Nodes { get; set; }
 
         public async Task InitializeViewModel()
@@ -49,7 +49,7 @@ namespace BelraNo.Client.ViewModels.Implementations
         public async Task AfterCourseUpdate(int courseId)
         {
             Modules = await _reportingApi.GetModulesForCourse(courseId);
-            Quizs = await _reportingApi.GetQuizzesForCourse(courseId);
+            Quizzes = await _reportingApi.GetQuizzesForCourse(courseId);
             Nodes = await _reportingApi.GetNodesForCourse(courseId);
         }
 

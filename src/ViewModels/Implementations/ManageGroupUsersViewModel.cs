@@ -192,7 +192,7 @@ namespace BelraNo.Client.ViewModels.Implementations
 
         /// <summary>
         /// Only refreshes groups already present in the cache; an unknown id is silently ignored,
-        /// so a group must be seeded by InitalizeViewModel or CreateGroup first.
+        /// so a group must be seeded by InitializeViewModel or CreateGroup first.
         /// </summary>
         public async Task UpdateUsersInGroup(int groupId)
         {
@@ -406,7 +406,7 @@ namespace BelraNo.Client.ViewModels.Implementations
             NotificationToast.Show(new NotificationModel { Text = text, ThemeColor = themeColor });
         }
 
-        public async Task InitalizeViewModel(string organizationId, Task<AuthenticationState> authenticationState)
+        public async Task InitializeViewModel(string organizationId, Task<AuthenticationState> authenticationState)
         {
             // Writes the backing fields directly here and at the end, so no property change is
             // raised for these two assignments.
@@ -472,7 +472,7 @@ namespace BelraNo.Client.ViewModels.Implementations
             // reloads, since orgString is only set on the explicit-id path.
             if (organizationId != orgString)
             {
-                await InitalizeViewModel(organizationId, authenticationState);
+                await InitializeViewModel(organizationId, authenticationState);
             }
         }
 

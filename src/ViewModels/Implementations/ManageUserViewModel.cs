@@ -143,7 +143,7 @@ public class ManageUserViewModel(
     public void OnStateInitHandler(GridStateEventArgs<UserInfoDto> args)
     {
         // The grid starts sorted by AccessDateCreated, newest first.
-        Telerik.Blazor.Components.GridState<UserInfoDto>? state = new Telerik.Blazor.Components.GridState<UserInfoDto>
+        args.GridState = new Telerik.Blazor.Components.GridState<UserInfoDto>
         {
             SortDescriptors = new List<Telerik.DataSource.SortDescriptor>()
             {
@@ -154,7 +154,6 @@ public class ManageUserViewModel(
                 }
             }
         };
-        args.GridState = state;
     }
 
     public async Task DeleteHandler(Telerik.Blazor.Components.GridCommandEventArgs args)
@@ -210,8 +209,7 @@ public class ManageUserViewModel(
 
     private async Task UpdateUsersList(int organizationId)
     {
-        // This comparison relies on the numeric order of UserRole, with higher rights having
-        // larger values. Any role other than Sysadmin or Supervisor leaves UserDtos as it was.
+        // Any role other than Sysadmin or Supervisor leaves UserDtos as it was.
         if (userRole  == UserRole.Sysadmin)
             UserDtos = await _userApi.GetAllUsers();
         else if (userRole == UserRole.Supervisor)
@@ -324,12 +322,12 @@ public class ManageUserViewModel(
         // int.Parse throws if the user-id claim is missing. Every later call depends on userId.
         userId = int.Parse((await authenticationState).User.Claims
             .FirstOrDefault(m => m.Type == "extension_MarvinUserId")?.Value);
-        UserRole _;
+        UserRole parsedRole;
         // If the role claim is missing or unrecognised, TryParse leaves the default enum value,
         // and the parse failure is not reported.
         Enum.TryParse((await authenticationState).User.Claims
-            .FirstOrDefault(m => m.Type == "extension_MarvinRole")?.Value, true, out _);
-        userRole = _;
+            .FirstOrDefault(m => m.Type == "extension_MarvinRole")?.Value, true, out parsedRole);
+        userRole = parsedRole;
         var organizations = await _organizationApi.GetAllOrganizations();
         Organizations = organizations.ToList();
 

@@ -51,7 +51,7 @@ public class NavTreeSmallEditViewModel(
 
     private AiSettings _aiSettings;
     private TreeItem _selectedItem;
-    private string _сourseGeneratePrompt;
+    private string _courseGeneratePrompt;
     private Dictionary<int, CourseNodeDto> _courseContents;
     private List<int> _visited;
 
@@ -107,8 +107,8 @@ public class NavTreeSmallEditViewModel(
 
     public string CourseGeneratePrompt
     {
-        get => _сourseGeneratePrompt;
-        set => SetProperty(ref _сourseGeneratePrompt, value);
+        get => _courseGeneratePrompt;
+        set => SetProperty(ref _courseGeneratePrompt, value);
     }
 
     public List<TreeItem> ContentItems
@@ -674,7 +674,7 @@ public class NavTreeSmallEditViewModel(
     {
         // Uses the prompt the author typed. When it is null, the course's short description is
         // fetched and used as the prompt.
-        var classPrompt = _сourseGeneratePrompt ?? (await _courseAPI.GetCourse(int.Parse(_courseId))).ShortDescription;
+        var classPrompt = _courseGeneratePrompt ?? (await _courseAPI.GetCourse(int.Parse(_courseId))).ShortDescription;
 
         var courseFormat = await _courseAPI.GenerateCourse(classPrompt);
 
@@ -748,7 +748,7 @@ public class NavTreeSmallEditViewModel(
         _navigationManager.NavigateTo($"/course/{_courseId}/manage/node/{dictionaryParentId[1]}", false);
     }
 
-    public async Task InitalizeViewModel(
+    public async Task InitializeViewModel(
         int currentNodeId,
         Dictionary<int, CourseNodeDto> courseContents,
         string courseId,
@@ -844,7 +844,7 @@ public class NavTreeSmallEditViewModel(
         // selection and its expanded state are refreshed.
         if (_courseId != courseId)
         {
-            await InitalizeViewModel(
+            await InitializeViewModel(
                 currentNodeId,
                 courseContents,
                 courseId,

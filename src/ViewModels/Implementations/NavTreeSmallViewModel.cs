@@ -68,14 +68,14 @@ public partial class NavTreeSmallViewModel(IJSRuntime JSRuntime) : ObservableObj
         var returnValue = new List<TreeItem>();
         // An empty dictionary gives a null value here, so the method reports an error and returns
         // an empty list instead of throwing.
-        var _firstContent = _courseContents.FirstOrDefault().Value;
-        if (_firstContent is null)
+        var rootContent = _courseContents.FirstOrDefault().Value;
+        if (rootContent is null)
         {
             _error = "No Root content found.";
             return new List<TreeItem>();
         }
 
-        foreach (var child in _firstContent!.Children)
+        foreach (var child in rootContent!.Children)
         {
             // Clearing the parent of the root's direct children makes them top-level items, so the
             // tree does not look for the unlisted root as their parent.
@@ -105,17 +105,17 @@ public partial class NavTreeSmallViewModel(IJSRuntime JSRuntime) : ObservableObj
         return returnValue;
     }
 
-    private TreeItem Content2TreeItem(CourseNodeDto content, bool children, bool extend)
+    private TreeItem Content2TreeItem(CourseNodeDto content, bool hasChildren, bool expanded)
     {
         return new TreeItem
         {
             Id = content.CourseNodeId,
             Text = content.Title,
             ParentIdValue = content.Parent,
-            HasChildren = children,
+            HasChildren = hasChildren,
             IsFinished = content.Finished,
-            Icon = children ? "folder" : "exe",
-            Expanded = extend,
+            Icon = hasChildren ? "folder" : "exe",
+            Expanded = expanded,
             isPublished = content.ContentDtos.Exists(x => x.PublishStatus == Marvin.Models.Constants.PublishStatusValues.Published)
         };
     }
@@ -123,12 +123,12 @@ public partial class NavTreeSmallViewModel(IJSRuntime JSRuntime) : ObservableObj
     /// <summary>
     /// Returns the last item with a matching id, or null when none matches.
     /// </summary>
-    private TreeItem getTreeItemById(int nextNodeId)
+    private TreeItem getTreeItemById(int nodeId)
     {
         TreeItem retTreeItem = null;
         _contentItems.ForEach(treeItem =>
         {
-            if (treeItem.Id == nextNodeId)
+            if (treeItem.Id == nodeId)
             {
                 retTreeItem = treeItem;
             }
@@ -158,13 +158,13 @@ public partial class NavTreeSmallViewModel(IJSRuntime JSRuntime) : ObservableObj
     /// selected node becomes visible. A null item or a parent id missing from the list makes
     /// IndexOf return -1 and the indexer throw.
     /// </summary>
-    private void shouldExpand(TreeItem item)
+    private void expandToItem(TreeItem item)
     {
         var index = _contentItems.IndexOf(item);
         _contentItems[index].Expanded = _contentItems[index].HasChildren;
         if (item.ParentIdValue is not null)
         {
-            shouldExpand(_contentItems.Find(tItem => tItem.Id == item.ParentIdValue));
+            expandToItem(_contentItems.Find(tItem => tItem.Id == item.ParentIdValue));
         }
     }
 
@@ -198,7 +198,7 @@ public partial class NavTreeSmallViewModel(IJSRuntime JSRuntime) : ObservableObj
         _selectedItem = getTreeItemById(_currentNodeId);
         // Throws when the current node id is not in the tree, because the lookup then returns
         // null.
-        shouldExpand(_selectedItem!);
+        expandToItem(_selectedItem!);
         _contentItems = new List<TreeItem>(_contentItems);
         await Task.Delay(0);
     }

@@ -50,7 +50,7 @@ public class QuestionAnswerViewModel : ObservableObject, IQuestionAnswerViewMode
     /// Cached answers are merged only while the dictionary holds a single entry, which happens
     /// right after the first question was set up; later calls only look up the current question.
     /// </summary>
-    private async Task GetAllAnswredQuestions(int courseId)
+    private async Task GetAllAnsweredQuestions(int courseId)
     {
         await Task.Delay(0);
         if (QuestionsAnswers.Count == 1)
@@ -71,11 +71,11 @@ public class QuestionAnswerViewModel : ObservableObject, IQuestionAnswerViewMode
             }
         }
 
-        if (QuestionsAnswers.TryGetValue(ContentId, out var background))
+        if (QuestionsAnswers.TryGetValue(ContentId, out var entry))
         {
             // Answered is set only when the entry is the same object as one in the answered list,
             // which is the case after the merge above.
-            if (AnsweredQuestions.Contains(background))
+            if (AnsweredQuestions.Contains(entry))
             {
                 Answered = true;
             }
@@ -130,6 +130,6 @@ public class QuestionAnswerViewModel : ObservableObject, IQuestionAnswerViewMode
         // An empty entry must exist for this content before the merge, because the merge only runs
         // while the dictionary holds one entry.
         getQuestionInputModel(contentId);
-        await GetAllAnswredQuestions(courseId);
+        await GetAllAnsweredQuestions(courseId);
     }
 }

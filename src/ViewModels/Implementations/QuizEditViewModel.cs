@@ -198,7 +198,7 @@ public class QuizEditViewModel : ObservableObject, IQuizEditViewModel
         isValidForm = false;
     }
 
-    public void InitlizeViewModel(ContentDto Content, EventCallback Save)
+    public void InitializeViewModel(ContentDto Content, EventCallback Save)
     {
         content = Content;
         save = Save;
@@ -214,7 +214,7 @@ public class QuizEditViewModel : ObservableObject, IQuizEditViewModel
         // is passed in.
         if (Content != content)
         {
-            InitlizeViewModel(Content, Save);
+            InitializeViewModel(Content, Save);
         }
     }
 

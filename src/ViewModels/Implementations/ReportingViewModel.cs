@@ -86,7 +86,7 @@ namespace BelraNo.Client.ViewModels.Implementations
         {
             // Pages are 1-based: page 2 skips 3 rows and takes the next 3. Page 0 or a negative
             // page gives a negative skip, which Skip treats as none, so the first page is shown.
-            ViewData = Data.Skip((page - 1) * 3).Take(3).ToList();
+            ViewData = Data.Skip((page - 1) * pageSize).Take(pageSize).ToList();
         }
     }
 }

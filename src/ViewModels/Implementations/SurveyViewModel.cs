@@ -98,16 +98,16 @@ namespace BelraNo.Client.ViewModels.Implementations
         private string hashString(string toBeHashed)
         {
             var bytes = Encoding.UTF8.GetBytes(toBeHashed);
-            SHA256Managed hashstring = new SHA256Managed();
-            byte[] hash = hashstring.ComputeHash(bytes);
-            StringBuilder hashString = new StringBuilder();
+            SHA256Managed sha256 = new SHA256Managed();
+            byte[] hash = sha256.ComputeHash(bytes);
+            StringBuilder hex = new StringBuilder();
             foreach (var x in hash)
             {
                 // Two lowercase hex digits per byte, so a 32-byte SHA-256 hash gives a
                 // 64-character string.
-                hashString.Append($"{x:x2}");
+                hex.Append($"{x:x2}");
             }
-            return hashString.ToString();
+            return hex.ToString();
         }
 
         public async Task InitializeViewModel(string surveyId, string groupId, string courseId, string when, Task<AuthenticationState> authenticationState)
@@ -116,8 +116,7 @@ namespace BelraNo.Client.ViewModels.Implementations
             // First throws if the claim is missing, and int.Parse throws if its value is not an
             // integer.
             userId = int.Parse(user.User.Claims.First(m => m.Type == "extension_MarvinUserId").Value);
-            var user2 = await authenticationState;
-            var userEmail = user2.User.Claims.First(m => m.Type == "emails").Value;
+            var userEmail = user.User.Claims.First(m => m.Type == "emails").Value;
 
             // Fetch initial data required by the views
             var result = await _userCourseApi.GetLastVisitedContent(userId, int.Parse(courseId));
@@ -131,15 +130,15 @@ namespace BelraNo.Client.ViewModels.Implementations
 
                 // The root is the node with no parent; FirstOrDefault gives the type's default
                 // when none matches.
-                var _rootNodeId = courseNodes.Where(x => x.Value.Parent == null).Select(y => y.Value.CourseNodeId).FirstOrDefault();
+                var rootNodeId = courseNodes.Where(x => x.Value.Parent == null).Select(y => y.Value.CourseNodeId).FirstOrDefault();
 
-                var _rootNodes = courseNodes
-                .Where(x => x.Value.Parent == _rootNodeId)
+                var chapters = courseNodes
+                .Where(x => x.Value.Parent == rootNodeId)
                 .Select(y => y.Value)
                 .ToList();
                 // The first chapter (the reader does not show the root); First throws if the root has
                 // no published children.
-                _nodeId = _rootNodes.First().CourseNodeId;
+                _nodeId = chapters.First().CourseNodeId;
             }
 
             // A missing group id stays null and is written into the course link as an empty

@@ -69,13 +69,13 @@ namespace BelraNo.Client.ViewModels.Implementations
         /// <summary>
         /// saves video to array of VideoObject
         /// </summary>
-        /// <param name="c"></param>
-        /// <param name="s"></param>
+        /// <param name="videoObject"></param>
+        /// <param name="link"></param>
         /// <returns></returns>
-        public async Task saveVideo(VideoObject c, string s)
+        public async Task saveVideo(VideoObject videoObject, string link)
         {
             // needed to embed youtube links. 
-            c.video = s.Replace("watch?v=", "embed/");
+            videoObject.video = link.Replace("watch?v=", "embed/");
             await ValueChangedHandler(FirstText);
         }
 
@@ -123,7 +123,6 @@ namespace BelraNo.Client.ViewModels.Implementations
         public async Task ValueChangedHandler(string value)
         {
             List<string> matches = Regex.Matches(value, @"<img src=""(.*?)"".*?>")
-                    .Cast<Match>()
                     .Select(match => match.Groups[1].Value)
                     .ToList();
 
@@ -205,15 +204,14 @@ namespace BelraNo.Client.ViewModels.Implementations
                 // Splitting on "<iframe" leaves the text before the first video in the first piece
                 // and one video per later piece. A piece counts as a video only if it holds a
                 // closing iframe tag.
-                var index = RemoveDivs(Content.ContentString).Split(new string[] { "<iframe" }, StringSplitOptions.None);
-                FirstText = index[0];
+                var pieces = RemoveDivs(Content.ContentString).Split(new string[] { "<iframe" }, StringSplitOptions.None);
+                FirstText = pieces[0];
 
-                for (int i = 0; i < index.Length; i++)
+                for (int i = 0; i < pieces.Length; i++)
                 {
-                    if (index[i].Contains("</iframe"))
+                    if (pieces[i].Contains("</iframe"))
                     {
-                        string iFramString = index[i];
-                        string iFrameString = "<iframe" + iFramString.ToString();
+                        string iFrameString = "<iframe" + pieces[i];
                         // Each piece is put back together with its opening tag and parsed as XML.
                         // An iframe that is not well-formed XML throws here.
                         if (XElement.Parse(iFrameString).Attribute("src") != null)
@@ -262,12 +260,12 @@ namespace BelraNo.Client.ViewModels.Implementations
             }
             else
             {
-                var index = contentString.Split("<div>", 2, StringSplitOptions.None);
-                output = index[0] + index[1];
+                var openDivParts = contentString.Split("<div>", 2, StringSplitOptions.None);
+                output = openDivParts[0] + openDivParts[1];
             }
 
-            var index1 = output.Split("</div>", 2, StringSplitOptions.None);
-            output = index1[0] + index1[1];
+            var closeDivParts = output.Split("</div>", 2, StringSplitOptions.None);
+            output = closeDivParts[0] + closeDivParts[1];
 
             if (output.Contains("<div>"))
             {

@@ -78,7 +78,7 @@ namespace BelraNo.Client.ViewModels.Implementations
         public string SaveUrl { get; set; } = null;
 
         /// <summary>
-        /// stores images url, alignment, alt and height
+        /// stores images url, alt and height
         /// </summary>
         public string? imageUrl { get; set; }
         public string? ImageAlt { get; set; }
@@ -191,12 +191,12 @@ namespace BelraNo.Client.ViewModels.Implementations
         /// <returns></returns>
         public string getImageTitle(string imgUrl)
         {
-            var imageTitle = imgUrl.Split("/");
-            return imageTitle[imageTitle.Length - 1];
+            var urlParts = imgUrl.Split("/");
+            return urlParts[urlParts.Length - 1];
         }
 
         /// <summary>
-        /// handles the selection of object and image url generation from backgroundimageurl
+        /// handles the selection of object and image url generation from the blob path
         /// </summary>
         /// <param name="blob"></param>
         public void handleSelect(CourseBlobPathDto blob)
@@ -250,12 +250,12 @@ namespace BelraNo.Client.ViewModels.Implementations
 
                 courseId = CourseId;
                 blobPathDtos = new List<CourseBlobPathDto>();
-                int x = int.Parse(CourseId);
+                int parsedCourseId = int.Parse(CourseId);
 
                 // Course id 0 gets an empty list and makes no storage call.
-                if (x != 0)
+                if (parsedCourseId != 0)
                 {
-                    blobPathDtos = await _blobStorageApi.GetCourseBlobPathDtos(x);
+                    blobPathDtos = await _blobStorageApi.GetCourseBlobPathDtos(parsedCourseId);
                 }
             }
         }

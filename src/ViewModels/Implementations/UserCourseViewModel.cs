@@ -163,7 +163,7 @@ namespace BelraNo.Client.ViewModels.Implementations
                 
             }
 
-            //if user is 3, only gets courses for the organization
+            //an Admin only gets courses for the organization
             else if (userRole == UserRole.Admin)
             {
                 var organizationId = await _userApi.GetOrganizationIdForUser(userId);
@@ -181,14 +181,14 @@ namespace BelraNo.Client.ViewModels.Implementations
             // This is an inner join, so a course entry whose user is not in AllUsers is left out
             // of the list. Mail takes the account user name and UserName takes the display name.
             UsersInCourse = CourseUsers
-            .Join(AllUsers, сourseUsers => сourseUsers.UserId, allUsers => allUsers.UserID,
-                (сourseUsers, allUsers) => new CourseUser
+            .Join(AllUsers, courseUser => courseUser.UserId, user => user.UserID,
+                (courseUser, user) => new CourseUser
                 {
-                    UserId = сourseUsers.UserId,
-                    GroupId = сourseUsers.GroupId,
-                    CourseId = сourseUsers.CourseId,
-                    UserName = allUsers.DisplayName,
-                    Mail = allUsers.UserName
+                    UserId = courseUser.UserId,
+                    GroupId = courseUser.GroupId,
+                    CourseId = courseUser.CourseId,
+                    UserName = user.DisplayName,
+                    Mail = user.UserName
                 }).ToList();
 
             }

@@ -109,17 +109,15 @@ namespace BelraNo.Client.ViewModels.Implementations
         }
 
 
-        public string CheckIfCourseSections(int courseId)
+        public string GetCourseStatisticsPath(int courseId)
         {
-            var coursePath = $"/courses/{courseId}/statistics";
-            return coursePath;
+            return $"/courses/{courseId}/statistics";
         }
 
         public string OpenCourseStatistics(int courseId, int? groupId)
         {
             // A null groupId leaves a trailing slash: course 5 gives /courses/5/statistics/.
-            var coursePath = $"/courses/{courseId}/statistics/{groupId}";
-            return coursePath;
+            return $"/courses/{courseId}/statistics/{groupId}";
         }
         public void SendLocalEmail(UserCourseDto course)
         {
@@ -176,9 +174,9 @@ namespace BelraNo.Client.ViewModels.Implementations
                     ProfilePicture = "images/profile-placeholder.png";
                 }
                 await GetSelectedUserImages();
-                var _userCourse = await _userCourseApi.GetRegisteredCourses(userId);
+                var registeredCourses = await _userCourseApi.GetRegisteredCourses(userId);
                 // Sorting by GroupName keeps courses of the same group together.
-                UserCourses = _userCourse.OrderBy(uc => uc.GroupName).ToList();
+                UserCourses = registeredCourses.OrderBy(uc => uc.GroupName).ToList();
 
                 
             }

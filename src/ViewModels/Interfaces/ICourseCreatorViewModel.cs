@@ -27,7 +27,7 @@ public interface ICourseCreatorViewModel
     /// ProgressValue runs from 0 up to MaxValue during an import.
     /// </summary>
     double MaxValue { get; set; }
-    bool confirmCourseCreaton { get; set; }
+    bool confirmCourseCreation { get; set; }
     int currentOrgId { get; set; }
     UserRole userRole { get; set; }
     string UserOrgName { get; set; }

@@ -21,7 +21,7 @@ namespace BelraNo.Client.ViewModels.Interfaces
         List<UserCourseDetail> Data { get; set; }
         List<CourseDropDownDto> Courses { get; set; }
         List<ModuleDropDownDto> Modules { get; set; }
-        List<QuizDropDownDto> Quizs { get; set; }
+        List<QuizDropDownDto> Quizzes { get; set; }
         List<NodeDropDownDto> Nodes { get; set; }
 
         Task InitializeViewModel();

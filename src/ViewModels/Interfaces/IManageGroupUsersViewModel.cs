@@ -65,7 +65,7 @@ namespace BelraNo.Client.ViewModels.Interfaces
         /// Initialize and SetParameters take the organization id as a route string; both should
         /// fill the same state so a changed id reloads everything.
         /// </summary>
-        public Task InitalizeViewModel(string organizationId, Task<AuthenticationState> authenticationState);
+        public Task InitializeViewModel(string organizationId, Task<AuthenticationState> authenticationState);
 
         public Task SetParameters(string organizationId, Task<AuthenticationState> authenticationState);
 

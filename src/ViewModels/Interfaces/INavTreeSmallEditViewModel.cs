@@ -86,7 +86,7 @@ namespace BelraNo.Client.ViewModels.Interfaces
         /// The callbacks let the tree navigate, toggle the menu and show toasts through the parent
         /// rather than on its own.
         /// </summary>
-        Task InitalizeViewModel(
+        Task InitializeViewModel(
             int currentNodeId,
             Dictionary<int, CourseNodeDto> courseContents,
             string courseId,

@@ -20,7 +20,7 @@ namespace BelraNo.Client.ViewModels.Interfaces
         TextQuestionDto Question { get; set; }
         bool Answered { get; set;}
         /// <summary>
-        /// Keyed by question id, built from the answeredQuestions passed in.
+        /// Keyed by content id, built from the answeredQuestions passed in.
         /// </summary>
         Dictionary<int, QuestionAnswerDto> QuestionsAnswers { get; set; }
         /// <summary>

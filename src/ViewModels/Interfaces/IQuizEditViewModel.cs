@@ -32,14 +32,14 @@ namespace BelraNo.Client.ViewModels.Interfaces
         void SetAsCorrect(QuizOptionDto option);
 
         /// <summary>
-        /// Saves through the Save callback only when isValidForm holds.
+        /// Validates the options and sets isValidForm; the page saves only when it holds.
         /// </summary>
         void OnSubmit();
 
         /// <summary>
         /// Content is edited in place, and the parent persists it through the Save callback.
         /// </summary>
-        void InitlizeViewModel(ContentDto Content, EventCallback Save);
+        void InitializeViewModel(ContentDto Content, EventCallback Save);
 
         void SetParameters(ContentDto Content, EventCallback Save);
     }

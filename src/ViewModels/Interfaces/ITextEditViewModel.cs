@@ -39,7 +39,7 @@ namespace BelraNo.Client.ViewModels.Interfaces
         /// <summary>
         /// Saves the video object along with the string it is given.
         /// </summary>
-        Task saveVideo(VideoObject c, string s);
+        Task saveVideo(VideoObject videoObject, string link);
         void addVideo();
         void insertImage();
         Task addImage();

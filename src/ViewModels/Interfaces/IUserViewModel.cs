@@ -23,7 +23,7 @@ namespace BelraNo.Client.ViewModels.Interfaces
         string ProfilePicture { get; set; }
         TelerikNotification UpdateUserNotificationRef { get; set; }
         Task UpdateUserInfo();
-        string CheckIfCourseSections(int courseId);
+        string GetCourseStatisticsPath(int courseId);
         /// <summary>
         /// groupId may be null, so statistics can be opened without a group.
         /// </summary>
