@@ -42,7 +42,7 @@ namespace BelraNo.Client.ViewModels.Implementations
         private readonly ICourseUsersApi _courseUsersApi;
         private readonly ICourseApi _courseAPI;
         private int? _groupId;
-        private int? _groupId_parm;
+        private int? _requestedGroupId;
         private int _courseId;
         private int _engagementQuestionCountdown;
         /// <summary>
@@ -742,7 +742,6 @@ namespace BelraNo.Client.ViewModels.Implementations
 
         public async Task submitUserRating()
         {
-            int courseId = _courseId;
             // A review without a rating is not sent. The flag lets the page show a warning
             // instead.
             if (!_review.Rating.HasValue)
@@ -750,7 +749,7 @@ namespace BelraNo.Client.ViewModels.Implementations
                 hasNotSubmittedCourseRating = true;
                 return;
             }
-            await _userCourseApi.PostUserReview(userId, courseId, _groupId, _review);
+            await _userCourseApi.PostUserReview(userId, _courseId, _groupId, _review);
             hasPostedRating = true;
         }
         public void SetRating(int rating)
@@ -778,26 +777,26 @@ namespace BelraNo.Client.ViewModels.Implementations
         }
 
         /// <summary>
-        /// Rebuilds the visited node list from the server's visited content ids. Ids not found in
+        /// Rebuilds the visited node list from the server's visited node ids. Ids not found in
         /// CourseContents are ignored. Returns the number of distinct visited nodes.
         /// </summary>
         private async Task<int> SetupVisitedNodesAsync()
         {
-            IEnumerable<int> visitedContent = await _userCourseApi.GetVisitedContent(userId, _courseId);
+            IEnumerable<int> visitedNodeIds = await _userCourseApi.GetVisitedContent(userId, _courseId);
 
             var visitedList = new List<int>();
 
-            if (visitedContent != null)
+            if (visitedNodeIds != null)
             {
-                foreach (var contentId in visitedContent.Where(x => CourseContents.ContainsKey(x)))
+                foreach (var nodeId in visitedNodeIds.Where(x => CourseContents.ContainsKey(x)))
                 {
-                    foreach (var ct in
-                        CourseContents[contentId].ContentDtos.Where(x => CheckIfVisited(x))
+                    foreach (var content in
+                        CourseContents[nodeId].ContentDtos.Where(x => CheckIfVisited(x))
                         )
                     {
                         // A node is added once for each content item that passes the check, so the
                         // list may hold duplicates until Distinct below.
-                        visitedList.Add(contentId);
+                        visitedList.Add(nodeId);
                     }
                 }
             }
@@ -828,14 +827,14 @@ namespace BelraNo.Client.ViewModels.Implementations
             // Every question starts with a Rating of -1, the "not answered" marker that
             // submitEngagementResults checks.
             UserEngagementSurveyResults.Clear();
-            foreach (var uesq in _userEngagementSurveyQuestions)
+            foreach (var question in _userEngagementSurveyQuestions)
             {
                 UserEngagementSurveyResults.Add(new UserEngagementResultsInputModel()
                 {
                     UserId = userId,
                     ContentId = _currentContentId,
                     CourseId = _courseId,
-                    QuestionId = uesq.QuestionId,
+                    QuestionId = question.QuestionId,
                     Rating = -1
                 });
             }
@@ -854,15 +853,15 @@ namespace BelraNo.Client.ViewModels.Implementations
             // while data is fetched. An error of an earlier course does not carry over.
             _isLoading = true;
             _error = null;
-            var moderatorClaim = (await authenticationState).User.Claims.FirstOrDefault(m => m.Type == "extension_MarvinUserId");
+            var userIdClaim = (await authenticationState).User.Claims.FirstOrDefault(m => m.Type == "extension_MarvinUserId");
             // The user id claim is parsed outside the try block. A missing or non-numeric claim
             // therefore throws to the caller instead of setting Error.
-            userId = int.Parse(moderatorClaim?.Value);
+            userId = int.Parse(userIdClaim?.Value);
 
             UserRole role;
             // If the role claim is missing or unknown, TryParse leaves role at the enum's default
             // value.
-            Enum.TryParse((await authenticationState).User.Claims.FirstOrDefault(m => m.Type == "extension_MarvinRole")?.Value.ToString(), true, out role);
+            Enum.TryParse((await authenticationState).User.Claims.FirstOrDefault(m => m.Type == "extension_MarvinRole")?.Value, true, out role);
             userRole = role;
 
             try
@@ -972,15 +971,15 @@ namespace BelraNo.Client.ViewModels.Implementations
         public async Task ParametersSetViewModel(string courseId, string? groupId, string? nodeId, Task<AuthenticationState> authenticationState)
         {
             if (groupId != null)
-                _groupId_parm = int.Parse(groupId);
+                _requestedGroupId = int.Parse(groupId);
             else
-                _groupId_parm = null;
+                _requestedGroupId = null;
 
             // A change of course or group reloads everything, because cached nodes, progress and
             // answers belong to one course and group pair.
-            if (int.Parse(courseId) != _courseId || _groupId_parm!=_groupId)
+            if (int.Parse(courseId) != _courseId || _requestedGroupId!=_groupId)
             {
-                _groupId = _groupId_parm;
+                _groupId = _requestedGroupId;
                 await InitializeViewModel(courseId, groupId, nodeId, authenticationState);
                 return;
             }
@@ -1000,11 +999,11 @@ namespace BelraNo.Client.ViewModels.Implementations
                     _engagementPopup = true;
                     await setupUserEngagementSurvey();
                     _engagementQuestionCountdown = _engagementQuestionPeriod;
-                    foreach (UserEngagementResultsInputModel uesq in UserEngagementSurveyResults)
+                    foreach (UserEngagementResultsInputModel result in UserEngagementSurveyResults)
                     {
                         // Open times use local time, matching LocalCloseTime, which is set when
                         // the results are submitted.
-                        uesq.LocalOpenTime = DateTime.Now;
+                        result.LocalOpenTime = DateTime.Now;
                     }
                 }
                 else
@@ -1022,9 +1021,9 @@ namespace BelraNo.Client.ViewModels.Implementations
         }
 
 
-        public async Task GetCourseComments(int userId, int courseId, int nodeId, int commentId)
+        public async Task GetCourseComments(int userId, int courseId, int nodeId, int contentId)
         {
-            _courseCommentsList = await _courseNodeApi.GetCourseComment(userId, courseId, nodeId, commentId);
+            _courseCommentsList = await _courseNodeApi.GetCourseComment(userId, courseId, nodeId, contentId);
         }
 
         public async Task AddCourseComment(string comment)

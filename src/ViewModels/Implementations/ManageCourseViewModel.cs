@@ -400,7 +400,7 @@ public class ManageCourseViewModel : ObservableObject, IManageCourseViewModel
 
         _publishStatusActiveTabIndex = _currentVariantContentList.Count != 0
             ? _currentVariantContentList.IndexOf(_currentContent)
-            : -1; // should be index of current content
+            : -1; // no publish status tab
     }
 
     private ContentDto getContent(ContentVariantValues variant, PublishStatusValues status)
@@ -477,8 +477,7 @@ public class ManageCourseViewModel : ObservableObject, IManageCourseViewModel
             _courseId = courseId;
 
             // fetch course nodes
-            var id = int.Parse(courseId);
-            _courseContents = await _courseNodeApi.GetAllCourseNodes(id);
+            _courseContents = await _courseNodeApi.GetAllCourseNodes(int.Parse(courseId));
 
             // check if requested node is part of course
             if (nodeId != null && !_courseContents.ContainsKey(int.Parse(nodeId)))
@@ -520,8 +519,7 @@ public class ManageCourseViewModel : ObservableObject, IManageCourseViewModel
         }
 
         // fetch course nodes
-        var id = int.Parse(courseId!);
-        _courseContents = await _courseNodeApi.GetAllCourseNodes(id);
+        _courseContents = await _courseNodeApi.GetAllCourseNodes(int.Parse(courseId!));
 
         // check if requested node is part of course
         if (nodeId != null && !_courseContents.ContainsKey((int.Parse(nodeId))))

@@ -135,7 +135,7 @@ namespace BelraNo.Client.ViewModels.Implementations
         public async Task addCourseToAGroup(GroupDto group)
         {
             // Courses are matched by name; 0 from FirstOrDefault means no match.
-            int addedCourseId = _organizationCourses.Where(us => us.Name == CurrentCourseName).Select(us => us.CourseId).FirstOrDefault();
+            int addedCourseId = _organizationCourses.Where(course => course.Name == CurrentCourseName).Select(course => course.CourseId).FirstOrDefault();
             if (addedCourseId == 0)
             {
                 ShowNotificationToast(_localizer["No course selected"], "error");
@@ -147,14 +147,14 @@ namespace BelraNo.Client.ViewModels.Implementations
                 GroupId = group.GroupId,
                 CreatorId = userId
             };
-            var GroupUser = await _groupApi.AddGroupCourse(group.GroupId, addedCourseId, groupCourseInput);
+            var groupCourse = await _groupApi.AddGroupCourse(group.GroupId, addedCourseId, groupCourseInput);
             await UpdateCoursesInGroup(group.GroupId);
 
             // Every user in the cached member list is registered for the new course, once
             // AddGroupCourse has succeeded.
-            if (GroupUser != null)
+            if (groupCourse != null)
                 await AddUserCoursesOnAddCourse(addedCourseId, group.GroupId);
-            if (GroupUser == null)
+            if (groupCourse == null)
                 ShowNotificationToast(_localizer["Could not add course to the group"], "error");
             else
                 ShowNotificationToast(_localizer["Course successfully added to the group"], "success");
@@ -208,7 +208,7 @@ namespace BelraNo.Client.ViewModels.Implementations
             // failed registration does not stop the loop.
             foreach (GroupCourseDto course in CoursesInGroup[groupID])
             {
-                var s = await _userCourseApi.RegisterForCourse(userId, course.Course.CourseId,groupID );
+                await _userCourseApi.RegisterForCourse(userId, course.Course.CourseId,groupID );
             }
         }
          
@@ -216,7 +216,7 @@ namespace BelraNo.Client.ViewModels.Implementations
         {
             foreach (var UserGroup in UsersInGroup[groupID])
             {
-                var s = await _userCourseApi.RegisterForCourse(UserGroup.User.UserID, courseId, groupID);
+                await _userCourseApi.RegisterForCourse(UserGroup.User.UserID, courseId, groupID);
             }
         }
 
@@ -227,7 +227,7 @@ namespace BelraNo.Client.ViewModels.Implementations
         // results are not checked.
         foreach(var UserGroup in UsersInGroup[groupID])
         {
-                var s = await _userCourseApi.DeleteUserCourse(UserGroup.User.UserID, courseID,  groupID);
+                await _userCourseApi.DeleteUserCourse(UserGroup.User.UserID, courseID,  groupID);
             }
         }
 
@@ -237,7 +237,7 @@ namespace BelraNo.Client.ViewModels.Implementations
             // Throws KeyNotFoundException if the group id has no cached course list.
             foreach (var course in CoursesInGroup[groupID])
             {
-                var s = await _userCourseApi.DeleteUserCourse(UserID, course.Course.CourseId, groupID);
+                await _userCourseApi.DeleteUserCourse(UserID, course.Course.CourseId, groupID);
             }
         }
 
@@ -301,8 +301,8 @@ namespace BelraNo.Client.ViewModels.Implementations
 
             group.Organization = Organization;
             group.Creator = new UserInfoDto { UserID = userId };
-            GroupDto Agroup = await _groupApi.AddGroup(_mapper.Map<GroupInputModel>(group));
-            if (Agroup == null)
+            GroupDto createdGroup = await _groupApi.AddGroup(_mapper.Map<GroupInputModel>(group));
+            if (createdGroup == null)
             {
                 ShowNotificationToast(_localizer["Unable to create group"], "error");
                 IsLoading = false;
@@ -311,8 +311,8 @@ namespace BelraNo.Client.ViewModels.Implementations
 
             // Seeds empty caches for the new group so the add-member and add-course flows find a
             // key; Add throws if the id is already cached.
-            UsersInGroup.Add(Agroup.GroupId, new List<UserGroupDto>());
-            CoursesInGroup.Add(Agroup.GroupId, new List<GroupCourseDto>());
+            UsersInGroup.Add(createdGroup.GroupId, new List<UserGroupDto>());
+            CoursesInGroup.Add(createdGroup.GroupId, new List<GroupCourseDto>());
 
             await getGroups();
             ShowNotificationToast(_localizer["Group successfully created"], "success");
@@ -346,11 +346,11 @@ namespace BelraNo.Client.ViewModels.Implementations
                 return;
             }
 
-            var novaGroup = await _groupApi.EditGroup(group.GroupId, _mapper.Map<GroupInputModel>(group));
+            var editedGroup = await _groupApi.EditGroup(group.GroupId, _mapper.Map<GroupInputModel>(group));
 
             await getGroups();
             IsLoading = false;
-            if (novaGroup != null)
+            if (editedGroup != null)
                 ShowNotificationToast(_localizer["Group successfully edited"], "success");
             else
             {
@@ -421,8 +421,8 @@ namespace BelraNo.Client.ViewModels.Implementations
             // user has none, loading stops before any group data is fetched.
             if (organizationId == null)
             {
-                var UseerInfoDto = await _userInfoCache.GetUserInfo();
-                _organization = UseerInfoDto.Organizations.FirstOrDefault();
+                var userInfo = await _userInfoCache.GetUserInfo();
+                _organization = userInfo.Organizations.FirstOrDefault();
                 if (Organization != null)
                     _organizationId = Organization.OrganizationId;
                 else

@@ -172,8 +172,8 @@ public class NavTreeSmallEditViewModel(
         else if (item.CommandName == "createWithAI")
         {
             var id = LastClickedItem.Id;
-            var retVal = await _courseAPI.GenerateNodeContent(LastClickedItem.Text, ContentType.Text);
-            await updateNode(id, retVal);
+            var generatedText = await _courseAPI.GenerateNodeContent(LastClickedItem.Text, ContentType.Text);
+            await updateNode(id, generatedText);
         }
         else if (item.CommandName == "newSiblingBefore")
         {
@@ -185,9 +185,7 @@ public class NavTreeSmallEditViewModel(
             else
             {
                 var prevSiblingId = getPreviousSiblingId(LastClickedItem.Id);
-                // ParentIdValue is nullable here, so it is converted through its string form to
-                // get an int for addNode.
-                await addNode(int.Parse(LastClickedItem.ParentIdValue.ToString()), prevSiblingId,
+                await addNode(LastClickedItem.ParentIdValue.Value, prevSiblingId,
                     LastClickedItem.Id);
             }
         }
@@ -201,7 +199,7 @@ public class NavTreeSmallEditViewModel(
             else
             {
                 var nextSiblingId = getNextSiblingId(LastClickedItem.Id);
-                await addNode(int.Parse(LastClickedItem.ParentIdValue.ToString()), LastClickedItem.Id,
+                await addNode(LastClickedItem.ParentIdValue.Value, LastClickedItem.Id,
                     nextSiblingId);
             }
         }
@@ -247,17 +245,17 @@ public class NavTreeSmallEditViewModel(
         // The flag is reset before the await. A second call made while the request is still
         // pending returns at once instead of sending the request again.
         _treeUnchanged = true;
-        var courseContents2 = new Dictionary<int, CourseNodeInputModel>();
+        var nodeInputModels = new Dictionary<int, CourseNodeInputModel>();
         // Every node still in the tree is mapped to an input model and sent in one request, keyed
         // by node id, so the server receives the complete order and not just a diff. A deleted
         // node is not sent back.
         foreach (var (id, node) in _courseContents)
         {
             if (_contentItems.Exists(x => x.Id == id))
-                courseContents2.Add(id, _mapper.Map<CourseNodeInputModel>(node));
+                nodeInputModels.Add(id, _mapper.Map<CourseNodeInputModel>(node));
         }
 
-        await _courseNodeApi.RearrangeCourseNodes(int.Parse(_courseId), courseContents2);
+        await _courseNodeApi.RearrangeCourseNodes(int.Parse(_courseId), nodeInputModels);
     }
 
     private void RefreshTree()
@@ -342,15 +340,15 @@ public class NavTreeSmallEditViewModel(
         return retVal;
     }
 
-    private TreeItem Content2TreeItem(CourseNodeDto content, bool children)
+    private TreeItem Content2TreeItem(CourseNodeDto content, bool hasChildren)
     {
         return new TreeItem
         {
             Id = content.CourseNodeId,
             Text = content.Title,
             ParentIdValue = content.Parent,
-            HasChildren = children,
-            Icon = children ? "folder" : "exe",
+            HasChildren = hasChildren,
+            Icon = hasChildren ? "folder" : "exe",
             Expanded = true,
             isPublished = content.ContentDtos.Exists(x => x.PublishStatus == PublishStatusValues.Published)
         };
@@ -372,7 +370,7 @@ public class NavTreeSmallEditViewModel(
 
     public async Task addNode(int parentId, int prevSiblingId = 0, int nextSiblingId = 0)
     {
-        var newNodeCourse = new CourseNodeInputModel
+        var newNodeInputModel = new CourseNodeInputModel
         {
             Title = _localizer["Title!"],
             Finished = false,
@@ -380,12 +378,12 @@ public class NavTreeSmallEditViewModel(
             PreviousSiblingId = prevSiblingId,
             NextSiblingId = nextSiblingId
         };
-        var newNode = await _courseNodeApi.AddCourseNode(int.Parse(_courseId), newNodeCourse);
+        var newNode = await _courseNodeApi.AddCourseNode(int.Parse(_courseId), newNodeInputModel);
 
         var newNodeTreeItem = new TreeItem
         {
             Id = newNode.CourseNodeId,
-            Text = newNodeCourse.Title,
+            Text = newNodeInputModel.Title,
             ParentIdValue = parentId,
             HasChildren = false,
             Icon = "exe",
@@ -417,8 +415,8 @@ public class NavTreeSmallEditViewModel(
         {
             // The new item is appended after the parent's last existing child. A parent with no
             // children gets the new item directly after itself.
-            var itemToCopyFrom = _contentItems.LastOrDefault(a => a.ParentIdValue == parentId);
-            _contentItems.Insert(_contentItems.IndexOf(itemToCopyFrom) + 1, newNodeTreeItem);
+            var lastChildItem = _contentItems.LastOrDefault(a => a.ParentIdValue == parentId);
+            _contentItems.Insert(_contentItems.IndexOf(lastChildItem) + 1, newNodeTreeItem);
             _courseContents[parent.Id].Children.Add(newNode.CourseNodeId);
         }
         else
@@ -427,8 +425,8 @@ public class NavTreeSmallEditViewModel(
             _courseContents[parent.Id].Children.Add(newNode.CourseNodeId);
         }
 
-        newNodeCourse.NextSiblingId = 0;
-        newNodeCourse.PreviousSiblingId = 0;
+        newNodeInputModel.NextSiblingId = 0;
+        newNodeInputModel.PreviousSiblingId = 0;
         // Registered after Children has been updated, so the parent already lists the new id by
         // the time listeners are notified.
         _courseContents.Add(newNode.CourseNodeId, newNode);
@@ -596,13 +594,13 @@ public class NavTreeSmallEditViewModel(
         {
             if (_contentItems.Exists(a => a.ParentIdValue == destinationItem.Id))
             {
-                var itemToCopyFrom = _contentItems.FindLast(a => a.ParentIdValue == destinationItem.Id);
+                var lastChildItem = _contentItems.FindLast(a => a.ParentIdValue == destinationItem.Id);
                 newParentId = destinationItem.Id;
-                newPrevSiblingId = itemToCopyFrom.Id;
+                newPrevSiblingId = lastChildItem.Id;
                 _contentItems.Remove(droppedItem);
                 droppedItem.ParentIdValue = destinationItem.Id;
                 _contentItems.Insert(
-                    _contentItems.IndexOf(itemToCopyFrom) + 1,
+                    _contentItems.IndexOf(lastChildItem) + 1,
                     droppedItem);
                 _courseContents[destinationItem.Id].Children.Add(droppedItem.Id);
             }

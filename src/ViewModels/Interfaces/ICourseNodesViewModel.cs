@@ -99,9 +99,9 @@ internal interface ICourseNodesViewModel
     void SetRating(int rating);
     string GetCurrentCourseId();
     /// <summary>
-    /// commentId narrows the fetch to one thread of comments on the node.
+    /// contentId is the content of the node whose comments are fetched.
     /// </summary>
-    Task GetCourseComments(int userId, int courseId, int nodeId, int commentId);
+    Task GetCourseComments(int userId, int courseId, int nodeId, int contentId);
     Task AddCourseComment(string comment);
     string GetCurrentContentId();
     /// <summary>
