@@ -1,7 +1,6 @@
 using System.Net.Http.Json;
 using APIServices.Models;
 using BelraNo.Client;
-using BelraNo.Client.BelraNo_Client.Pages.InnerPage;
 using BelraNo.Client.Pages;
 using BelraNo.Client.Pages.InnerPage;
 using BelraNo.Client.Shared;

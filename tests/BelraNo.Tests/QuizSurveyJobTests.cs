@@ -1,5 +1,4 @@
 using APIServices.Implementations;
-using BelraNo.Client.BelraNo_Client.Pages.InnerPage;
 using BelraNo.Client.Pages.InnerPage;
 using BelraNo.Client.Shared;
 using BelraNo.Client.Shared.Site;

@@ -1,6 +1,5 @@
 using System.Net.Http.Json;
 using BelraNo.Client.Pages.InnerPage;
-using BelraNo.Client.BelraNo_Client.Pages.InnerPage;
 using Bunit;
 using Marvin.Models.Dtos;
 using Marvin.Models.InputModels;
