@@ -14,7 +14,7 @@ namespace BelraNo.Client.Pages
         private string name = "";
         private string subject = "";
         private string textMessage = "";
-        private string confimText = "";
+        private string confirmText = "";
 
         [Inject] private IStringLocalizer<ContactUs> Localizer { get; set; } = default!;
 
@@ -93,7 +93,7 @@ namespace BelraNo.Client.Pages
             builder.CloseComponent();
             builder.AddMarkupContent(50, "\r\n                    ");
             builder.OpenElement(51, "p");
-            builder.AddContent(52, confimText);
+            builder.AddContent(52, confirmText);
             builder.CloseElement();
             builder.CloseElement();
             builder.CloseElement();

@@ -507,10 +507,10 @@ public class CourseCreator : ComponentBase
                 content.AddContent(2, Text("Please wait a moment... this can take a few minutes."));
                 content.CloseElement();
                 content.OpenComponent<TelerikProgressBar>(3);
-                content.AddComponentParameter(4, "Max", (double)CourseCreatorVM.MaxValue);
+                content.AddComponentParameter(4, "Max", CourseCreatorVM.MaxValue);
                 // Progress is rounded to one decimal before display. For example, 42.37 becomes
                 // 42.4, measured against MaxValue.
-                content.AddComponentParameter(5, "Value", (double)Math.Round(CourseCreatorVM.ProgressValue, 1));
+                content.AddComponentParameter(5, "Value", Math.Round(CourseCreatorVM.ProgressValue, 1));
                 content.CloseComponent();
             }
             if (CourseCreatorVM.isImportingCourseContentsFromJson)

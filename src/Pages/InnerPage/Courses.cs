@@ -13,8 +13,7 @@ namespace BelraNo.Client.Pages.InnerPage;
 public class Courses : ComponentBase
 {
     /// <summary>
-    /// The localizer is supplied by dependency injection before rendering. The null! initializer
-    /// only silences the nullable warning.
+    /// The localizer is supplied by dependency injection before rendering.
     /// </summary>
     [Inject]
     private IStringLocalizer<Courses> Localizer { get; set; } = null!;

@@ -25,7 +25,7 @@ public partial class Group
     public Task<AuthenticationState> AuthenticationState { get; set; }
 
     [Inject]
-    private IUserApi IUserApi { get; set; }
+    private IUserApi UserApi { get; set; }
 
     [Inject]
     private UserInfoCache userInfoCache { get; set; }
@@ -46,7 +46,7 @@ public partial class Group
         // The organisation is found from the signed-in user's ID, then passed as a string.
         int id = (await userInfoCache.GetUserInfo()).UserID;
 
-        await ManageOrgUsersVM.InitializeViewModel((await IUserApi.GetOrganizationIdForUser(id)).ToString(), AuthenticationState);
+        await ManageOrgUsersVM.InitializeViewModel((await UserApi.GetOrganizationIdForUser(id)).ToString(), AuthenticationState);
 
         // Runs after the view model loads its groups, so the list matches OrganizationGroup.Count;
         // a group added later would have no slot at its index.

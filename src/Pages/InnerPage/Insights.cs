@@ -266,7 +266,7 @@ public class Insights : ComponentBase
 
         builder.OpenElement(154, "button");
         builder.AddAttribute(155, "class", "b-radius-8 next");
-        // This button always jumps to page 1. The button at 265 always jumps to the last page,
+        // This button always jumps to page 1. The button at 163 always jumps to the last page,
         // PageCount. Both hand GenerateGridList as the callback, so after the page changes the
         // grid is rebuilt from the view model's updated ViewData.
         builder.AddAttribute(156, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => InsightsVM.ChangePage(1, GenerateGridList)));
@@ -278,16 +278,16 @@ public class Insights : ComponentBase
         // reuses sequence numbers 159 to 162, which the diffing accepts because the loop emits
         // them in the same order each render. When PageCount is zero or negative, no numbered
         // buttons appear.
-        for (int a = 1; a <= InsightsVM.PageCount; a++)
+        for (int pageNumber = 1; pageNumber <= InsightsVM.PageCount; pageNumber++)
         {
             // The loop variable is copied into a local on each pass so that each lambda captures
-            // its own page number. Without the copy, every handler would read the value a holds
+            // its own page number. Without the copy, every handler would read the value pageNumber holds
             // when the loop ends, which is PageCount + 1.
-            int page = a;
+            int page = pageNumber;
             builder.OpenElement(159, "button");
             builder.AddAttribute(160, "class", "page-button b-radius-20");
             builder.AddAttribute(161, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => InsightsVM.ChangePage(page, GenerateGridList)));
-            builder.AddContent(162, a);
+            builder.AddContent(162, pageNumber);
             builder.CloseElement();
         }
 

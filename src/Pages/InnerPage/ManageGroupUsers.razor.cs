@@ -339,13 +339,13 @@ public class ManageGroupUsers : ComponentBase
         columns.AddComponentParameter(92, "Title", Localizer["Parent group"].Value);
         columns.AddComponentParameter(93, "Template", (RenderFragment<object>)(context => cell =>
         {
-            var userGroup = context as GroupDto;
+            var item = context as GroupDto;
             // The parent name is looked up in the loaded group list. A parent id that is not in
             // that list makes FirstOrDefault return null.
-            if (userGroup.GroupParentId.HasValue)
+            if (item.GroupParentId.HasValue)
             {
                 cell.OpenElement(94, "span");
-                cell.AddContent(95, ManageOrgUsersVM.OrganizationGroup.FirstOrDefault(g => g.GroupId == userGroup.GroupParentId)!.Name);
+                cell.AddContent(95, ManageOrgUsersVM.OrganizationGroup.FirstOrDefault(g => g.GroupId == item.GroupParentId)!.Name);
                 cell.CloseElement();
             }
         }));
@@ -441,7 +441,7 @@ public class ManageGroupUsers : ComponentBase
     {
         int groupId = group.GroupId;
         var usersInGroup = ManageOrgUsersVM.UsersInGroup;
-        var userRoles = ManageOrgUsersVM.GroupRolesPerGroup;
+        var groupRolesPerGroup = ManageOrgUsersVM.GroupRolesPerGroup;
         var coursesInGroup = ManageOrgUsersVM.CoursesInGroup;
         // Nothing is rendered until the users of this group are loaded. The courses dictionary is
         // then indexed without a check, so it is expected to hold the same key.
@@ -453,17 +453,17 @@ public class ManageGroupUsers : ComponentBase
         var courses = coursesInGroup[groupId];
         // Offers only organisation courses that are not already in this group. For example, with
         // organisation courses {1, 2, 3} and group courses {2}, the picker lists 1 and 3.
-        var actualCourses = ManageOrgUsersVM.OrganizationCourses.Where(c => courses.All(cs => cs.Course.CourseId != c.CourseId));
+        var newCourses = ManageOrgUsersVM.OrganizationCourses.Where(c => courses.All(cs => cs.Course.CourseId != c.CourseId));
         builder.OpenElement(149, "h4");
         builder.AddContent(150, Localizer["Group courses"].Value);
         builder.CloseElement();
         builder.AddMarkupContent(151, "\r\n                                ");
-        RenderGroupCoursesGrid(builder, group, courses, actualCourses);
+        RenderGroupCoursesGrid(builder, group, courses, newCourses);
         builder.AddMarkupContent(226, "\r\n                                <br>");
 
         var users = usersInGroup[groupId];
         // Offers only organisation users who are not yet members, sorted by user name.
-        var newUser = ManageOrgUsersVM.OrganizationUsers
+        var newUsers = ManageOrgUsersVM.OrganizationUsers
             .Where(u => users.All(k => k.User.UserID != u.UserID))
             .OrderBy(item => item.UserName)
             .AsEnumerable();
@@ -471,10 +471,10 @@ public class ManageGroupUsers : ComponentBase
         builder.AddContent(228, Localizer["Group users"].Value);
         builder.CloseElement();
         builder.AddMarkupContent(229, "\r\n                                ");
-        RenderGroupUsersGrid(builder, group, users, newUser, userRoles);
+        RenderGroupUsersGrid(builder, group, users, newUsers, groupRolesPerGroup);
     }
 
-    private void RenderGroupCoursesGrid(RenderTreeBuilder builder, GroupDto group, List<GroupCourseDto> courses, IEnumerable<CourseDto> actualCourses)
+    private void RenderGroupCoursesGrid(RenderTreeBuilder builder, GroupDto group, List<GroupCourseDto> courses, IEnumerable<CourseDto> newCourses)
     {
         builder.OpenComponent<TelerikGrid<GroupCourseDto>>(152);
         builder.AddComponentParameter(153, "Data", courses);
@@ -507,7 +507,7 @@ public class ManageGroupUsers : ComponentBase
             columns.AddComponentParameter(174, "EditorTemplate", (RenderFragment<object>)(context => editor =>
             {
                 editor.OpenComponent<TelerikDropDownList<CourseDto, string>>(175);
-                editor.AddComponentParameter(176, "Data", actualCourses);
+                editor.AddComponentParameter(176, "Data", newCourses);
                 editor.AddComponentParameter(177, "TextField", "Name");
                 editor.AddComponentParameter(178, "DefaultText", "No Course selected");
                 // Courses are identified by Name. Two organisation courses with the same name
@@ -584,7 +584,7 @@ public class ManageGroupUsers : ComponentBase
         builder.CloseComponent();
     }
 
-    private void RenderGroupUsersGrid(RenderTreeBuilder builder, GroupDto group, List<UserGroupDto> users, IEnumerable<UserInfoDto> newUser, Dictionary<int, List<GroupRoleDto>> userRoles)
+    private void RenderGroupUsersGrid(RenderTreeBuilder builder, GroupDto group, List<UserGroupDto> users, IEnumerable<UserInfoDto> newUsers, Dictionary<int, List<GroupRoleDto>> groupRolesPerGroup)
     {
         int groupId = group.GroupId;
         builder.OpenComponent<TelerikGrid<UserGroupDto>>(230);
@@ -628,7 +628,7 @@ public class ManageGroupUsers : ComponentBase
                 if (userGroup?.UserGroupId == 0)
                 {
                     editor.OpenComponent<TelerikDropDownList<UserInfoDto, string>>(255);
-                    editor.AddComponentParameter(256, "Data", newUser);
+                    editor.AddComponentParameter(256, "Data", newUsers);
                     editor.AddComponentParameter(257, "TextField", "UserName");
                     editor.AddComponentParameter(258, "DefaultText", "No user selected");
                     // Users are identified by UserName, which this grid shows under the Email
@@ -653,11 +653,11 @@ public class ManageGroupUsers : ComponentBase
             columns.AddComponentParameter(269, "EditorTemplate", (RenderFragment<object>)(context => editor =>
             {
                 // Without roles loaded for this group, no role editor is shown.
-                if (!userRoles.ContainsKey(groupId))
+                if (!groupRolesPerGroup.ContainsKey(groupId))
                 {
                     return;
                 }
-                var roles = userRoles[groupId];
+                var roles = groupRolesPerGroup[groupId];
                 // The role is seeded from the row only while the selection is 0, which is the
                 // value the Edit handler sets. Later renders therefore keep the user's pick
                 // instead of resetting it to the row's stored role.

@@ -296,7 +296,7 @@ public class ManageOrganizations : ComponentBase
             commandBuilder.OpenComponent<GridCommandButton>(98);
             commandBuilder.AddComponentParameter(99, "class", "btn btn-sm btn-secondary shadow-none");
             commandBuilder.AddComponentParameter(100, "Command", "Save");
-            commandBuilder.AddComponentParameter(101, "Icon", (object)SvgIcon.Save);
+            commandBuilder.AddComponentParameter(101, "Icon", SvgIcon.Save);
             commandBuilder.AddComponentParameter(102, "ShowInEdit", true);
             commandBuilder.AddAttribute(103, "ChildContent", (RenderFragment)(buttonBuilder => buttonBuilder.AddContent(104, (string)Localizer["Save"])));
             commandBuilder.CloseComponent();
@@ -304,7 +304,7 @@ public class ManageOrganizations : ComponentBase
             commandBuilder.OpenComponent<GridCommandButton>(106);
             commandBuilder.AddComponentParameter(107, "class", "btn btn-sm btn-danger shadow-none");
             commandBuilder.AddComponentParameter(108, "Command", "Cancel");
-            commandBuilder.AddComponentParameter(109, "Icon", (object)SvgIcon.Cancel);
+            commandBuilder.AddComponentParameter(109, "Icon", SvgIcon.Cancel);
             commandBuilder.AddComponentParameter(110, "ShowInEdit", true);
             commandBuilder.AddAttribute(111, "ChildContent", (RenderFragment)(buttonBuilder => buttonBuilder.AddContent(112, (string)Localizer["Cancel"])));
             commandBuilder.CloseComponent();

@@ -41,7 +41,7 @@ public class ManageUsers : ComponentBase
     [Inject] private IStringLocalizer<ManageUsers> Localizer { get; set; }
 
     /// <summary>
-    /// Title. We translate it on every app startup
+    /// Title, translated once each time the page is created.
     /// </summary>
     private string title;
 
@@ -379,7 +379,7 @@ public class ManageUsers : ComponentBase
         ManageUserVM.CurrentlyEditedUser = context as UserInfoDto;
         // This compares underlying enum integers, so it depends on the declared numeric order of
         // UserRole.
-        if ((int)ManageUserVM.userRole >= (int)ManageUserVM.CurrentlyEditedUser.UserRole)
+        if (ManageUserVM.userRole >= ManageUserVM.CurrentlyEditedUser.UserRole)
         {
             editorBuilder.OpenElement(79, "select");
             editorBuilder.AddAttribute(80, "class", "form-select shadow-none");

@@ -91,8 +91,6 @@ public class NewNode : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<PageTitle>(0);
-        // The title is null until OnInitializedAsync sets it. AddContent renders null as empty, so
-        // the first render yields an empty page title.
         builder.AddAttribute(1, "ChildContent", (RenderFragment)(content => content.AddContent(2, title)));
         builder.CloseComponent();
         builder.AddMarkupContent(3, "\r\n\r\n");

@@ -82,14 +82,14 @@ public class QuestionAnswer : ComponentBase
     private async Task UpdateHandler(GridCommandEventArgs args)
     {
         await OnUpdate.InvokeAsync(args);
-        var data = (QuestionAnswerStringsDto)args.Item;
+        var editedAnswer = (QuestionAnswerStringsDto)args.Item;
         // First throws when no row carries the edited id, so edited rows must come from Data.
-        var answer = Data.Where(qa => qa.QuestionAnswersId == data.QuestionAnswersId).First();
-        answer.Feedback = data.Feedback;
+        var answer = Data.Where(qa => qa.QuestionAnswersId == editedAnswer.QuestionAnswersId).First();
+        answer.Feedback = editedAnswer.Feedback;
         // A grade outside 0 to 100 keeps the previous grade, while feedback is always copied.
-        if (data.Grade >= 0 && data.Grade <= 100)
+        if (editedAnswer.Grade >= 0 && editedAnswer.Grade <= 100)
         {
-            answer.Grade = data.Grade;
+            answer.Grade = editedAnswer.Grade;
         }
 
     }

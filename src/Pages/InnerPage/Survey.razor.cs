@@ -29,7 +29,7 @@ public class Survey : ComponentBase
     [Inject]
     private ISurveyViewModel SurveyVM { get; set; }
     [Inject]
-    private ISurveyApi ISurveyApi { get; set; }
+    private ISurveyApi SurveyApi { get; set; }
     [Inject]
     private IStringLocalizer<Survey> Localizer { get; set; }
 

@@ -93,7 +93,7 @@ public class Test : ComponentBase
         builder.OpenElement(45, "div");
         builder.AddAttribute(46, "class", "col-4 ");
         builder.OpenComponent<TelerikTreeView>(47);
-        builder.AddAttribute(48, "Data", (IEnumerable<object>)course.Nodes);
+        builder.AddAttribute(48, "Data", course.Nodes);
         builder.AddAttribute(49, "SelectionMode", TreeViewSelectionMode.Single);
         builder.AddAttribute(50, "ExpandedItems", ExpandedItems);
         builder.AddAttribute(51, "ExpandedItemsChanged", EventCallback.Factory.Create<IEnumerable<object>>(this, value => ExpandedItems = value));

@@ -44,7 +44,7 @@ namespace BelraNo.Client.Pages.InnerPage
         /// <summary>
         /// Renders by hand what Razor markup would otherwise generate. Sequence numbers must stay
         /// fixed for each source position, because the renderer diffs by them. Each course branch
-        /// uses its own number range (18–59, 60–100, 101–135, 136–195), so switching a course
+        /// uses its own number range (18–59, 60–100, 101–135, 136–196), so switching a course
         /// between branches gives different frames rather than wrongly matched ones. When adding
         /// output, use new numbers and do not reuse or reorder existing ones.
         /// </summary>

@@ -1,3 +1,4 @@
+using Marvin.Models.Constants;
 using Marvin.Models.Dtos;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -44,7 +45,7 @@ namespace BelraNo.Client.Pages.InnerPage
         /// One value shared by every course's dropdown, so changing the difficulty on one course
         /// shows on all of them. The default of 3 matches the "Normal" entry.
         /// </summary>
-        int selectedVariantContentValue { get; set; } = 3;
+        int selectedVariantContentValue { get; set; } = (int)ContentVariantValues.Medium;
 
         public class DifficultyLevel
         {
@@ -58,9 +59,9 @@ namespace BelraNo.Client.Pages.InnerPage
         /// </summary>
         IEnumerable<DifficultyLevel> difficultyLevels = new List<DifficultyLevel>()
         {
-            new DifficultyLevel { ContentVariantName = "Simple", ContentVariantValue = 1 },
-            new DifficultyLevel { ContentVariantName = "Normal", ContentVariantValue = 3 },
-            new DifficultyLevel { ContentVariantName = "Difficult", ContentVariantValue = 2 }
+            new DifficultyLevel { ContentVariantName = "Simple", ContentVariantValue = (int)ContentVariantValues.Easy },
+            new DifficultyLevel { ContentVariantName = "Normal", ContentVariantValue = (int)ContentVariantValues.Medium },
+            new DifficultyLevel { ContentVariantName = "Difficult", ContentVariantValue = (int)ContentVariantValues.Hard }
         };
         #endregion
 

@@ -19,7 +19,7 @@ public class CourseComments : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<EditForm>(0);
-        builder.AddAttribute(1, "Model", (object)commentModel);
+        builder.AddAttribute(1, "Model", commentModel);
         // The callback targets this component, so it re-renders after submit and the cleared text
         // reaches the text area.
         builder.AddAttribute(2, "OnSubmit", EventCallback.Factory.Create<EditContext>(this, SubmitComment));

@@ -1,4 +1,5 @@
 using APIServices.Interfaces;
+using Marvin.Models.Constants;
 using Marvin.Models.Dtos;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -246,9 +247,8 @@ public class CourseNodes : ComponentBase
 
         content.OpenElement(44, "div");
         content.AddAttribute(45, "class", "d-flex gap-3 mb-2 align-items-center justify-content-end");
-        // The enum is cast to int and compared with 2. Only roles whose value is above 2 and who
-        // are also editors of this course see the Edit button.
-        if ((int)CourseNodesVM.userRole > 2 && CourseNodesVM.CurrentUserCourse.IsEditor)
+        // Only roles above Author who are also editors of this course see the Edit button.
+        if (CourseNodesVM.userRole > UserRole.Author && CourseNodesVM.CurrentUserCourse.IsEditor)
         {
             content.OpenElement(46, "button");
             content.AddAttribute(47, "class", "btn btn-sm btn-dark shadow-none");
@@ -278,8 +278,8 @@ public class CourseNodes : ComponentBase
         content.AddComponentParameter(63, "courseId", int.Parse(courseId));
         content.AddComponentParameter(64, "userId", CourseNodesVM.userId);
         content.AddComponentParameter(65, "nodeId", int.Parse(nodeId));
-        content.AddComponentParameter(66, "AnswerQuestion", EventCallback.Factory.Create<QuestionAnswerDto>(this, new Action<QuestionAnswerDto>(CourseNodesVM.AnswerQuestion)));
-        content.AddComponentParameter(67, "AnswerQuiz", EventCallback.Factory.Create<QuizAnswerDto>(this, new Action<QuizAnswerDto>(CourseNodesVM.AnswerQuiz)));
+        content.AddComponentParameter(66, "AnswerQuestion", EventCallback.Factory.Create<QuestionAnswerDto>(this, CourseNodesVM.AnswerQuestion));
+        content.AddComponentParameter(67, "AnswerQuiz", EventCallback.Factory.Create<QuizAnswerDto>(this, CourseNodesVM.AnswerQuiz));
         content.CloseComponent();
         content.CloseElement();
 
@@ -346,9 +346,9 @@ public class CourseNodes : ComponentBase
             content.AddContent(108, ".");
             content.CloseElement();
 
-            for (int b = 0; b < CourseNodesVM.UserEngagementSurveyQuestions.Count; b++)
+            for (int questionIndex = 0; questionIndex < CourseNodesVM.UserEngagementSurveyQuestions.Count; questionIndex++)
             {
-                var question = CourseNodesVM.UserEngagementSurveyQuestions[b];
+                var question = CourseNodesVM.UserEngagementSurveyQuestions[questionIndex];
 
                 content.OpenElement(109, "h5");
                 content.AddAttribute(110, "class", "m-0");
@@ -379,13 +379,13 @@ public class CourseNodes : ComponentBase
                 content.AddAttribute(130, "aria-label", "Radio group");
                 // Builds one radio for each integer from Min to Max, inclusive, so Min 1 and Max 5
                 // give five. Nothing is rendered if Min is greater than Max.
-                for (int c = question.Min; c <= question.Max; c++)
+                for (int ratingValue = question.Min; ratingValue <= question.Max; ratingValue++)
                 {
                     // Copies the loop variables so each onchange lambda captures its own question
-                    // index and rating. Capturing b or c directly would give every handler the
-                    // values left after the loop ended.
-                    int index = b;
-                    int rating = c;
+                    // index and rating. Capturing questionIndex or ratingValue directly would give
+                    // every handler the values left after the loop ended.
+                    int index = questionIndex;
+                    int rating = ratingValue;
                     // The radio id joins the question id and the rating, for example
                     // "engagementradio 7 3". The name shares the question id, so there is one
                     // radio group per question. The label's for attribute must match this id.
@@ -412,11 +412,11 @@ public class CourseNodes : ComponentBase
                 content.AddMarkupContent(143, "\r\n                    ");
                 content.OpenElement(144, "div");
                 content.AddAttribute(145, "class", "checkboxes-labels d-flex flex-row justify-content-between mb-3");
-                for (int g = question.Min; g <= question.Max; g++)
+                for (int ratingLabel = question.Min; ratingLabel <= question.Max; ratingLabel++)
                 {
                     content.OpenElement(146, "p");
                     content.AddAttribute(147, "class", "m-0");
-                    content.AddContent(148, g);
+                    content.AddContent(148, ratingLabel);
                     content.CloseElement();
                 }
                 content.CloseElement();
@@ -585,7 +585,7 @@ public class CourseNodes : ComponentBase
                 content.AddMarkupContent(249, "\r\n                                ");
                 content.OpenElement(250, "button");
                 content.AddAttribute(251, "class", "btn btn-lg btn-secondary col-5 col-md-4 ms-2");
-                content.AddAttribute(252, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(CourseNodesVM.NavigateToSurveyAfterCourse)));
+                content.AddAttribute(252, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CourseNodesVM.NavigateToSurveyAfterCourse));
                 content.AddContent(253, Localizer["Survey"].Value);
                 content.CloseElement();
                 content.CloseElement();
@@ -908,14 +908,14 @@ public class CourseNodes : ComponentBase
         }
     }
 
-    private CourseNodeDto GetCurrentModuleNode(CourseNodeDto currentContent)
+    private CourseNodeDto GetCurrentModuleNode(CourseNodeDto node)
     {
         // Walks up the Parent chain to the root node of the tree that holds the current node, and
         // returns it. A node with no Parent is its own result. Each step indexes CourseContents by
         // the parent id, so every Parent value must be a key in that dictionary. The recursion
         // stops only at a null Parent, so a cycle in the parent links would never end.
-        return currentContent.Parent is not null
-            ? GetCurrentModuleNode(CourseNodesVM.CourseContents[(int)currentContent.Parent])
-            : currentContent;
+        return node.Parent is not null
+            ? GetCurrentModuleNode(CourseNodesVM.CourseContents[(int)node.Parent])
+            : node;
     }
 }

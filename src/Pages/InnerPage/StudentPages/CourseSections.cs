@@ -386,7 +386,7 @@ using APIServices.Models;
             else
             {
                 // One card per section, three per row on small screens and up through col-sm-4.
-                foreach (var sections in CourseSectionsVM.sections)
+                foreach (var section in CourseSectionsVM.sections)
                 {
                     __builder.OpenElement(13, "div");
                     __builder.AddAttribute(14, "class", "col-sm-4");
@@ -399,7 +399,7 @@ using APIServices.Models;
                     __builder.OpenComponent<global::BelraNo.Client.Shared.CourseNodesItemViewText>(21);
                     // Only the first content variant of each section node is shown; a node with
                     // no content yet shows an empty card body.
-                    __builder.AddComponentParameter(22, "content", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(sections.Node.ContentDtos.FirstOrDefault()?.ContentString ?? ""));
+                    __builder.AddComponentParameter(22, "content", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(section.Node.ContentDtos.FirstOrDefault()?.ContentString ?? ""));
                     __builder.CloseComponent();
                     __builder.CloseElement();
                     __builder.AddMarkupContent(23, "\r\n                            ");
@@ -410,7 +410,7 @@ using APIServices.Models;
                     // The click handler captures the loop variable; a C# foreach gives each
                     // iteration its own variable, so each button opens its own section's first
                     // node.
-                    __builder.AddAttribute(28, "onclick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => CourseSectionsVM.navigateToFirstNodeInSection(sections.Node.CourseNodeId.ToString())));
+                    __builder.AddAttribute(28, "onclick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => CourseSectionsVM.navigateToFirstNodeInSection(section.Node.CourseNodeId.ToString())));
                     __builder.AddContent(29, Localizer["View"]);
                     __builder.CloseElement();
                     // The last-updated line is shown to every role except Student.
@@ -419,7 +419,7 @@ using APIServices.Models;
                         __builder.OpenElement(30, "small");
                         __builder.AddAttribute(31, "class", "text-muted");
                         __builder.AddContent(32, "Last updated ");
-                        __builder.AddContent(33, sections.Node.LastUpdateTime);
+                        __builder.AddContent(33, section.Node.LastUpdateTime);
                         __builder.CloseElement();
                     }
                     __builder.CloseElement();
@@ -470,7 +470,7 @@ using APIServices.Models;
         [global::Microsoft.AspNetCore.Components.InjectAttribute] private IStringLocalizer<CourseSections> Localizer { get; set; } = default!;
         [global::Microsoft.AspNetCore.Components.InjectAttribute] private ICourseNodesViewModel CourseNodesVM { get; set; } = default!;
         [global::Microsoft.AspNetCore.Components.InjectAttribute] private ICourseSectionsViewModel CourseSectionsVM { get; set; } = default!;
-        [global::Microsoft.AspNetCore.Components.InjectAttribute] private ICourseNodeApi ICourseNodeApi { get; set; } = default!;
+        [global::Microsoft.AspNetCore.Components.InjectAttribute] private ICourseNodeApi CourseNodeApi { get; set; } = default!;
         [global::Microsoft.AspNetCore.Components.InjectAttribute] private NavigationManager NavigationManager { get; set; } = default!;
     }
 }
