@@ -44,15 +44,15 @@ namespace BelraNo.Client
             // These hold configuration key names, not values. If the environment is neither
             // Development, Production nor "Local", both stay empty, and every lookup built from
             // them (API URL, scope, MSAL binding) finds nothing.
-            string apiUrl = "", azureB2C = "";
+            string apiUrlKey = "", azureB2C = "";
 
             // Read in every environment, but only the Production branch acts on it; Development
             // and "Local" ignore it.
-            string deploymentEnv = builder.Configuration["DeployingToDev"]!;
-            Console.WriteLine("DeployingToDev: " + deploymentEnv);
+            string deployingToDev = builder.Configuration["DeployingToDev"]!;
+            Console.WriteLine("DeployingToDev: " + deployingToDev);
             if (builder.HostEnvironment.IsDevelopment())
             {
-                apiUrl = "DevApiUrl";
+                apiUrlKey = "DevApiUrl";
                 azureB2C = "AzureAdB2C-dev";
             }
             else if (builder.HostEnvironment.IsProduction())
@@ -60,15 +60,15 @@ namespace BelraNo.Client
                 // Both keys come from the same "DeployingToDev" flag, so the API address and the
                 // sign-in tenant always switch together; Boolean.Parse throws at startup if the
                 // key is missing or isn't "true" or "false" (case is ignored).
-                apiUrl = Boolean.Parse(builder.Configuration["DeployingToDev"]!) ? "DevApiUrl" : "ProdApiUrl";
+                apiUrlKey = Boolean.Parse(builder.Configuration["DeployingToDev"]!) ? "DevApiUrl" : "ProdApiUrl";
                 azureB2C = Boolean.Parse(builder.Configuration["DeployingToDev"]!) ? "AzureAdB2C-dev" : "AzureAdB2C";
             }
             else if (builder.HostEnvironment.IsEnvironment("Local"))
             {
-                apiUrl = "LocalApiUrl";
+                apiUrlKey = "LocalApiUrl";
                 azureB2C = "AzureAdB2C-dev";
             }
-            Console.WriteLine(apiUrl);
+            Console.WriteLine(apiUrlKey);
             Console.WriteLine(azureB2C);
 
             // One logger feeds both sinks. The HTTP sink posts to "<api url>ingest", so the
@@ -79,7 +79,7 @@ namespace BelraNo.Client
                 .MinimumLevel.ControlledBy(levelSwitch)
                 .Enrich.WithProperty("InstanceId", Guid.NewGuid().ToString("n"))
                 .WriteTo.BrowserHttp(controlLevelSwitch: levelSwitch,
-                                     endpointUrl: builder.Configuration[apiUrl] + "ingest")
+                                     endpointUrl: builder.Configuration[apiUrlKey] + "ingest")
                 .WriteTo.BrowserConsole(restrictedToMinimumLevel: Serilog.Events.LogEventLevel.Verbose)
             .CreateLogger();
 
@@ -100,7 +100,7 @@ namespace BelraNo.Client
                 .AddBlazoredLocalStorage(config =>
                     config.JsonSerializerOptions.WriteIndented = true);
 
-            Log.Information("Using ApiUrl: " + builder.Configuration[apiUrl]!);
+            Log.Information("Using ApiUrl: " + builder.Configuration[apiUrlKey]!);
 
             // A typed client for ICognitiveMlApi. The AddScoped registration further down
             // registers that interface again, and the later one wins when a single instance is
@@ -110,10 +110,10 @@ namespace BelraNo.Client
             builder.Services.AddHttpClient(
                     "Marvin.Api",
                     client => client.BaseAddress =
-                        new Uri(builder.Configuration[apiUrl.ToString()]!))
+                        new Uri(builder.Configuration[apiUrlKey]!))
                 .AddHttpMessageHandler(sp =>
                     sp.GetRequiredService<AuthorizationMessageHandler>()
-                        .ConfigureHandler(new[] { builder.Configuration[apiUrl.ToString()] }!,
+                        .ConfigureHandler(new[] { builder.Configuration[apiUrlKey] }!,
                         new[] { builder.Configuration[azureB2C + ":Scope"] }!));
 
             // Components and API services that take a plain HttpClient get this named client,
@@ -247,9 +247,9 @@ namespace BelraNo.Client
 
             // Binds the root configuration, so AppSettings properties are matched against
             // top-level keys by name. It is a single snapshot taken at startup.
-            var apiSettings = new AppSettings();
-            builder.Configuration.Bind(apiSettings);
-            builder.Services.AddSingleton(apiSettings);
+            var appSettings = new AppSettings();
+            builder.Configuration.Bind(appSettings);
+            builder.Services.AddSingleton(appSettings);
 
             builder.Services.AddTelerikBlazor();
 

@@ -11,8 +11,7 @@ public static class NavigationManagerExtensions
     /// </summary>
     public static bool TryGetQueryString<T>(this NavigationManager navManager, string key, out T value)
     {
-        // Uri may be relative to the base address, so it is made absolute before its query is
-        // read.
+        // The address is turned into a Uri so that its query can be read.
         var uri = navManager.ToAbsoluteUri(navManager.Uri);
         
         if (QueryHelpers.ParseQuery(uri.Query).TryGetValue(key, out var valueFromQueryString))

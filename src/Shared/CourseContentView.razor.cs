@@ -261,8 +261,6 @@ public class CourseContentView : ComponentBase, IDisposable
             };
         }
 
-        var result = new SaveWidgetResultsModel { BadgeResults = badgeResults, PointResults = pointResults };
-
-        await CourseNodesVM.SaveWidgetResults(result);
+        await CourseNodesVM.SaveWidgetResults(new SaveWidgetResultsModel { BadgeResults = badgeResults, PointResults = pointResults });
     }
 }

@@ -136,12 +136,11 @@ public class CourseNavTreeLarge : ComponentBase
 
     protected override async Task OnInitializedAsync()
     {
-        // Initialize nodeQueue
+        // Initialize the course service
         _courseService = new CourseContentService(contentDict, true, false);
 
-        // Initialize selectedContentNode
-        var contentTypeNames = await Task.FromResult(Enum.GetNames(typeof(ContentType)));
-        contentTypes = contentTypeNames.ToList();
+        // Initialize contentTypes
+        contentTypes = Enum.GetNames(typeof(ContentType)).ToList();
 
         // The lowest key is taken as the first selected node. An empty dictionary makes Min throw.
         int currentNodeId = contentDict.Keys.Min();
@@ -153,11 +152,11 @@ public class CourseNavTreeLarge : ComponentBase
         typeDict.Add(ContentType.OpenQuestion, "Open Question");
         // The first node without a parent becomes the root. If there is none, RootContent stays
         // null.
-        foreach (var val in contentDict)
+        foreach (var entry in contentDict)
         {
-            if (val.Value.Parent == null)
+            if (entry.Value.Parent == null)
             {
-                RootContent = val.Value;
+                RootContent = entry.Value;
                 break;
             }
         }
@@ -181,8 +180,7 @@ public class CourseNavTreeLarge : ComponentBase
         }
 
         // Reads the count from previous sessions; a missing key yields 0 for int.
-        int visits = await localStorage.GetItemAsync<int>("nodesVisited");
-        nodesVisited = visits;
+        nodesVisited = await localStorage.GetItemAsync<int>("nodesVisited");
     }
 
     /// <summary>
@@ -218,10 +216,10 @@ public class CourseNavTreeLarge : ComponentBase
     /// </summary>
     private void callChangedContent(int nextNodeId)
     {
-        int currentNodeId = contentBoxRef.currentContent.CourseNodeId;
-        int currentContentId = contentBoxRef.currentContent.ContentDtos[contentBoxRef.contentIndex].ContentId;
-        int currentContentVariant = (int)contentBoxRef.currentContent.ContentDtos[contentBoxRef.contentIndex].ContentVariant;
-        int ViewTime = contentBoxRef.currentContent.ContentDtos[contentBoxRef.contentIndex].EstimatedViewTime;
+        int currentNodeId = contentBoxRef.currentNode.CourseNodeId;
+        int currentContentId = contentBoxRef.currentNode.ContentDtos[contentBoxRef.contentIndex].ContentId;
+        int currentContentVariant = (int)contentBoxRef.currentNode.ContentDtos[contentBoxRef.contentIndex].ContentVariant;
+        int ViewTime = contentBoxRef.currentNode.ContentDtos[contentBoxRef.contentIndex].EstimatedViewTime;
         changedContent(nextNodeId, currentNodeId, currentContentId, currentContentVariant, ViewTime);
     }
 }

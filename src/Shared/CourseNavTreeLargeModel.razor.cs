@@ -114,15 +114,15 @@ namespace BelraNo.Client.Shared
 
                 if (contentDict != null)
                 {
-                    foreach (var k in contentDict)
+                    foreach (var entry in contentDict)
                     {
-                        int? p = k.Value.Parent;
-                        if (p != null)
+                        int? parentId = entry.Value.Parent;
+                        if (parentId != null)
                         {
-                            p = k.Value.Parent;
-                            if (p == thisContent.CourseNodeId)
+                            parentId = entry.Value.Parent;
+                            if (parentId == thisContent.CourseNodeId)
                             {
-                                children.Add(k.Value);
+                                children.Add(entry.Value);
                             }
                         }
                     }
@@ -148,8 +148,8 @@ namespace BelraNo.Client.Shared
 
             if (thisContent != null)
             {
-                // Marks the root or an only child as "sole". The && binds tighter than the ||, so
-                // the lookup runs only for non-root nodes; it throws when the parent id, or 0 for
+                // Marks the root or an only child as "sole". The || stops at the root, so the
+                // lookup runs only for non-root nodes; it throws when the parent id, or 0 for
                 // a null Parent, is not a key.
                 solo = thisContent == treeRoot.thisContent ||
                         contentDict[thisContent.Parent.GetValueOrDefault()].Children.Count() == 1 ? "sole" : "";
@@ -261,19 +261,19 @@ namespace BelraNo.Client.Shared
                                 // levels have been drawn.
                                 if (maxDepth == -1 || (maxDepth != -1 && depth < maxDepth))
                                 {
-                                    foreach (var e in children)
+                                    foreach (var child in children)
                                     {
-                                        if (contentDict.ContainsKey(e.CourseNodeId))
+                                        if (contentDict.ContainsKey(child.CourseNodeId))
                                         {
                                             // Skips a child with the same id as the one just
                                             // drawn, which drops adjacent duplicates. The reset
                                             // after the loop keeps the next render from skipping
                                             // its first child.
-                                            if (prevId != e.CourseNodeId)
+                                            if (prevId != child.CourseNodeId)
                                             {
-                                                prevId = e.CourseNodeId;
+                                                prevId = child.CourseNodeId;
                                                 __builder.OpenComponent<CourseNavTreeLargeModel>(17);
-                                                __builder.AddComponentParameter(18, "thisContent", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Marvin.Models.Dtos.CourseNodeDto>(contentDict[e.CourseNodeId]));
+                                                __builder.AddComponentParameter(18, "thisContent", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Marvin.Models.Dtos.CourseNodeDto>(contentDict[child.CourseNodeId]));
                                                 __builder.AddComponentParameter(19, "treeRoot", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BelraNo.Client.Shared.CourseNavTreeLargeModel>(treeRoot));
                                                 __builder.AddComponentParameter(20, "nodeClick", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Action>(nodeClick));
                                                 __builder.AddComponentParameter(21, "maxDepth", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(maxDepth));
@@ -308,9 +308,9 @@ namespace BelraNo.Client.Shared
         /// Records the clicked instance in the shared static, re-renders this node and then calls
         /// the parent's callback. nodeClick must not be null.
         /// </summary>
-        public void onNodeClick(CourseNavTreeLargeModel selectedCont)
+        public void onNodeClick(CourseNavTreeLargeModel clickedItem)
         {
-            selected = selectedCont;
+            selected = clickedItem;
             StateHasChanged();
             nodeClick();
         }

@@ -76,7 +76,7 @@ namespace BelraNo.Client.Shared
             builder.OpenElement(10, "button");
             builder.AddAttribute(11, "type", "button");
             builder.AddAttribute(12, "class", "btn-close tree-menu-trigger-btn me-2");
-            // The close button fires the view model's toggle, which presumably raises
+            // The close button fires the view model's toggle, which raises
             // OnToggleNavNodesMenuButton so the host can hide the panel.
             builder.AddAttribute(13, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(NavTreeSmallVM.ToggleNavNodesMenu)));
             builder.AddAttribute(14, "aria-label", "Close");

@@ -36,7 +36,7 @@ namespace BelraNo.Client.Shared
 
         public int contentIndex;
 
-        public CourseNodeDto currentContent = new CourseNodeDto();
+        public CourseNodeDto currentNode = new CourseNodeDto();
 
         public string c_userId = "";
         public string c_courseId = "";
@@ -52,13 +52,13 @@ namespace BelraNo.Client.Shared
             builder.OpenElement(2, "div");
             builder.AddAttribute(3, "class", "content-content-text contentContentText");
 
-            if (currentContent.ContentDtos == null || currentContent.ContentDtos.Count() == 0)
+            if (currentNode.ContentDtos == null || currentNode.ContentDtos.Count() == 0)
             {
                 builder.AddMarkupContent(4, "<div class=\"alert alert-warning col-sm-12 col-md-4 mx-2\" role=\"alert\">No Content in this node</div>");
             }
             else
             {
-                ContentDto shownContent = currentContent.ContentDtos[contentIndex];
+                ContentDto shownContent = currentNode.ContentDtos[contentIndex];
 
                 if (shownContent.ContentType == ContentType.Quiz)
                 {
@@ -102,7 +102,7 @@ namespace BelraNo.Client.Shared
             builder.CloseElement();
             builder.CloseElement();
 
-            if (currentContent.ContentDtos.Count() > 1)
+            if (currentNode.ContentDtos.Count() > 1)
             {
                 builder.OpenElement(24, "button");
                 builder.AddAttribute(25, "type", "button");
@@ -119,11 +119,11 @@ namespace BelraNo.Client.Shared
         {
             contentIndex++;
             // 'if' block invoked on last additional content.
-            if (contentIndex > currentContent.ContentDtos.Count() - 1)
+            if (contentIndex > currentNode.ContentDtos.Count() - 1)
             {
                 contentIndex = 0;             
             }           
-            if (currentContent.ContentDtos[contentIndex].Obsolete && currentContent.ContentDtos.Any(x => !x.Obsolete))
+            if (currentNode.ContentDtos[contentIndex].Obsolete && currentNode.ContentDtos.Any(x => !x.Obsolete))
             {
                 raiseIndex();
                 return;
@@ -138,25 +138,25 @@ namespace BelraNo.Client.Shared
                 c_courseId = courseId;
                 c_userId = userId;
                 contentIndex = 0;
-                currentContent = IdContentDict[int.Parse(nodeId)];
+                currentNode = IdContentDict[int.Parse(nodeId)];
 
-                if (currentContent.ContentDtos.Count() != 0)
+                if (currentNode.ContentDtos.Count() != 0)
                 {
                     //Random Content Selection based on the Published Status Values of Content.
-                    var findPublishedContent = currentContent.ContentDtos.Where(x => x.PublishStatus == PublishStatusValues.Published);
+                    var publishedContents = currentNode.ContentDtos.Where(x => x.PublishStatus == PublishStatusValues.Published);
 
-                    if (findPublishedContent.Count() > 0)
+                    if (publishedContents.Count() > 0)
                     {
-                        if (currentContent.GrowingVariantOrder)
+                        if (currentNode.GrowingVariantOrder)
                         {
-                            contentIndex = currentContent.ContentDtos.IndexOf(findPublishedContent.FirstOrDefault());
+                            contentIndex = currentNode.ContentDtos.IndexOf(publishedContents.FirstOrDefault());
 
                         }
                         else
                         {
-                            int randomNumber = rand.Next(findPublishedContent.Count());                            
-                            ContentDto atIndex = findPublishedContent.ElementAt(randomNumber);
-                            contentIndex = currentContent.ContentDtos.IndexOf(atIndex);
+                            int randomNumber = rand.Next(publishedContents.Count());                            
+                            ContentDto randomContent = publishedContents.ElementAt(randomNumber);
+                            contentIndex = currentNode.ContentDtos.IndexOf(randomContent);
                         }
                     }
 

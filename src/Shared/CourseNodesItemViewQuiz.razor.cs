@@ -122,13 +122,13 @@ namespace BelraNo.Client.Shared
             await QuizAVM.AnswerQuiz();
 
             //Create the model to be send to the course component.
-            QuizAnswerDto answQuiz = new QuizAnswerDto();
-            answQuiz.ContentId = contentId;
-            answQuiz.UserId = userId;
-            answQuiz.CourseId = courseId;
+            QuizAnswerDto quizAnswer = new QuizAnswerDto();
+            quizAnswer.ContentId = contentId;
+            quizAnswer.UserId = userId;
+            quizAnswer.CourseId = courseId;
 
             //Send the model to the course component
-            await AnswerQuiz.InvokeAsync(answQuiz);
+            await AnswerQuiz.InvokeAsync(quizAnswer);
         }
     }
 }

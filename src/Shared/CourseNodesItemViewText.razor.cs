@@ -26,28 +26,28 @@ namespace BelraNo.Client.Shared
             if (this.content.Contains("<iframe"))
             {
                 string parsedContent = "";
-                int oIframe = 0;
-                int cIframe = 0;
+                int iframeStart = 0;
+                int iframeEnd = 0;
                 int contentLen = 0;
                 int closeIframeLen = 0;
 
                 while (this.content.Contains("<iframe"))
                 {
-                    oIframe = this.content.IndexOf("<iframe");
-                    cIframe = this.content.IndexOf("</iframe>");
+                    iframeStart = this.content.IndexOf("<iframe");
+                    iframeEnd = this.content.IndexOf("</iframe>");
                     contentLen = this.content.Length;
                     closeIframeLen = "</iframe>".Length;
 
                     // Add everything before the next iframe
-                    parsedContent += this.content.Substring(0, oIframe);
+                    parsedContent += this.content.Substring(0, iframeStart);
 
                     // Add the new tags for the iframe
                     parsedContent += "<div class='d-flex justify-content-center'>";
                     parsedContent += "<div class='ratio ratio-16x9 w-75'>";
-                    parsedContent += this.content.Substring(oIframe, cIframe + closeIframeLen - oIframe);
+                    parsedContent += this.content.Substring(iframeStart, iframeEnd + closeIframeLen - iframeStart);
                     parsedContent += "</div>";
                     parsedContent += "</div>";
-                    this.content = this.content.Substring(cIframe + closeIframeLen, contentLen - (cIframe + closeIframeLen));
+                    this.content = this.content.Substring(iframeEnd + closeIframeLen, contentLen - (iframeEnd + closeIframeLen));
                 }
                 parsedContent += this.content.Substring(0, this.content.Length);
 
@@ -60,8 +60,8 @@ namespace BelraNo.Client.Shared
             if (this.content.Contains("<img"))
             {
                 string parsedContent = "";
-                int oImg = 0;
-                int cImg = 0;
+                int imgStart = 0;
+                int imgEnd = 0;
                 int contentLen = 0;
                 int openImgLen = 0;
                 string figcaption = "";
@@ -70,25 +70,25 @@ namespace BelraNo.Client.Shared
                 {
                     // Add everything up to the img element that has not already been added
                     // Otherwise we handle the case where there is more than one image in a paragraph
-                    oImg = this.content.IndexOf("<img");
-                    cImg = getCloseTag(this.content, oImg, ">");
+                    imgStart = this.content.IndexOf("<img");
+                    imgEnd = getCloseTag(this.content, imgStart, ">");
                     contentLen = this.content.Length;
                     openImgLen = "<img".Length;
-                    parsedContent += this.content.Substring(0, oImg);
+                    parsedContent += this.content.Substring(0, imgStart);
 
                     // Add the new tags for the img
                     parsedContent += "<div class='d-flex justify-content-center'>";
                     parsedContent += "<figure class='figure w-75 text-center my-3'>";
-                    parsedContent += this.content.Substring(oImg, openImgLen);
+                    parsedContent += this.content.Substring(imgStart, openImgLen);
                     parsedContent += " class='figure-img img-fluid rounded'";
 
                     // Try to get the alt text
-                    figcaption = getAlt(this.content, oImg + openImgLen, cImg);
-                    parsedContent += this.content.Substring(oImg + openImgLen, cImg + 1 - (oImg + openImgLen));
+                    figcaption = getAlt(this.content, imgStart + openImgLen, imgEnd);
+                    parsedContent += this.content.Substring(imgStart + openImgLen, imgEnd + 1 - (imgStart + openImgLen));
                     parsedContent += "<figcaption class='figure-caption'>" + figcaption + "</figcaption>";
                     parsedContent += "</figure>";
                     parsedContent += "</div>";
-                    this.content = this.content.Substring(cImg + 1, contentLen - (cImg + 1));
+                    this.content = this.content.Substring(imgEnd + 1, contentLen - (imgEnd + 1));
                 }
                 parsedContent += this.content;
 

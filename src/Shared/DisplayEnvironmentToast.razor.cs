@@ -27,28 +27,28 @@ namespace BelraNo.Client.Shared
         {
             // Check if app was deployed to dev from a prod check
             deployingToDev = bool.Parse(Configuration["DeployingToDev"]);
-            environment = HostEnvironment.Environment.ToString() + " environment";
-            string apiUrl = "ApiUrl";
+            environment = HostEnvironment.Environment + " environment";
+            string apiUrlKey = "ApiUrl";
 
             // The branches are checked in order and each environment name matches only one. Any
             // other environment keeps "ApiUrl".
             if(HostEnvironment.IsDevelopment())
             {
-                apiUrl = "DevApiUrl";
+                apiUrlKey = "DevApiUrl";
             }
             else if(HostEnvironment.IsEnvironment("Local"))
             {
-                apiUrl = "LocalApiUrl";
+                apiUrlKey = "LocalApiUrl";
             }
             else if(HostEnvironment.IsProduction())
             {
                 // Check if app is in prod env and deployed to dev
-                apiUrl = deployingToDev ? "DevApiUrl" : "ProdApiUrl";
+                apiUrlKey = deployingToDev ? "DevApiUrl" : "ProdApiUrl";
             }
 
             // A missing key yields null, and the footer then shows nothing after the last
             // separator.
-            api = Configuration.GetValue<string>(apiUrl);
+            api = Configuration.GetValue<string>(apiUrlKey);
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)

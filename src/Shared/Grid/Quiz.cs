@@ -26,10 +26,10 @@ namespace BelraNo.Client.Shared.Grid
         {
             if (Type == Radio)
             {
-                foreach (var op in Data)
+                foreach (var otherOption in Data)
                 {
-                    if(op!=option)
-                        op.UserSelect = false;
+                    if(otherOption!=option)
+                        otherOption.UserSelect = false;
                 }
                 option.UserSelect = true;
             }

@@ -130,19 +130,19 @@ namespace BelraNo.Client.Shared.Site
             // Produces text such as "Production environment" from the host environment name.
             environment = HostEnvironment.Environment + " environment";
 
-            // Determine which environment variable to use for API based on the environment
-            string apiEnvVariable = "ApiUrl";
+            // Determine which configuration key to use for API based on the environment
+            string apiUrlKey = "ApiUrl";
             // Development and Local each have their own key; Production picks the dev or prod key
             // by the flag, and any other environment keeps "ApiUrl".
             if (HostEnvironment.IsDevelopment())
-                apiEnvVariable = "DevApiUrl";
+                apiUrlKey = "DevApiUrl";
             else if (HostEnvironment.IsEnvironment("Local"))
-                apiEnvVariable = "LocalApiUrl";
+                apiUrlKey = "LocalApiUrl";
             else if (HostEnvironment.IsProduction())
-                apiEnvVariable = deployingToDev ? "DevApiUrl" : "ProdApiUrl";
+                apiUrlKey = deployingToDev ? "DevApiUrl" : "ProdApiUrl";
 
             // Get the API URL from configuration based on the environment
-            api = Configuration.GetValue<string>(apiEnvVariable);
+            api = Configuration.GetValue<string>(apiUrlKey);
         }
 
         [Inject]

@@ -105,15 +105,15 @@ namespace BelraNo.Client.Shared.Site
                 { "en", "English" },
                 { "is", "Íslenska" }
             };
-            var _cultureSource = await localStorage.GetItemAsync<string>("blazorCulture");
+            var storedCulture = await localStorage.GetItemAsync<string>("blazorCulture");
 
             // A missing or empty stored value falls back to English.
-            if (string.IsNullOrEmpty(_cultureSource))
+            if (string.IsNullOrEmpty(storedCulture))
             {
-                _cultureSource = "en";
+                storedCulture = "en";
             }
 
-            cultureSource = _cultureSource;
+            cultureSource = storedCulture;
         }
 
         private async Task changeCulture(string language)

@@ -60,7 +60,7 @@ namespace BelraNo.Client.Shared.Site
         /// </summary>
         private void NavigateToUser()
         {
-            //Navigate to user page and replace the current navigation view. Not a reload.
+            //Navigate to user page. Not a reload.
             Navigation.NavigateTo("/user", false, false);
         }
 

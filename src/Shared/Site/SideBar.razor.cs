@@ -156,7 +156,7 @@ public class SideBar : ComponentBase
     {
         builder.OpenRegion(sequence);
         builder.OpenElement(0, "li");
-        // Omitting hasItemClass leaves the <li> without the nav-item class.
+        // Passing hasItemClass as false leaves the <li> without the nav-item class.
         if (hasItemClass)
             builder.AddAttribute(1, "class", "nav-item");
         builder.OpenComponent<NavLink>(2);
