@@ -281,8 +281,8 @@ public class Insights : ComponentBase
         for (int pageNumber = 1; pageNumber <= InsightsVM.PageCount; pageNumber++)
         {
             // The loop variable is copied into a local on each pass so that each lambda captures
-            // its own page number. Without the copy, every handler would read the value pageNumber holds
-            // when the loop ends, which is PageCount + 1.
+            // its own page number. Without the copy, every handler would read the value pageNumber
+            // holds when the loop ends, which is PageCount + 1.
             int page = pageNumber;
             builder.OpenElement(159, "button");
             builder.AddAttribute(160, "class", "page-button b-radius-20");
